@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// The class has no members, so adding it changes nothing.
+/// </summary>
+public class AdjustObjectToWorldCurve : MonoBehaviour 
+{
+	
+}

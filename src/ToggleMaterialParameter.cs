@@ -1,0 +1,86 @@
+using UnityEngine;
+
+/// <summary>
+/// Each tap flips every listed material's parameter between the configured value and the value it
+/// held before the flip.
+/// </summary>
+public class ToggleMaterialParameter : MonoBehaviour {
+	
+	public enum MaterialParameterType {
+		Int,
+		Float,
+		Color,
+		Vector
+	}
+	
+	public Material[] mats;
+	public string parameterName;
+	public MaterialParameterType parameterType;
+	public float floatValue;
+	float floatValueOrig;
+	
+	public int intValue;
+	int intValueOrig;
+	
+	public Color colorValue;
+	Color colorValueOrig;
+	
+	public Vector4 vectorValue;
+	Vector4 vectorValueOrig;
+	
+	void Start () {
+		NotificationCenter.DefaultCenter.AddObserver(this, "OnTap");
+	}
+	
+	void OnTap () {
+		
+		if (Debug.isDebugBuild)
+			Debug.Log("Changing Material");
+		
+		foreach (Material m in mats) {
+			
+			if (parameterType == MaterialParameterType.Vector) {
+				Vector4 v = m.GetVector(parameterName);
+				// Exact equality decides the direction. If the material already shows the
+				// configured value, the remembered value is restored. Otherwise the current value
+				// is remembered and the configured one applied.
+				if (v == vectorValue) {
+					m.SetVector(parameterName, vectorValueOrig);
+				} else {
+					vectorValueOrig = v;
+					m.SetVector(parameterName, vectorValue);
+				}
+			}
+			
+			else if (parameterType == MaterialParameterType.Color) {
+				Color c = m.GetColor(parameterName);
+				if (c == colorValue) {
+					m.SetColor(parameterName, colorValueOrig);
+				} else {
+					colorValueOrig = c;
+					m.SetColor(parameterName, colorValue);
+				}
+			}
+			
+			else if (parameterType == MaterialParameterType.Int) {
+				int i = m.GetInt(parameterName);
+				if (i == intValue) {
+					m.SetInt(parameterName, intValueOrig);
+				} else {
+					intValueOrig = i;
+					m.SetInt(parameterName, intValue);
+				}
+			} 
+			
+			else {
+				float f = m.GetFloat(parameterName);
+				if (f == floatValue) {
+					m.SetFloat(parameterName, floatValueOrig);
+				} else {
+					floatValueOrig = f;
+					m.SetFloat(parameterName, floatValue);
+				}
+			}
+		}
+	}
+}
