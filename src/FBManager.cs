@@ -388,7 +388,7 @@ public class FBManager : Singlet<FBManager>
 			PreviewLabs.PlayerPrefs.SetBool("faceBookStarsGranted", true);
 			if(Singlet<GameState>.Instance.mainMenuActive) PreviewLabs.PlayerPrefs.Flush();
 
-			DialogWindowManager.Open(string.Format(GameStrings.Get("YOUGOTSTARS"), GameParameters.Instance.fbSigninReward), null, null, true, delegate(DialogWindowResult obj) {
+			DialogWindowManager.Open(string.Format(GameStrings.Get("YOUGOTSTARS"), GameParameters.Instance.fbSigninReward), (DialogWindowResult[])null, null, true, delegate(DialogWindowResult obj) {
 				// The fanfare plays 0.3 s after the dialog closes.
 				Invoke("UpdateStarCount", 0.3f);
 			});

@@ -263,7 +263,7 @@ public class PowerUpper : MonoBehaviour
         return false;
     }
 
-    public bool IsPowerActive(ItemType[] itemTypes)
+    public bool IsPowerActive(params ItemType[] itemTypes)
     {
         for (int i = 0; i != this.powerUps.Length; i++)
         {

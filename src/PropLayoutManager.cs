@@ -115,9 +115,9 @@ public class PropLayoutManager : WorldItemManager {
 							
 							// An Include point makes one random try only; when the pick is not in
 							// the list, this point gets no layout.
-							int randomIndex = UnityEngine.Random.Range(0, layouts.Length);
-							if (IsItemInList(point.itemList, layouts[randomIndex].name)) {
-								selectedIndex = randomIndex;
+							int includeIndex = UnityEngine.Random.Range(0, layouts.Length);
+							if (IsItemInList(point.itemList, layouts[includeIndex].name)) {
+								selectedIndex = includeIndex;
 								
 							}
 						} else if (point.itemMask == ItemMask.Exclude) {

@@ -196,7 +196,12 @@ public class UpdateManager : Singlet<UpdateManager>
             Debug.Log("StartUpdate again in 5 seconds.");
         }
 
-        Invoke("StartUpdate", 5f);
+        Invoke("RestartUpdate", 5f);
+    }
+
+    void RestartUpdate()
+    {
+        StartUpdate();
     }
 
     IEnumerator CheckAppVersion()

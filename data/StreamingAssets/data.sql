@@ -2,7 +2,7 @@
 -- Schema as the game's SQL reads it, and the fewest rows a fresh install and the jobs need.
 PRAGMA user_version = 1;
 
-CREATE TABLE Strings (key TEXT PRIMARY KEY NOT NULL, en TEXT NOT NULL);
+CREATE TABLE Strings (key TEXT PRIMARY KEY NOT NULL, en TEXT NOT NULL, zh_Hans TEXT NOT NULL);
 CREATE TABLE Languages (Code TEXT PRIMARY KEY, Language TEXT, Label TEXT, Active INTEGER DEFAULT 1);
 CREATE TABLE FontGroups (FontGroupID INTEGER PRIMARY KEY, FontGroup TEXT);
 CREATE TABLE Fonts (FontID INTEGER PRIMARY KEY, FontGroupID INTEGER, Font TEXT, FontStyle TEXT,
@@ -43,33 +43,69 @@ CREATE TABLE Tips (TipID INTEGER PRIMARY KEY, Tip TEXT, TipMinLevelID INTEGER DE
   TipMinCharLevel INTEGER DEFAULT 0, TipActive INTEGER DEFAULT 1);
 CREATE TABLE Promos (PromoCode TEXT, PromoData TEXT, PromoActive INTEGER DEFAULT 1, PromoUsed INTEGER DEFAULT 0);
 
-INSERT INTO Languages (Code, Language, Label, Active) VALUES ('en', 'English', 'English', 1);
+INSERT INTO Languages (Code, Language, Label, Active) VALUES ('en', 'English', 'English', 1),
+  ('zh-Hans', 'ChineseSimplified', '简体中文', 1);
 INSERT INTO FontGroups (FontGroupID, FontGroup) VALUES (1, 'screen');
 INSERT INTO Fonts (FontGroupID, Font, FontStyle, SizeMultiplier, SpacingOffset, LanguageCode, FontActive)
-  VALUES (1, 'Subaccuz-Light', NULL, 1, 0, 'en', 1);
+  VALUES (1, 'Subaccuz-Light', NULL, 1, 0, 'en', 1), (1, 'Subaccuz-Light', NULL, 1, 0, 'zh-Hans', 1);
 
 INSERT INTO Levels (LevelID, LevelFile, LevelCompleted, LevelOrder, LevelActive) VALUES
   (1, 'Level1', 0, 1, 1), (2, 'Level2', 0, 2, 1);
 INSERT INTO Characters (CharacterID, Character, CharacterName, CharacterDescription, CharacterPrice, PaymentTypeID,
   CharacterActive, CharacterVisible, CharacterOrder) VALUES (1, 'player00', 'Runner', 'The first runner.', 0, 1, 1, 1, 1);
 
-INSERT INTO Strings (key, en) VALUES
-  ('ADFORSTAMINA', 'Watch an ad for stamina?'), ('ASKLATER', 'Ask me later'), ('BEAMDAMAGED', 'Beam damaged!'),
-  ('BUILD', 'Build'), ('BUYITEM', 'Buy {0} for {1}?'), ('CANCEL', 'Cancel'), ('CHARLEVEL', 'Level {0}'),
-  ('CODEISINVALID', 'That code is not valid.'), ('CONFIRMATION', 'Confirm'),
-  ('CONFIRMFIRSTRESTORE', 'Restore your saved game?'), ('CONFIRMRESTORE', 'Replace this game with your saved one?'),
-  ('DATA', 'Data'), ('DOWNLOADUPDATE', 'An update is available. Download it now?'),
-  ('ERRORSUPPORT', 'Something went wrong. Please try again later.'), ('FBLOGOUTSUCCESSFUL', 'Logged out.'),
-  ('GOOGLEPLAY', 'Google Play'), ('HAVEREVIVES', 'You have {0} revives'), ('IMPORTANTMESSAGE', 'Important'),
-  ('LANGUAGESWITCH', 'Switch the language?'), ('LATER', 'Later'), ('LEVELCOMPLETE', 'Level complete!'),
-  ('LEVELOBJECTIVES', 'Objectives'), ('LOADING', 'Loading'), ('LOGGEDINTOPLAYSERVICES', 'Signed in.'),
-  ('LOGGEDOUTOFPLAYSERVICES', 'Signed out.'), ('LOGIN', 'Log in'), ('LOGOUT', 'Log out'),
-  ('MUSTBELOGGEDIN', 'You must be logged in.'), ('NEEDMORE', 'You need more {0}.'),
-  ('NOMOREREVIVES', 'No more revives'), ('NOREVIVESNOW', 'No revives now'), ('NOSTAMINA', 'Out of stamina.'),
-  ('NOTHANKS', 'No thanks'), ('OFFEREXPIRED', 'This offer has expired.'), ('OK', 'OK'),
-  ('PROMOCODEUSED', 'That code has been used.'), ('PROMOSUCCESS', 'Code accepted!'), ('RATENOW', 'Rate now'),
-  ('RATETEXT', 'Enjoying the game? Please rate it.'), ('REMOVEADTEXT', 'Ads removed.'), ('REVIVE', 'Revive'),
-  ('REVIVES', 'Revives'), ('SIGNINATTEMPTS', 'Could not sign in.'), ('SUGGESTREVIVES', 'Get more revives?'),
-  ('SUGGESTUPGRADES', 'Upgrade your power-ups?'), ('UPGRADE', 'Upgrade'), ('YOUGOTREVIVES', 'You got {0} revives!'),
-  ('YOUGOTSTARS', 'You got {0} stars!'), ('YES', 'Yes'), ('NO', 'No'), ('BUY', 'Buy'), ('UNLOCK', 'Unlock'),
-  ('GET', 'Get'), ('STARS', 'stars'), ('REVIVES_PAYMENT', 'revives');
+INSERT INTO Strings (key, en, zh_Hans) VALUES
+  ('ADFORSTAMINA', 'Watch an ad for stamina?', '观看广告获取体力？'),
+  ('ASKLATER', 'Ask me later', '以后再问'),
+  ('BEAMDAMAGED', 'Beam damaged!', '光束受损！'),
+  ('BUILD', 'Build', '版本'),
+  ('BUYITEM', 'Buy {0} for {1}?', '用 {1} 购买 {0}？'),
+  ('CANCEL', 'Cancel', '取消'),
+  ('CHARLEVEL', 'Level {0}', '等级 {0}'),
+  ('CODEISINVALID', 'That code is not valid.', '该代码无效。'),
+  ('CONFIRMATION', 'Confirm', '确认'),
+  ('CONFIRMFIRSTRESTORE', 'Restore your saved game?', '恢复你保存的游戏？'),
+  ('CONFIRMRESTORE', 'Replace this game with your saved one?', '用保存的游戏替换当前游戏？'),
+  ('DATA', 'Data', '数据'),
+  ('DOWNLOADUPDATE', 'An update is available. Download it now?', '有可用更新。现在下载吗？'),
+  ('ERRORSUPPORT', 'Something went wrong. Please try again later.', '出了点问题。请稍后再试。'),
+  ('FBLOGOUTSUCCESSFUL', 'Logged out.', '已退出登录。'),
+  ('GOOGLEPLAY', 'Google Play', 'Google Play'),
+  ('HAVEREVIVES', 'You have {0} revives', '你有 {0} 次复活'),
+  ('IMPORTANTMESSAGE', 'Important', '重要'),
+  ('LANGUAGESWITCH', 'Switch the language?', '切换语言？'),
+  ('LATER', 'Later', '稍后'),
+  ('LEVELCOMPLETE', 'Level complete!', '关卡完成！'),
+  ('LEVELOBJECTIVES', 'Objectives', '目标'),
+  ('LOADING', 'Loading', '加载中'),
+  ('LOGGEDINTOPLAYSERVICES', 'Signed in.', '已登录。'),
+  ('LOGGEDOUTOFPLAYSERVICES', 'Signed out.', '已退出。'),
+  ('LOGIN', 'Log in', '登录'),
+  ('LOGOUT', 'Log out', '退出'),
+  ('MUSTBELOGGEDIN', 'You must be logged in.', '你必须先登录。'),
+  ('NEEDMORE', 'You need more {0}.', '你需要更多{0}。'),
+  ('NOMOREREVIVES', 'No more revives', '没有更多复活'),
+  ('NOREVIVESNOW', 'No revives now', '现在无法复活'),
+  ('NOSTAMINA', 'Out of stamina.', '体力耗尽。'),
+  ('NOTHANKS', 'No thanks', '不用了'),
+  ('OFFEREXPIRED', 'This offer has expired.', '此优惠已过期。'),
+  ('OK', 'OK', '确定'),
+  ('PROMOCODEUSED', 'That code has been used.', '该代码已被使用。'),
+  ('PROMOSUCCESS', 'Code accepted!', '代码已接受！'),
+  ('RATENOW', 'Rate now', '现在评分'),
+  ('RATETEXT', 'Enjoying the game? Please rate it.', '喜欢这个游戏吗？请给它评分。'),
+  ('REMOVEADTEXT', 'Ads removed.', '广告已移除。'),
+  ('REVIVE', 'Revive', '复活'),
+  ('REVIVES', 'Revives', '复活'),
+  ('SIGNINATTEMPTS', 'Could not sign in.', '无法登录。'),
+  ('SUGGESTREVIVES', 'Get more revives?', '获取更多复活？'),
+  ('SUGGESTUPGRADES', 'Upgrade your power-ups?', '升级你的道具？'),
+  ('UPGRADE', 'Upgrade', '升级'),
+  ('YOUGOTREVIVES', 'You got {0} revives!', '你获得了 {0} 次复活！'),
+  ('YOUGOTSTARS', 'You got {0} stars!', '你获得了 {0} 颗星星！'),
+  ('YES', 'Yes', '是'),
+  ('NO', 'No', '否'),
+  ('BUY', 'Buy', '购买'),
+  ('UNLOCK', 'Unlock', '解锁'),
+  ('GET', 'Get', '获取'),
+  ('STARS', 'stars', '星星');

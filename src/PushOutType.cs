@@ -1,0 +1,12 @@
+/// <summary>
+/// How a PushOutTrigger moves the player.
+/// </summary>
+public enum PushOutType
+{
+	Jump,
+	Slide,
+	PreviousLane,
+	SpecifiedLane,
+	Target,
+	Up
+}

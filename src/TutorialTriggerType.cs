@@ -1,0 +1,7 @@
+/// <summary>
+/// What a SpeedMeterTutorialTrigger does.
+/// </summary>
+public enum TutorialTriggerType
+{
+	Activate
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// The player input a tutorial waits for.
+/// </summary>
+public enum TutorialType
+{
+	Tap,
+	SwipeUp,
+	SwipeDown,
+	SwipeLeft,
+	SwipeRight,
+	ButtonTap
+}

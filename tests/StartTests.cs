@@ -1,0 +1,67 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Job 1: the start, from IntroLoader to the Intro scene, and the database and strings it rests on.</summary>
+public class StartTests : GameTest
+{
+    string DbFile { get { return Path.Combine(dataPath, GameParameters.Instance.dbName); } }
+
+    [Fact]
+    public void StartGoesOfflineLoadsFontsAndTheIntro()
+    {
+        StartGame();
+
+        Assert.False(Singlet<UpdateManager>.Instance.isConnectedToInternet);
+        Assert.False(Singlet<GameServices>.Instance.isAuthenticated);
+        LanguageFont font = Singlet<GameFonts>.Instance.Get("screen");
+        Assert.NotNull(font);
+        Assert.Equal("en", font.language);
+        Assert.Contains("Intro", Engine.LoadedScenes);
+        Assert.True(File.Exists(DbFile));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void FirstRunCopiesTheDatabaseAndKeepsItsHash()
+    {
+        GameParameters.InitDefault();
+        Assert.False(File.Exists(DbFile));
+
+        SqlUtils.OpenDB();
+
+        Assert.True(File.Exists(DbFile));
+        Assert.Equal(File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "data.dat")), File.ReadAllBytes(DbFile));
+        Assert.NotEqual(string.Empty, PreviewLabs.PlayerPrefs.GetString("dbhash", string.Empty));
+        Assert.True(SQLite.IsHashSame(DbFile));
+    }
+
+    [Fact]
+    public void AnAlteredDatabaseIsReplacedByACleanCopy()
+    {
+        GameParameters.InitDefault();
+        SqlUtils.OpenDB();
+        SqlUtils.CloseDB();
+        File.AppendAllText(DbFile, "tampered");
+
+        SQLite sql = SqlUtils.OpenDB();
+
+        Assert.True(File.Exists(DbFile + ".bak"));
+        Assert.Equal(File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "data.dat")), File.ReadAllBytes(DbFile));
+        Assert.Equal(1, sql.ExecuteScalar("SELECT COUNT(*) FROM Languages WHERE Code = 'en'"));
+    }
+
+    [Fact]
+    public void StringsComeFromTheColumnOfTheChosenLanguage()
+    {
+        GameParameters.InitDefault();
+        PreviewLabs.PlayerPrefs.SetString("systemLanguage", "zh-Hans");
+        GameStrings.Refresh();
+        Assert.Equal("确定", GameStrings.Get("OK"));
+
+        PreviewLabs.PlayerPrefs.SetString("systemLanguage", "en");
+        GameStrings.Refresh();
+        Assert.Equal("OK", GameStrings.Get("OK"));
+        Assert.Equal(string.Empty, GameStrings.Get("NO-SUCH-KEY"));
+    }
+}
