@@ -98,7 +98,7 @@ public class CharacterReviveDisplay : MonoBehaviour
         {
             // Only in the main menu and only for gains; the display updates after the dialog is
             // dismissed.
-            DialogWindowManager.Open(string.Format(GameStrings.Get("YOUGOTREVIVES"), extraRevives), null, null, true, (result) =>
+            DialogWindowManager.Open(string.Format(GameStrings.Get("YOUGOTREVIVES"), extraRevives), (DialogWindowResult[])null, null, true, (result) =>
             {
                 Invoke("UpdateWithFx", .5f);
             });

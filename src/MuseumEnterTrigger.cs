@@ -118,10 +118,10 @@ public class MuseumEnterTrigger : MonoBehaviour {
 						// index 1, and the center lane breaks nothing.
 						int windowIndex = 0;
 
-						if (playerMotor.currentLane == Lane.Right)
+						if (playerMotor.currentLane == (int)Lane.Right)
 							windowIndex = 1;
 
-						if (playerMotor.currentLane != Lane.Center)
+						if (playerMotor.currentLane != (int)Lane.Center)
 						{
 							windowsGo[windowIndex].SetActive(false);
 							shatteredWindowsGo[windowIndex].SetActive(true);
@@ -140,7 +140,7 @@ public class MuseumEnterTrigger : MonoBehaviour {
 					{
 						// An open window lets the player pass untouched; only a closed window in
 						// the center lane shatters.
-						if (!windowOpen && playerMotor.currentLane == Lane.Center)
+						if (!windowOpen && playerMotor.currentLane == (int)Lane.Center)
 						{
 							for (int i = 0; i < windows.Length; i ++)
 								windowsGo[i].SetActive(false);

@@ -396,7 +396,7 @@ public class ObjectivesWindow : MonoBehaviour
             }
             sqlQuery += ")";
             sql.ExecuteNonQuery(sqlQuery); 
-            SqlUtils.CloseDB(saveTransaction: true); 
+            SqlUtils.SaveDB(); 
 
             // Each item lights up half a second after the one before, in database order.
             for (int i = 0; i < justCompletedIndexes.Count; i++)

@@ -457,7 +457,7 @@ public class Text3D : MonoBehaviour
     public void AlignText(TextAlignment align)
     {
         this.m_alignment = align;
-        this.AlignText(0);
+        this.AlignText(0f);
     }
     /// <summary>
     /// Shifts a left-aligned layout: right moves it by the full width, center by half, and left
