@@ -163,6 +163,34 @@ namespace UnityEngine
             Screen.ResetState();
             Application.ResetState();
             SceneManager.ClearHandlers();
+            Resources.Prefabs.Clear();
+        }
+
+        // host: builds a prefab asset, as a project's prefab file holds one: the objects that build makes are kept
+        // out of the scenes (no lifecycle calls, not found, not unloaded); Instantiate copies it into the scene.
+        public static GameObject BuildPrefab(Func<GameObject> build)
+        {
+            GameObject root;
+            deferDepth++;
+            try
+            {
+                root = build();
+            }
+            finally
+            {
+                deferDepth--;
+            }
+            List<GameObject> subtree = new List<GameObject>();
+            CollectSubtree(root, subtree);
+            foreach (GameObject g in subtree)
+            {
+                gameObjects.Remove(g);
+                foreach (Component c in g.components)
+                {
+                    if (c is MonoBehaviour) behaviours.Remove((MonoBehaviour)c);
+                }
+            }
+            return root;
         }
 
         public static void ApplicationPause(bool paused)

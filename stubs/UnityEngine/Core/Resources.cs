@@ -24,8 +24,17 @@ namespace UnityEngine
             return Load(path, typeof(T)) as T;
         }
 
+        // host: prefabs the host or a test ships under a Resources path (Engine.BuildPrefab; prefabs are not written).
+        public static readonly Dictionary<string, GameObject> Prefabs = new Dictionary<string, GameObject>();
+
         public static Object Load(string path, Type systemTypeInstance)
         {
+            GameObject prefab;
+            if (Prefabs.TryGetValue(path, out prefab))
+            {
+                if (systemTypeInstance.IsInstanceOfType(prefab)) return prefab;
+                if (typeof(Component).IsAssignableFrom(systemTypeInstance)) return prefab.GetComponent(systemTypeInstance);
+            }
             string basePath = Path.Combine(Folder, path);
             if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
             {

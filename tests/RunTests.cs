@@ -1,0 +1,212 @@
+using System.Collections.Generic;
+using TouchScript.Gestures;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+
+/// <summary>
+/// The fewest objects a level scene holds, built as the host (the scene file) would: cameras, GameState, the
+/// LevelBuilder with its module prefabs, the item managers, GameManager, ObjectPreloader, the input handler with
+/// its gestures, the in-game UI with its countdown; and the prefabs it loads (the character with its motor, the
+/// modules with their hook and lane points). Reusable by other areas' tests.
+/// </summary>
+public static class Level
+{
+    public const string Scene = "Level1";
+
+    public static GameObject Child(GameObject parent, string path)
+    {
+        Transform t = parent.transform;
+        foreach (string name in path.Split('/'))
+        {
+            Transform c = t.Find(name);
+            if (c == null)
+            {
+                c = new GameObject(name).transform;
+                c.SetParent(t, false);
+            }
+            t = c;
+        }
+        return t.gameObject;
+    }
+
+    /// <summary>A module prefab 10 units long: its hook at the end and three lanes of points.</summary>
+    public static LevelModule ModulePrefab(string name, bool obstacle)
+    {
+        GameObject go = Engine.BuildPrefab(() =>
+        {
+            GameObject m = new GameObject(name);
+            Child(m, "hook").transform.localPosition = new Vector3(0, 0, 10);
+            foreach (string lane in new[] { "left", "center", "right" })
+            {
+                GameObject points = Child(m, lane + "Points/" + lane + "GenericPoints");
+                for (int i = 0; i < 3; i++)
+                {
+                    GameObject p = Child(points, "p" + i);
+                    p.transform.localPosition = new Vector3(0, 0, 2 + 3 * i);
+                    p.AddComponent<Point>();
+                }
+            }
+            LevelModule module = m.AddComponent<LevelModule>();
+            module.obstacle = obstacle;
+            return m;
+        });
+        return go.GetComponent<LevelModule>();
+    }
+
+    /// <summary>The character prefab Resources/Characters/name: motor, controller, animator, power-ups.</summary>
+    public static GameObject CharacterPrefab(string name)
+    {
+        GameObject go = Engine.BuildPrefab(() =>
+        {
+            GameObject c = new GameObject(name);
+            c.AddComponent<CharacterController>();
+            c.AddComponent<Animator>();
+            Child(c, "cameraTarget").transform.localPosition = new Vector3(0, 2, 0);
+            Child(c, "listener").AddComponent<AudioListener>();
+            c.AddComponent<TweenManager>();
+            PowerUpper powerUpper = c.AddComponent<PowerUpper>();
+            powerUpper.powerUps = new PowerUp[0];
+            powerUpper.attachTo = new Transform[0];
+            FXHandler fx = c.AddComponent<FXHandler>();
+            for (int i = 0; i < 10; i++)
+            {
+                FXHandler.CharacterFX effect = new FXHandler.CharacterFX();
+                effect.fx = Engine.BuildPrefab(() => new GameObject("fx" + i)).transform;
+                fx.fxList.Add(effect);
+            }
+            c.AddComponent<CharacterMotor>().cameraTarget = c.transform.Find("cameraTarget");
+            return c;
+        });
+        Resources.Prefabs["Characters/" + name] = go;
+        return go;
+    }
+
+    public static void AddScene()
+    {
+        Engine.SceneNames.Add(Scene);
+        Engine.SceneBuilders[Scene] = () => Build();
+    }
+
+    public static GameObject UI(string name, GameObject parent = null)
+    {
+        GameObject go = new GameObject(name);
+        if (parent != null) go.transform.SetParent(parent.transform, false);
+        return go;
+    }
+
+    public static void Build()
+    {
+        if (!Resources.Prefabs.ContainsKey("Characters/player00")) CharacterPrefab("player00");
+
+        GameObject camRig = new GameObject("CameraRig");
+        camRig.AddComponent<CameraController>();
+        GameObject mainCam = Child(camRig, "Main Camera");
+        mainCam.tag = "MainCamera";
+        mainCam.AddComponent<Camera>();
+        mainCam.AddComponent<CameraShake>();
+
+        GameObject uiCam = new GameObject("UICamera");
+        uiCam.tag = "UICamera";
+        uiCam.AddComponent<Camera>();
+        GameObject mask = Child(uiCam, "transition");
+        UICameraMask cameraMask = mask.AddComponent<UICameraMask>();
+        cameraMask.cover = Child(mask, "cover");
+        cameraMask.mask = Child(mask, "mask");
+
+        DarkTonic.MasterAudio.MasterAudio audio = new GameObject("MasterAudio").AddComponent<DarkTonic.MasterAudio.MasterAudio>();
+        DarkTonic.MasterAudio.MasterAudio.Playlist music = new DarkTonic.MasterAudio.MasterAudio.Playlist();
+        music.playlistName = "game";
+        foreach (string song in new[] { "intro", "run", "upbeat" })
+        {
+            DarkTonic.MasterAudio.MusicSetting setting = new DarkTonic.MasterAudio.MusicSetting();
+            setting.songName = setting.resourceFileName = song;
+            music.MusicSettings.Add(setting);
+        }
+        audio.musicPlaylists.Add(music);
+        new GameObject("MusicPlaylistController").AddComponent<DarkTonic.MasterAudio.PlaylistController>().startPlaylistName = "game";
+
+        new GameObject("GameState").AddComponent<GameState>();
+
+        LevelBuilder builder = new GameObject("LevelBuilder").AddComponent<LevelBuilder>();
+        LevelModuleSet set = new LevelModuleSet();
+        set.modulesOnScreen = 4;
+        set.roadLevelModules.Add(ModulePrefab("road", false));
+        set.obsacleLevelModules.Add(ModulePrefab("obstacle", true));
+        builder.moduleSets.Add(set);
+        builder.modulesOnScreen = 4;
+        builder.totalModules = 12;
+        builder.obstacleRatio = 0.5f;
+        builder.finalModule = ModulePrefab("final", false);
+
+        GameObject om = new GameObject("ObstacleManager");
+        om.tag = "ObstacleManager";
+        om.AddComponent<ObstacleManager>().milestones = new ItemMilestone[0];
+        GameObject pm = new GameObject("PickupItemManager");
+        pm.tag = "PickupItemManager";
+        pm.AddComponent<PickupItemManager>().milestones = new ItemMilestone[0];
+        GameObject gm = new GameObject("GameManager");
+        gm.tag = "ProgressManager";
+        gm.AddComponent<GameManager>().gameEventTriggers = new List<GameEventTrigger>();
+
+        ObjectPreloader preloader = new GameObject("ObjectPreloader").AddComponent<ObjectPreloader>();
+        preloader.screenCover = Child(preloader.gameObject, "cover").transform;
+        preloader.progressBar = Child(preloader.gameObject, "bar").AddComponent<Slider>();
+        preloader.additionalObjects = new GameObject[0];
+        preloader.additionalMaterials = new Material[0];
+
+        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        GameObject input = new GameObject("Input");
+        input.tag = "UserInputManager";
+        input.AddComponent<SwipeGesture>();
+        input.AddComponent<TapGesture>();
+        input.AddComponent<GameInputHandler>();
+
+        GameObject ui = new GameObject("GameUI");
+        GameUIManager uiManager = ui.AddComponent<GameUIManager>();
+        uiManager.startMenu = UI("startMenu", ui);
+        uiManager.powerUps = UI("powerUps", ui);
+        uiManager.reviveMenu = UI("reviveMenu", ui);
+        uiManager.freeReviveMenu = UI("freeReviveMenu", ui);
+        uiManager.replayMenu = UI("replayMenu", ui);
+        uiManager.pauseMenu = UI("pauseMenu", ui);
+        uiManager.gameMenu = UI("gameMenu", ui);
+        uiManager.endMenu = UI("endMenu", ui);
+        uiManager.endlessMenu = UI("endlessMenu", ui);
+        uiManager.speedMeter = UI("speedMeter", ui);
+        GameObject countdown = UI("countdown", ui);
+        countdown.AddComponent<Animator>();
+        countdown.AddComponent<Countdown>();
+    }
+
+    public static GameState State { get { return Singlet<GameState>.Instance; } }
+    public static CharacterMotor Motor { get { return State.playerMotor; } }
+
+    /// <summary>Loads the level scene directly (as StartLevel ends) and runs it until the character runs.</summary>
+    public static void StartRunning()
+    {
+        SceneManager.LoadScene(Scene);
+        // The spawn animation, played once the level has loaded, fires ActivateStartMenu at its end.
+        Assert.True(Engine.RunUntil(() => Singlet<GameState>.IsReady() && State.levelLoaded && Motor.animator.GetBool(HashIDs.spawn), 20f), "the character did not spawn");
+        Motor.gameObject.SendMessage("ActivateStartMenu");
+        Assert.True(Engine.RunUntil(() => Singlet<GameState>.IsReady() && Motor != null && Motor.state.running, 20f), "the run did not start");
+    }
+}
+
+public class RunTests : GameTest
+{
+    public RunTests()
+    {
+        GameParameters.InitDefault();
+        Level.AddScene();
+    }
+
+    [Fact]
+    public void ALevelStartsAndTheCharacterRuns()
+    {
+        Level.StartRunning();
+        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+}
