@@ -206,6 +206,7 @@ public class GameState : Singlet<GameState>
 				playerRevives = 20;
 			}
 
+			playStats = new PlayStatsSecure();
 			PreviewLabs.PlayerPrefs.SetInt("levelReplayCount", 0);
 			if (PreviewLabs.PlayerPrefs.GetInt("toMenuFrom") == 0)
 			{

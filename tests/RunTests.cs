@@ -180,13 +180,43 @@ public static class Level
         countdown.AddComponent<Countdown>();
     }
 
+    /// <summary>The menu scene's part in starting a level: GameState, MenuUIManager, MenuCharacterManager.</summary>
+    public static MenuUIManager BuildMenu()
+    {
+        Resources.Prefabs["Characters/player00HiRes"] = Engine.BuildPrefab(() =>
+        {
+            GameObject c = new GameObject("player00HiRes");
+            c.AddComponent<Animator>();
+            return c;
+        });
+        GameObject uiCam = new GameObject("UICamera");
+        uiCam.tag = "UICamera";
+        uiCam.AddComponent<Camera>();
+        UICameraMask mask = Child(uiCam, "transition").AddComponent<UICameraMask>();
+        mask.cover = Child(mask.gameObject, "cover");
+        mask.mask = Child(mask.gameObject, "mask");
+        new GameObject("GameState").AddComponent<GameState>().mainMenuActive = true;
+        new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
+        MenuCharacterManager characters = new GameObject("Characters").AddComponent<MenuCharacterManager>();
+        characters.charactersOnScreen = 1;
+        characters.spotLight = new GameObject("spotLight");
+        MenuUIManager menu = new GameObject("MenuUI").AddComponent<MenuUIManager>();
+        menu.mainMenu = UI("mainMenu", menu.gameObject);
+        menu.cameraMask = mask;
+        menu.hideOnShopOpen = new GameObject[0];
+        menu.buyButtons = new GameObject[0];
+        return menu;
+    }
+
     public static GameState State { get { return Singlet<GameState>.Instance; } }
     public static CharacterMotor Motor { get { return State.playerMotor; } }
 
     /// <summary>Loads the level scene directly (as StartLevel ends) and runs it until the character runs.</summary>
-    public static void StartRunning()
+    public static LevelBuilder Builder { get { return Singlet<LevelBuilder>.Instance; } }
+
+    public static void StartRunning(bool load = true)
     {
-        SceneManager.LoadScene(Scene);
+        if (load) SceneManager.LoadScene(Scene);
         // The spawn animation, played once the level has loaded, fires ActivateStartMenu at its end.
         Assert.True(Engine.RunUntil(() => Singlet<GameState>.IsReady() && State.levelLoaded && Motor.animator.GetBool(HashIDs.spawn), 20f), "the character did not spawn");
         Motor.gameObject.SendMessage("ActivateStartMenu");
@@ -203,9 +233,27 @@ public class RunTests : GameTest
     }
 
     [Fact]
-    public void ALevelStartsAndTheCharacterRuns()
+    public void ALevelStartsFromTheMenuAndTheCharacterRuns()
     {
-        Level.StartRunning();
+        Application.internetReachability = NetworkReachability.NotReachable;
+        Engine.SceneBuilders["Menu"] = () => Level.BuildMenu();
+        SceneManager.LoadScene("Menu");
+        Assert.True(Engine.RunUntil(() => MenuCharacterManager.Instance.characterSpawned, 5f));
+
+        Singlet<MenuUIManager>.Instance.StartLevel(Level.Scene);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == Level.Scene, 10f), "the level scene was not loaded");
+        Assert.Equal(Level.Scene, Engine.LoadedScenes[Engine.LoadedScenes.Count - 1]);
+        // The menu's level map is not built here (area B): StartLevel's Singlet LevelMap fails in its Start.
+        Engine.ExceptionsLogged.Clear();
+        Level.StartRunning(false);
+
+        Assert.Equal(1, Level.State.activeLevelID);
+        Assert.True(Level.State.gameStarted);
+        Assert.Equal(Level.Builder.modulesOnScreen, Level.Builder.activeModules.Count);
+        Vector3 start = Level.Motor.transform.position;
+        Engine.Run(1f);
+        Assert.True(Level.Motor.transform.position.z > start.z + 5f, "the character did not run forward");
+        Assert.True(Level.State.playStats.distance > 5f);
         foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
