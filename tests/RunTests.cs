@@ -66,6 +66,7 @@ public static class Level
             Child(c, "cameraTarget").transform.localPosition = new Vector3(0, 2, 0);
             Child(c, "listener").AddComponent<AudioListener>();
             c.AddComponent<TweenManager>();
+            c.AddComponent<RaycastEveryFrame>();
             PowerUpper powerUpper = c.AddComponent<PowerUpper>();
             powerUpper.powerUps = new PowerUp[0];
             powerUpper.attachTo = new Transform[0];
@@ -76,7 +77,9 @@ public static class Level
                 effect.fx = Engine.BuildPrefab(() => new GameObject("fx" + i)).transform;
                 fx.fxList.Add(effect);
             }
-            c.AddComponent<CharacterMotor>().cameraTarget = c.transform.Find("cameraTarget");
+            CharacterMotor motor = c.AddComponent<CharacterMotor>();
+            motor.cameraTarget = c.transform.Find("cameraTarget");
+            motor.state.jumpEnabled = motor.state.dodgeDownEnabled = motor.state.laneChangeEnabled = true;
             return c;
         });
         Resources.Prefabs["Characters/" + name] = go;
@@ -98,6 +101,7 @@ public static class Level
 
     public static void Build()
     {
+        CharacterController.GroundHeight = 0f;
         if (!Resources.Prefabs.ContainsKey("Characters/player00")) CharacterPrefab("player00");
 
         GameObject camRig = new GameObject("CameraRig");
@@ -122,10 +126,13 @@ public static class Level
         {
             DarkTonic.MasterAudio.MusicSetting setting = new DarkTonic.MasterAudio.MusicSetting();
             setting.songName = setting.resourceFileName = song;
+            setting.clip = Resources.Load<AudioClip>(song);
             music.MusicSettings.Add(setting);
         }
         audio.musicPlaylists.Add(music);
-        new GameObject("MusicPlaylistController").AddComponent<DarkTonic.MasterAudio.PlaylistController>().startPlaylistName = "game";
+        DarkTonic.MasterAudio.PlaylistController player = new GameObject("MusicPlaylistController").AddComponent<DarkTonic.MasterAudio.PlaylistController>();
+        player.startPlaylistName = "game";
+        player.startPlaylistOnAwake = true;
 
         new GameObject("GameState").AddComponent<GameState>();
 
@@ -254,6 +261,59 @@ public class RunTests : GameTest
         Engine.Run(1f);
         Assert.True(Level.Motor.transform.position.z > start.z + 5f, "the character did not run forward");
         Assert.True(Level.State.playStats.distance > 5f);
+        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    static void Swipe(float x, float y)
+    {
+        Object.FindObjectOfType<GameInputHandler>().swipeGesture.PerformSwipe(new Vector2(x, y), new Vector2(300, 300));
+    }
+
+    [Fact]
+    public void SwipesChangeLanesAndJumpWhileDistanceAndScoreAddUp()
+    {
+        Level.StartRunning();
+        Engine.Run(1.5f);
+        Swipe(200, 10);
+        Engine.Run(0.5f);
+        Assert.Equal(1, Level.Motor.currentLane);
+        Swipe(200, 10);
+        Engine.Run(0.5f);
+        Assert.Equal(1, Level.Motor.currentLane);
+        Swipe(-200, 10);
+        Swipe(-200, 10);
+        Engine.Run(0.5f);
+        Assert.Equal(-1, Level.Motor.currentLane);
+
+        Swipe(0, 200);
+        Engine.Step();
+        Assert.True(Level.Motor.state.inAir || Level.Motor.state.jumping);
+
+        Engine.Run(2f);
+        Assert.True(Level.State.playStats.distance > 20f);
+        Assert.True(Level.State.playStats.score >= (int)Level.State.playStats.distance - 1);
+        Assert.True(Level.Builder.modulesLoaded > Level.Builder.modulesOnScreen, "no module was loaded ahead");
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void DeathOffersARevivePaidInRevivesThatRespawns()
+    {
+        Level.StartRunning();
+        Engine.Run(1f);
+        int revives = Level.State.playerRevives;
+
+        Level.Motor.PlayerDead("test");
+        Engine.Run(1.5f);
+        Assert.True(Level.Motor.state.dead);
+        Assert.Equal(1, Level.State.GetRevivesNeeded());
+
+        NotificationCenter.DefaultCenter.PostNotification(null, "OnRespawn");
+        Engine.Run(0.5f);
+        Assert.False(Level.Motor.state.dead);
+        Assert.Equal(1, (int)Level.State.playStats.revives);
+        Assert.Equal(2, Level.State.GetRevivesNeeded());
         foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }

@@ -219,6 +219,9 @@ namespace UnityEngine
         public Vector3 velocity { get; private set; }
         private CollisionFlags collisionFlags;
 
+        // host: the height of the ground a level's track colliders would hold up (none by default: nothing blocks).
+        public static float? GroundHeight;
+
         public bool isGrounded
         {
             get { return (collisionFlags & CollisionFlags.Below) != 0; }
@@ -227,10 +230,16 @@ namespace UnityEngine
         public CollisionFlags Move(Vector3 motion)
         {
             Vector3 before = transform.position;
-            transform.position = before + motion;
-            float dt = Time.deltaTime;
-            velocity = dt > 0f ? motion / dt : Vector3.zero;
+            Vector3 after = before + motion;
             collisionFlags = CollisionFlags.None;
+            if (GroundHeight.HasValue && after.y <= GroundHeight.Value && before.y >= GroundHeight.Value - 0.01f)
+            {
+                after.y = GroundHeight.Value;
+                collisionFlags = CollisionFlags.Below;
+            }
+            transform.position = after;
+            float dt = Time.deltaTime;
+            velocity = dt > 0f ? (after - before) / dt : Vector3.zero;
             return collisionFlags;
         }
 

@@ -164,6 +164,7 @@ namespace UnityEngine
             Application.ResetState();
             SceneManager.ClearHandlers();
             Resources.Prefabs.Clear();
+            CharacterController.GroundHeight = null;
         }
 
         // host: builds a prefab asset, as a project's prefab file holds one: the objects that build makes are kept
