@@ -109,3 +109,21 @@ INSERT INTO Strings (key, en, zh_Hans) VALUES
   ('UNLOCK', 'Unlock', '解锁'),
   ('GET', 'Get', '获取'),
   ('STARS', 'stars', '星星');
+
+-- Intro and menu: a third level, objectives with their conditions, the map's stars (two constellations, a
+-- decorative star), a locked character, tips.
+ALTER TABLE LevelObjectives ADD COLUMN Objective_zh_Hans TEXT;
+ALTER TABLE Tips ADD COLUMN Tip_zh_Hans TEXT;
+INSERT INTO Levels (LevelID, LevelFile, LevelCompleted, LevelOrder, LevelActive) VALUES (3, 'Level3', 0, 3, 1);
+INSERT INTO LevelObjectives (ObjectiveID, LevelID, Objective, Objective_zh_Hans, ObjectiveComplete, LevelCompleted) VALUES
+  (1, 1, 'Collect 100 stars', '收集100颗星星', 0, 0), (2, 1, 'Run 500 m', '跑500米', 0, 0),
+  (3, 2, 'Collect 200 stars', '收集200颗星星', 0, 0);
+INSERT INTO LevelObjectiveConditions (ObjectiveID, CompareFactor, CompareOperand, CompareValue, Icon) VALUES
+  (1, 'stars', '>=', 100, 'star'), (2, 'distance', '>=', 500, NULL), (3, 'stars', '>=', 200, 'star');
+INSERT INTO Stars (StarID, ConID, LevelID, RA, DEC, MAG, PlotStar, StarColor) VALUES
+  (1, 'ARIES', 1, 1.0, 1.0, 2.0, 1, -1), (2, 'ARIES', NULL, 1.5, 1.2, 3.0, 1, -1), (3, 'ARIES', 2, 2.0, 1.5, 2.5, 1, -1),
+  (4, 'TAURUS', 3, 4.0, 2.0, 2.0, 1, -1);
+INSERT INTO Characters (CharacterID, Character, CharacterName, CharacterDescription, CharacterPrice, PaymentTypeID,
+  CharacterActive, CharacterVisible, CharacterOrder) VALUES (2, 'player01', 'Sprinter', 'A faster runner.', 5000, 1, 0, 1, 2);
+INSERT INTO Tips (TipID, Tip, Tip_zh_Hans, TipMinLevelID, TipMinCharLevel, TipActive) VALUES
+  (1, 'Swipe up to jump.', '向上滑动跳跃。', 0, 0, 1), (2, 'Upgrade your power-ups in the shop.', '在商店升级你的道具。', 2, 0, 1);

@@ -14,6 +14,15 @@ namespace UnityEngine
 
         static string Folder { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources"); } }
 
+        static readonly Dictionary<string, Object> added = new Dictionary<string, Object>();
+
+        // host: an asset the build would hold under Resources/<path> (a prefab is not written: the host or a test
+        // builds the object); loaded until it is destroyed (Engine.Reset destroys it).
+        public static void Add(string path, Object asset)
+        {
+            added[path] = asset;
+        }
+
         public static Object Load(string path)
         {
             return Load(path, typeof(Object));
@@ -26,6 +35,8 @@ namespace UnityEngine
 
         public static Object Load(string path, Type systemTypeInstance)
         {
+            Object added1;
+            if (added.TryGetValue(path, out added1) && added1 != null && systemTypeInstance.IsInstanceOfType(added1)) return added1;
             string basePath = Path.Combine(Folder, path);
             if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
             {

@@ -1,0 +1,481 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Text;
+using Mono.Data.Sqlite;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using TouchScript.Gestures;
+using Xunit;
+
+/// <summary>Area B, jobs 2 to 11: the intro, the level map and the menu, built as their scenes would hold them.</summary>
+public class IntroAndMenuTests : GameTest
+{
+    GameState state;
+    LevelMap map;
+    MenuUIManager menu;
+    ObjectivesWindow objectives;
+
+    public IntroAndMenuTests()
+    {
+        DialogWindowManager.windows.Clear();
+        DialogWindowManager.queuedWindows.Clear();
+        DialogWindowManager.otherCavasesHidden = false;
+        Application.internetReachability = NetworkReachability.NotReachable;
+    }
+
+    static T Make<T>(string name, Transform parent = null) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        if (parent != null) go.transform.SetParent(parent, false);
+        return go.GetComponent<T>() ?? go.AddComponent<T>();
+    }
+
+    static Transform Template(string name, params Type[] components)
+    {
+        return new GameObject(name, components).transform;
+    }
+
+    /// <summary>The dialog window the build holds at Resources/UI/DialogWindow.</summary>
+    static void AddDialogTemplate()
+    {
+        DialogWindow win = Make<Canvas>("DialogWindow").gameObject.AddComponent<DialogWindow>();
+        win.text = Make<Text>("Text", win.transform);
+        win.image = Make<Image>("Image", Make<Transform>("ImageFrame", win.transform));
+        win.button = Make<Button>("Button", win.transform).gameObject;
+        win.button.AddComponent<Image>();
+        Make<Text>("Label", win.button.transform);
+        Resources.Add(DialogWindowManager.windowResource, win.gameObject);
+    }
+
+    static void ClickDialog(string label)
+    {
+        DialogWindow win = DialogWindowManager.windows[DialogWindowManager.windows.Count - 1];
+        foreach (Button b in win.GetComponentsInChildren<Button>())
+        {
+            if (b.GetComponentInChildren<Text>().text == label) { b.onClick.Invoke(); return; }
+        }
+        throw new InvalidOperationException("no button " + label);
+    }
+
+    /// <summary>Writes game data as earlier play would have left it (the game rehashes after its writes).</summary>
+    void Exec(string sql, params object[] values)
+    {
+        GameParameters.InitDefault();
+        SqlUtils.OpenDB();
+        SqlUtils.CloseDB();
+        string file = Path.Combine(dataPath, GameParameters.Instance.dbName);
+        using (SqliteConnection c = new SqliteConnection("URI=file:" + file))
+        {
+            c.Open();
+            using (SqliteCommand cmd = c.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                cmd.ExecuteNonQuery();
+            }
+        }
+        SQLite.SaveDBHash(file);
+    }
+
+    /// <summary>The Menu scene: the menu GameState, the level map with its templates, the menu manager and its windows.</summary>
+    void BuildMenu(Action more = null)
+    {
+        Engine.SceneBuilders["Menu"] = () =>
+        {
+            Camera cam = Make<Camera>("MapCamera");
+            cam.gameObject.tag = "MainCamera";
+            cam.gameObject.AddComponent<UISwipe>();
+            state = Make<GameState>("GameState");
+            state.mainMenuActive = true;
+            state.playStats = new PlayStatsSecure();
+
+            map = Make<LevelMap>("LevelMap");
+            map.constellations = new[] {
+                new LevelMap.Constellation { Id = "aries", obj = new GameObject("Aries"), unlockLevel = 0, requiredObjectives = 2 },
+                new LevelMap.Constellation { Id = "taurus", obj = new GameObject("Taurus"), unlockLevel = 2, requiredObjectives = 0 } };
+            foreach (LevelMap.Constellation c in map.constellations) { c.obj.AddComponent<SpriteRenderer>(); c.obj.SetActive(false); }
+            map.point = Template("point", typeof(SpriteRenderer));
+            map.levelNumber = Template("number", typeof(MeshRenderer), typeof(TextMesh));
+            map.line = Template("line");
+            map.completedLine = Template("completedLine");
+            map.ping = Template("ping");
+            map.emptyStar = Template("emptyStar");
+            map.fullStar = Template("fullStar");
+            map.animatedStar = Template("animatedStar");
+            map.constellationLock = Template("lock");
+            Template("count", typeof(MeshRenderer), typeof(TextMesh)).SetParent(map.constellationLock);
+            map.starScale = 1f;
+            map.mapCamera = cam;
+            UIZoomWindow zoom = Make<UIZoomWindow>("Zoom");
+            zoom.levelMap = map;
+            zoom.levelMapCamera = cam;
+            zoom.fallingStars = Template("fallingStars");
+            map.zoomController = zoom;
+
+            menu = Make<MenuUIManager>("MenuUI");
+            menu.mainMenu = new GameObject("MainMenu");
+            menu.eventSystem = new GameObject("EventSystem");
+            menu.hideOnShopOpen = new GameObject[0];
+            menu.buyButtons = new GameObject[0];
+            UICameraMask mask = Make<UICameraMask>("CameraMask");
+            mask.uiCam = cam;
+            mask.triggerOnEnable = false;
+            mask.cover = new GameObject("cover");
+            mask.mask = new GameObject("mask");
+            menu.cameraMask = mask;
+
+            GameObject window = new GameObject("Objectives");
+            window.SetActive(false);
+            objectives = window.AddComponent<ObjectivesWindow>();
+            objectives.windowType = ObjectiveWindowType.StartWindow;
+            GameObject itemObject = new GameObject("Item", typeof(RectTransform), typeof(UIObjectiveItem));
+            itemObject.transform.SetParent(new GameObject("List").transform);
+            itemObject.transform.parent.SetParent(window.transform);
+            UIObjectiveItem item = itemObject.GetComponent<UIObjectiveItem>();
+            objectives.objectiveItem = item.GetComponent<RectTransform>();
+            item.label = Make<Text>("Label", item.transform);
+            item.objectiveIcon = Make<Image>("Icon", item.transform);
+            menu.objectivesWindow = window;
+            if (more != null) more();
+        };
+        GameParameters.InitDefault();
+        SceneManager.LoadScene("Menu");
+        Engine.Run(1f);
+    }
+
+    // ---- job 2: the intro ----
+
+    void AddIntro()
+    {
+        Engine.SceneBuilders["Intro"] = () =>
+        {
+            IntroController intro = new GameObject("Intro").AddComponent<IntroController>();
+            intro.animators = new Behaviour[0];
+            intro.city = new GameObject("City").transform;
+            intro.charMotor = Make<CharacterMotorMenu>("Runner");
+            intro.charMotor.gameObject.AddComponent<Animator>();
+            intro.musicDelay = 1f;
+            intro.exitAnimDelay = 15f;
+            intro.menuStartDelay = 20f;
+            intro.tapToSkipText = Make<Text>("TapToSkip").gameObject;
+            UICameraMask mask = Make<UICameraMask>("Transition");
+            mask.uiCam = Make<Camera>("UICamera");
+            mask.cover = new GameObject("cover");
+            mask.mask = new GameObject("mask");
+            mask.duration = 0.5f;
+            intro.cameraTransition = mask;
+        };
+    }
+
+    [Fact]
+    public void IntroPlaysThenLoadsTheMenuOnItsTimer()
+    {
+        AddIntro();
+        StartGame();
+        Engine.Run(19f);
+        Assert.NotEqual("Menu", SceneManager.GetActiveScene().name);
+
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 3f));
+        Assert.Equal(0, PreviewLabs.PlayerPrefs.GetInt("toMenuFrom", -1));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void ATapDuringTheIntroSkipsToTheMenu()
+    {
+        AddIntro();
+        StartGame();
+        Engine.Run(1f);
+        Input.SetTouches(new Touch());
+        Engine.Step();
+        Assert.NotEqual("Menu", SceneManager.GetActiveScene().name); // taps count only after 2 s
+
+        Engine.Run(1.5f);
+        Input.SetTouches(new Touch());
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 3f));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- job 3: the level map ----
+
+    [Fact]
+    public void MapMarksCompletedAndActiveLevelsAndTheirStars()
+    {
+        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelID = @p1", 1, 1);
+        Exec("UPDATE LevelObjectives SET ObjectiveComplete = @p0 WHERE ObjectiveID = @p1", 1, 2);
+        BuildMenu();
+
+        Assert.True(map.initComplete);
+        LevelMapPoint first = map.GetLevelMapPoint(1), second = map.GetLevelMapPoint(2);
+        Assert.Equal(LevelMapPointStatus.Complete, first.status);
+        Assert.Equal(LevelMapPointStatus.Active, second.status);
+        Assert.Equal((LevelMapPointStatus)0, map.GetLevelMapPoint(3).status);
+        Assert.Equal(new[] { "fullStar(Clone)", "emptyStar(Clone)", "fullStar(Clone)" }, Array.ConvertAll(first.objectives, t => t.name));
+        Assert.Equal(new[] { "emptyStar(Clone)", "emptyStar(Clone)" }, Array.ConvertAll(second.objectives, t => t.name));
+        Assert.Equal(second.point.position, map.ping.position);
+        Assert.NotNull(second.button);
+        Assert.True(map.constellations[0].obj.activeSelf);
+        Assert.False(map.constellations[1].obj.activeSelf);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void ConstellationUnlocksOnlyWithEnoughObjectivesMet()
+    {
+        // Level 2 just completed (the last of Aries): Taurus needs the objectives Aries asks for (2 stars).
+        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelID IN (1, 2)", 1);
+        PreviewLabs.PlayerPrefs.SetInt("levelCompleted", 1);
+        PreviewLabs.PlayerPrefs.SetInt("lastCompletedLevelID", 2);
+        PreviewLabs.PlayerPrefs.SetInt("lastLevelUpPlayed", 9);
+        BuildMenu(() => map.constellations[1].requiredObjectives = 3);
+        Assert.True(map.switchConstellations);
+        Assert.False(map.allowConstellationSwitching); // 2 level stars of 3
+        Assert.False(map.constellations[1].obj.activeSelf);
+        Assert.Equal(map.GetLevelMapPoint(2).point.position, map.ping.position); // points at open objectives
+
+        Exec("UPDATE LevelObjectives SET ObjectiveComplete = @p0 WHERE ObjectiveID = @p1", 1, 1);
+        Engine.Reset(); Program.AddScenes();
+        BuildMenu(() => map.constellations[1].requiredObjectives = 3);
+        Assert.True(map.allowConstellationSwitching);
+        Engine.Run(8f);
+        Assert.True(map.constellations[1].obj.activeSelf);
+        Assert.False(map.switchConstellations);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- job 4: pick a level ----
+
+    [Fact]
+    public void TappingALevelShowsItsObjectives()
+    {
+        BuildMenu();
+        map.GetLevelMapPoint(1).button.tapGesture.PerformTap(Vector2.zero);
+        Engine.Step();
+
+        Assert.True(objectives.gameObject.activeSelf);
+        Assert.False(menu.mainMenu.activeSelf);
+        Assert.Equal(1, state.activeLevelID);
+        List<string> labels = new List<string>();
+        foreach (UIObjectiveItem item in objectives.GetComponentsInChildren<UIObjectiveItem>()) labels.Add(item.label.text);
+        Assert.Equal(new[] { "Collect 100 stars", "Run 500 m" }, labels);
+        Assert.Equal(0, SqlUtils.OpenDB().ExecuteScalar("SELECT COUNT(*) FROM LevelObjectives WHERE ObjectiveComplete = 1"));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- job 5: choose a character ----
+
+    void AddCharacters()
+    {
+        foreach (string name in new[] { "player00HiRes", "player01HiRes", "blankCharacter" })
+            Resources.Add("Characters/" + name, Template(name, typeof(Animator)).gameObject);
+    }
+
+    MenuCharacterManager BuildCharacterMenu()
+    {
+        AddCharacters();
+        MenuCharacterManager chars = null;
+        BuildMenu(() => { chars = Make<MenuCharacterManager>("Characters"); chars.spotLight = new GameObject("Spot"); });
+        return chars;
+    }
+
+    [Fact]
+    public void TappingAnUnlockedCharacterSelectsIt()
+    {
+        Exec("UPDATE Characters SET CharacterActive = @p0 WHERE Character = @p1", 1, "player01");
+        MenuCharacterManager chars = BuildCharacterMenu();
+        chars.GetCharacter("player01").GetComponent<UICharacterButton>().tapGesture.PerformTap(Vector2.zero);
+        Engine.Run(3f);
+
+        Assert.Equal("player01", chars.selectedCharacterName);
+        Assert.Equal("player01", PreviewLabs.PlayerPrefs.GetString("selectedCharacter", ""));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void ALockedCharacterIsShownButNotSelected()
+    {
+        MenuCharacterManager chars = BuildCharacterMenu();
+        chars.FocusOnNextCharacter();
+        Engine.Run(3f);
+        Assert.Equal("player01", chars.selectedCharacterName);
+        Assert.True(chars.IsCharacterLocked("player01"));
+        Assert.NotEqual("player01", PreviewLabs.PlayerPrefs.GetString("selectedCharacter", ""));
+
+        chars.FocusOnPreviousCharacter();
+        Engine.Run(3f);
+        Assert.Equal("player00", PreviewLabs.PlayerPrefs.GetString("selectedCharacter", ""));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- job 6: options ----
+
+    [Fact]
+    public void OptionsMuteAndUnmuteSoundAndMusic()
+    {
+        HelpUI help = null;
+        Button sound = null, music = null;
+        BuildMenu(() =>
+        {
+            help = Make<HelpUI>("Help");
+            sound = Make<Button>("Sound", help.transform);
+            music = Make<Button>("Music", help.transform);
+        });
+        sound.onClick.AddListener(help.ToggleSound);
+        music.onClick.AddListener(help.ToggleMusic);
+
+        sound.onClick.Invoke();
+        music.onClick.Invoke();
+        Assert.True(PreviewLabs.PlayerPrefs.GetBool("soundMuted", false) && state.soundMuted);
+        Assert.True(DarkTonic.MasterAudio.MasterAudio.IsBusMuted("PlayerSounds"));
+        Assert.True(PreviewLabs.PlayerPrefs.GetBool("musicMuted", false) && state.musicMuted);
+
+        sound.onClick.Invoke();
+        music.onClick.Invoke();
+        Assert.False(PreviewLabs.PlayerPrefs.GetBool("soundMuted", true) || state.soundMuted || state.musicMuted);
+        Assert.False(DarkTonic.MasterAudio.MasterAudio.IsBusMuted("PlayerSounds"));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- job 7: language ----
+
+    [Fact]
+    public void ChoosingALanguageRestartsInItsStrings()
+    {
+        Dropdown dropdown = null;
+        BuildMenu(() => { AddDialogTemplate(); dropdown = Make<LanguageDropdown>("Languages").GetComponent<Dropdown>(); });
+        dropdown.value = 1;
+        Engine.Step();
+        ClickDialog("Yes");
+        Engine.Run(0.5f);
+
+        Assert.Equal("zh-Hans", PreviewLabs.PlayerPrefs.GetString("systemLanguage", ""));
+        Assert.Equal(Program.FirstScene, Engine.LoadedScenes[Engine.LoadedScenes.Count - 1]);
+        Assert.Equal("确定", GameStrings.Get("OK"));
+        GameStrings.Refresh();
+        Assert.Equal("确定", GameStrings.Get("OK"));
+    }
+
+    // ---- job 8: dialogs ----
+
+    [Fact]
+    public void QueuedDialogsOpenInTurnAndReturnTheChosenResult()
+    {
+        GameParameters.InitDefault();
+        AddDialogTemplate();
+        List<DialogWindowResult> results = new List<DialogWindowResult>();
+        DialogWindowManager.Queue("first", new[] { DialogWindowResult.YES, DialogWindowResult.NO }, null, true, results.Add);
+        DialogWindowManager.Queue("second", (DialogWindowResult[])null, null, true, results.Add);
+        Assert.Equal(1, DialogWindowManager.openDialogCount);
+        Assert.Equal("first", DialogWindowManager.windows[0].text.text);
+
+        ClickDialog("No");
+        Engine.Step();
+        Assert.Equal("second", DialogWindowManager.windows[0].text.text);
+        ClickDialog("OK");
+        Engine.Step();
+
+        Assert.Equal(new[] { DialogWindowResult.NO, DialogWindowResult.OK }, results);
+        Assert.False(DialogWindowManager.isDialogWindowOpen);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- job 9: rate the game ----
+
+    [Fact]
+    public void RatePromptAfterAnInternetCheckOpensTheStorePage()
+    {
+        Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelID = @p1", 1, 1);
+        PreviewLabs.PlayerPrefs.SetInt("ratePopUpLevel", 1);
+        PreviewLabs.PlayerPrefs.SetInt("lastLevelUpPlayed", 9);
+        HttpListener server = new HttpListener();
+        int port = new System.Random().Next(20000, 40000);
+        server.Prefixes.Add("http://localhost:" + port + "/");
+        server.Start();
+        server.BeginGetContext(r => { HttpListenerContext c = server.EndGetContext(r); byte[] b = Encoding.ASCII.GetBytes("1.0"); c.Response.OutputStream.Write(b, 0, b.Length); c.Response.Close(); }, null);
+        try
+        {
+            // A check that just succeeded (the update check at the start) is reused for 3 s.
+            bool? online = null;
+            Singlet<InternetAvailability>.Instance.OnCheckComplete = ok => online = ok;
+            Singlet<InternetAvailability>.Instance.CheckAvailability(true, "http://localhost:" + port + "/versionFile.txt");
+            Assert.True(Engine.RunUntil(() => online.HasValue, 2f) && online.Value);
+            BuildMenu(AddDialogTemplate);
+            Engine.Run(1.5f);
+            Assert.True(DialogWindowManager.isDialogWindowOpen);
+            ClickDialog("Rate now");
+
+            Assert.True(PreviewLabs.PlayerPrefs.GetBool("ratedGame", false));
+            Assert.Contains(Engine.OpenedURLs, u => u.StartsWith("market://details?id="));
+            Assert.Empty(Engine.ExceptionsLogged);
+        }
+        finally { server.Close(); }
+    }
+
+    // ---- job 10: character level-up ----
+
+    [Fact]
+    public void LevelUpRunsWhenItsDisplayEnds()
+    {
+        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelID = @p1", 1, 1);
+        GameObject levelUp = null;
+        AddCharacters();
+        BuildMenu(() =>
+        {
+            Make<MenuCharacterManager>("Characters").spotLight = new GameObject("Spot");
+            levelUp = new GameObject("LevelUp");
+            levelUp.SetActive(false);
+            levelUp.AddComponent<VisibilityToggler>().targets = new[] { new GameObject("Badge") };
+            levelUp.AddComponent<CharacterLevelUp>();
+        });
+        Assert.True(state.levelingUp);
+        Assert.False(menu.mainMenu.activeSelf); // "LevelUpCharacter" posted once the character spawned
+
+        levelUp.SetActive(true); // the level-up animation shows it
+        Engine.Run(2.5f);
+
+        Assert.False(state.levelingUp);
+        Assert.Equal(2, PreviewLabs.PlayerPrefs.GetInt("characterLevel"));
+        Assert.Equal(2, PreviewLabs.PlayerPrefs.GetInt("lastLevelUpPlayed"));
+        Assert.True(menu.mainMenu.activeSelf);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- job 11: tips and version ----
+
+    [Fact]
+    public void TipAndVersionDisplaysShowTheirData()
+    {
+        Text tip = null, version = null;
+        BuildMenu(() => { tip = Make<TipManager>("Tip").gameObject.AddComponent<Text>(); version = Make<AppVersionDisplay>("Version").gameObject.AddComponent<Text>(); });
+
+        Assert.Equal("Swipe up to jump.", tip.text); // the only tip for a new player
+        Assert.Equal(1, PreviewLabs.PlayerPrefs.GetInt("lastTipID"));
+        Assert.EndsWith("Data: 1.0.0", version.text);
+        Assert.StartsWith("Build: ", version.text);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- the rules they rest on ----
+
+    [Fact]
+    public void LocalizedTextKeepsItsOwnTextWhenTheKeyIsMissing()
+    {
+        GameParameters.InitDefault();
+        PreviewLabs.PlayerPrefs.SetString("systemLanguage", "zh-Hans");
+        GameStrings.Refresh();
+        Text known = Make<Text>("Known"), unknown = Make<Text>("Unknown");
+        unknown.text = "as designed";
+        known.gameObject.SetActive(false);
+        unknown.gameObject.SetActive(false);
+        known.gameObject.AddComponent<LocalizedString>().key = "OK";
+        unknown.gameObject.AddComponent<LocalizedString>().key = "NO-SUCH-KEY";
+        known.gameObject.SetActive(true);
+        unknown.gameObject.SetActive(true);
+        Assert.Equal("确定", known.text);
+        Assert.Equal("as designed", unknown.text);
+    }
+}
