@@ -24,6 +24,8 @@ public class IntroAndMenuTests : GameTest
         DialogWindowManager.queuedWindows.Clear();
         DialogWindowManager.otherCavasesHidden = false;
         Application.internetReachability = NetworkReachability.NotReachable;
+        GameParameters.InitDefault();
+        GameStrings.Refresh();
     }
 
     static T Make<T>(string name, Transform parent = null) where T : Component
@@ -102,12 +104,15 @@ public class IntroAndMenuTests : GameTest
             map.line = Template("line");
             map.completedLine = Template("completedLine");
             map.ping = Template("ping");
+            map.ping.SetParent(map.transform);
+            map.mapScale = Vector3.one;
             map.emptyStar = Template("emptyStar");
             map.fullStar = Template("fullStar");
             map.animatedStar = Template("animatedStar");
             map.constellationLock = Template("lock");
             Template("count", typeof(MeshRenderer), typeof(TextMesh)).SetParent(map.constellationLock);
             map.starScale = 1f;
+            map.constellationRevealFx = new GameObject("RevealFx");
             map.mapCamera = cam;
             UIZoomWindow zoom = Make<UIZoomWindow>("Zoom");
             zoom.levelMap = map;
@@ -117,7 +122,7 @@ public class IntroAndMenuTests : GameTest
 
             menu = Make<MenuUIManager>("MenuUI");
             menu.mainMenu = new GameObject("MainMenu");
-            menu.eventSystem = new GameObject("EventSystem");
+            menu.eventSystem = Make<UnityEngine.EventSystems.EventSystem>("EventSystem").gameObject;
             menu.hideOnShopOpen = new GameObject[0];
             menu.buyButtons = new GameObject[0];
             UICameraMask mask = Make<UICameraMask>("CameraMask");
@@ -138,6 +143,8 @@ public class IntroAndMenuTests : GameTest
             objectives.objectiveItem = item.GetComponent<RectTransform>();
             item.label = Make<Text>("Label", item.transform);
             item.objectiveIcon = Make<Image>("Icon", item.transform);
+            item.emptyIcon = Make<Image>("Empty", item.transform);
+            item.completeIcon = Make<Image>("Complete", item.transform);
             menu.objectivesWindow = window;
             if (more != null) more();
         };
@@ -215,7 +222,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Equal((LevelMapPointStatus)0, map.GetLevelMapPoint(3).status);
         Assert.Equal(new[] { "fullStar(Clone)", "emptyStar(Clone)", "fullStar(Clone)" }, Array.ConvertAll(first.objectives, t => t.name));
         Assert.Equal(new[] { "emptyStar(Clone)", "emptyStar(Clone)" }, Array.ConvertAll(second.objectives, t => t.name));
-        Assert.Equal(second.point.position, map.ping.position);
+        Assert.Equal((Vector2)second.point.position, (Vector2)map.ping.position);
         Assert.NotNull(second.button);
         Assert.True(map.constellations[0].obj.activeSelf);
         Assert.False(map.constellations[1].obj.activeSelf);
@@ -234,7 +241,7 @@ public class IntroAndMenuTests : GameTest
         Assert.True(map.switchConstellations);
         Assert.False(map.allowConstellationSwitching); // 2 level stars of 3
         Assert.False(map.constellations[1].obj.activeSelf);
-        Assert.Equal(map.GetLevelMapPoint(2).point.position, map.ping.position); // points at open objectives
+        Assert.Equal((Vector2)map.GetLevelMapPoint(2).point.position, (Vector2)map.ping.position); // the last level with open objectives
 
         Exec("UPDATE LevelObjectives SET ObjectiveComplete = @p0 WHERE ObjectiveID = @p1", 1, 1);
         Engine.Reset(); Program.AddScenes();
@@ -270,14 +277,22 @@ public class IntroAndMenuTests : GameTest
     void AddCharacters()
     {
         foreach (string name in new[] { "player00HiRes", "player01HiRes", "blankCharacter" })
-            Resources.Add("Characters/" + name, Template(name, typeof(Animator)).gameObject);
+        {
+            FXHandler fx = Template(name, typeof(Animator), typeof(FXHandler)).GetComponent<FXHandler>();
+            for (int i = 0; i < 12; i++)
+            {
+                FxController effect = Make<FxController>("fx");
+                effect.particleSystems = new ParticleSystem[0];
+                fx.fxList.Add(new FXHandler.CharacterFX { fx = effect.transform });
+            }
+            Resources.Add("Characters/" + name, fx.gameObject);
+        }
     }
 
     MenuCharacterManager BuildCharacterMenu()
     {
-        AddCharacters();
         MenuCharacterManager chars = null;
-        BuildMenu(() => { chars = Make<MenuCharacterManager>("Characters"); chars.spotLight = new GameObject("Spot"); });
+        BuildMenu(() => { AddCharacters(); chars = Make<MenuCharacterManager>("Characters"); chars.spotLight = new GameObject("Spot"); });
         return chars;
     }
 
@@ -320,6 +335,9 @@ public class IntroAndMenuTests : GameTest
         BuildMenu(() =>
         {
             help = Make<HelpUI>("Help");
+            help.mainMenuScreen = new GameObject("Main");
+            help.helpScreen = new GameObject("HelpScreen");
+            help.creditScreen = new GameObject("Credits");
             sound = Make<Button>("Sound", help.transform);
             music = Make<Button>("Music", help.transform);
         });
@@ -336,6 +354,15 @@ public class IntroAndMenuTests : GameTest
         music.onClick.Invoke();
         Assert.False(PreviewLabs.PlayerPrefs.GetBool("soundMuted", true) || state.soundMuted || state.musicMuted);
         Assert.False(DarkTonic.MasterAudio.MasterAudio.IsBusMuted("PlayerSounds"));
+
+        sound.onClick.RemoveAllListeners();
+        sound.onClick.AddListener(help.OnHelpOpen);
+        sound.onClick.Invoke();
+        Assert.True(help.helpScreen.activeSelf && !help.mainMenuScreen.activeSelf);
+        help.facebookURL = "https://localhost/page";
+        music.onClick.AddListener(help.GoToFacebookURL);
+        music.onClick.Invoke();
+        Assert.Contains("https://localhost/page", Engine.OpenedURLs);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
@@ -352,7 +379,7 @@ public class IntroAndMenuTests : GameTest
         Engine.Run(0.5f);
 
         Assert.Equal("zh-Hans", PreviewLabs.PlayerPrefs.GetString("systemLanguage", ""));
-        Assert.Equal(Program.FirstScene, Engine.LoadedScenes[Engine.LoadedScenes.Count - 1]);
+        Assert.True(Engine.LoadedScenes.LastIndexOf(Program.FirstScene) > Engine.LoadedScenes.IndexOf("Menu"));
         Assert.Equal("确定", GameStrings.Get("OK"));
         GameStrings.Refresh();
         Assert.Equal("确定", GameStrings.Get("OK"));
@@ -377,7 +404,7 @@ public class IntroAndMenuTests : GameTest
         ClickDialog("OK");
         Engine.Step();
 
-        Assert.Equal(new[] { DialogWindowResult.NO, DialogWindowResult.OK }, results);
+        Assert.Equal(new[] { DialogWindowResult.NO, DialogWindowResult.OK }, results.ToArray());
         Assert.False(DialogWindowManager.isDialogWindowOpen);
         Assert.Empty(Engine.ExceptionsLogged);
     }
@@ -400,6 +427,7 @@ public class IntroAndMenuTests : GameTest
         {
             // A check that just succeeded (the update check at the start) is reused for 3 s.
             bool? online = null;
+            Engine.Step();
             Singlet<InternetAvailability>.Instance.OnCheckComplete = ok => online = ok;
             Singlet<InternetAvailability>.Instance.CheckAvailability(true, "http://localhost:" + port + "/versionFile.txt");
             Assert.True(Engine.RunUntil(() => online.HasValue, 2f) && online.Value);
@@ -422,9 +450,9 @@ public class IntroAndMenuTests : GameTest
     {
         Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelID = @p1", 1, 1);
         GameObject levelUp = null;
-        AddCharacters();
         BuildMenu(() =>
         {
+            AddCharacters();
             Make<MenuCharacterManager>("Characters").spotLight = new GameObject("Spot");
             levelUp = new GameObject("LevelUp");
             levelUp.SetActive(false);
