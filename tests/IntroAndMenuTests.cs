@@ -482,6 +482,10 @@ public class IntroAndMenuTests : GameTest
 
         Assert.Equal("Swipe up to jump.", tip.text); // the only tip for a new player
         Assert.Equal(1, PreviewLabs.PlayerPrefs.GetInt("lastTipID"));
+        Text next = Make<TipManager>("NextTip").gameObject.AddComponent<Text>();
+        next.text = "stale";
+        Engine.Step();
+        Assert.Equal("", next.text); // the last tip is not repeated, the other is for later levels
         Assert.EndsWith("Data: 1.0.0", version.text);
         Assert.StartsWith("Build: ", version.text);
         Assert.Empty(Engine.ExceptionsLogged);
