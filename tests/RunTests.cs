@@ -190,12 +190,15 @@ public static class Level
     /// <summary>The menu scene's part in starting a level: GameState, MenuUIManager, MenuCharacterManager.</summary>
     public static MenuUIManager BuildMenu()
     {
-        Resources.Prefabs["Characters/player00HiRes"] = Engine.BuildPrefab(() =>
+        foreach (string name in new[] { "player00HiRes", "player01HiRes" })
         {
-            GameObject c = new GameObject("player00HiRes");
-            c.AddComponent<Animator>();
-            return c;
-        });
+            Resources.Prefabs["Characters/" + name] = Engine.BuildPrefab(() =>
+            {
+                GameObject c = new GameObject(name);
+                c.AddComponent<Animator>();
+                return c;
+            });
+        }
         GameObject uiCam = new GameObject("UICamera");
         uiCam.tag = "UICamera";
         uiCam.AddComponent<Camera>();
