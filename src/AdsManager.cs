@@ -45,6 +45,9 @@ public class AdsManager : Singlet<AdsManager> {
 
     void OnEnable () {
         SceneManager.sceneLoaded += SceneManager_sceneLoaded;
+        RewardBasedVideoAd.Instance.OnAdRewarded += HandleRewardBasedVideoRewarded;
+        RewardBasedVideoAd.Instance.OnAdFailedToLoad += HandleRewardBasedVideoFailedToLoad;
+        RewardBasedVideoAd.Instance.OnAdClosed += HandleRewardBasedVideoClosed;
     }
 
     // Update is called once per frame
@@ -58,6 +61,9 @@ public class AdsManager : Singlet<AdsManager> {
 
     void OnDisable () {
         SceneManager.sceneLoaded -= SceneManager_sceneLoaded;
+        RewardBasedVideoAd.Instance.OnAdRewarded -= HandleRewardBasedVideoRewarded;
+        RewardBasedVideoAd.Instance.OnAdFailedToLoad -= HandleRewardBasedVideoFailedToLoad;
+        RewardBasedVideoAd.Instance.OnAdClosed -= HandleRewardBasedVideoClosed;
 
         if (this.adMobBanner != null) {
             this.adMobBanner.Destroy ();
@@ -331,6 +337,25 @@ public class AdsManager : Singlet<AdsManager> {
 
     void AdMobBanner_OnAdClosed (object sender, EventArgs e) {
         this.isBannerShowing = false;
+    }
+
+    // The rewarded video's result goes to the "CompletedAd", "FailedAd" and "SkippedAd" observers;
+    // a video closed before its reward was skipped.
+    bool videoRewarded;
+
+    void HandleRewardBasedVideoRewarded (object sender, Reward e) {
+        videoRewarded = true;
+        NotificationCenter.DefaultCenter.PostNotification (this, "CompletedAd");
+    }
+
+    void HandleRewardBasedVideoFailedToLoad (object sender, AdFailedToLoadEventArgs e) {
+        NotificationCenter.DefaultCenter.PostNotification (this, "FailedAd");
+    }
+
+    void HandleRewardBasedVideoClosed (object sender, EventArgs e) {
+        if (!videoRewarded)
+            NotificationCenter.DefaultCenter.PostNotification (this, "SkippedAd");
+        videoRewarded = false;
     }
 
     #endregion

@@ -312,11 +312,12 @@ public class FBHighScores : MonoBehaviour
 
 
 	/// <summary>
-	/// When not logged in, this subscribes itself to OnAuthenticate and asks for publish login, so
-	/// the share runs once login completes.
+	/// When not logged in, this subscribes itself to OnAuthenticate once and asks for publish login,
+	/// so the share runs once login completes; a failed login ends it.
 	/// </summary>
 	public void OnFacebookButtonClicked(bool success = true)
 	{
+		Singlet<FBManager>.Instance.OnAuthenticate -= OnFacebookButtonClicked;
 		if (FB.IsLoggedIn)
 		{
 			string str_Link = string.Empty;
@@ -334,9 +335,8 @@ public class FBHighScores : MonoBehaviour
 				null
 			);
 		}
-		else
+		else if (success)
 		{
-			Singlet<FBManager>.Instance.OnAuthenticate -= OnFacebookButtonClicked;
 			Singlet<FBManager>.Instance.OnAuthenticate += OnFacebookButtonClicked;
 
 			Singlet<FBManager>.Instance.Login(true);

@@ -148,8 +148,17 @@ namespace GoogleMobileAds.Api
             get { return instance; }
         }
 
+        // The rewarded video's result events. No ad is filled, so a load fails as a no-fill network's does.
+        public event EventHandler<AdFailedToLoadEventArgs> OnAdFailedToLoad;
+        public event EventHandler<Reward> OnAdRewarded;
+        public event EventHandler<EventArgs> OnAdClosed;
+
         public void LoadAd(AdRequest request, string adUnitId)
         {
+            if (OnAdFailedToLoad != null)
+            {
+                OnAdFailedToLoad(this, new AdFailedToLoadEventArgs { Message = "No fill" });
+            }
         }
 
         public bool IsLoaded()
@@ -160,5 +169,16 @@ namespace GoogleMobileAds.Api
         public void Show()
         {
         }
+    }
+
+    public class AdFailedToLoadEventArgs : EventArgs
+    {
+        public string Message { get; set; }
+    }
+
+    public class Reward : EventArgs
+    {
+        public string Type { get; set; }
+        public double Amount { get; set; }
     }
 }

@@ -1,0 +1,281 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+using GoogleMobileAds.Api;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+using PlayerPrefs = PreviewLabs.PlayerPrefs;
+
+/// <summary>Area F, jobs 35 to 42: game services, saves, ads, Facebook, push, content updates, capture, Twitter.</summary>
+public class ServicesTests : GameTest
+{
+    // The settings a build would ship, over the shipped GameParameters.
+    static void Settings(string json)
+    {
+        GameParameters.InitDefault();
+        if (json != null) JsonUtility.FromJsonOverwrite(json, GameParameters.Instance);
+    }
+
+    // The menu scene's GameState (mainMenuActive is set in the scene before it wakes).
+    static GameState MenuGameState(bool online = false)
+    {
+        // Offline, the menu's internet check calls no address; online, it reuses a check just made.
+        if (!online) Application.internetReachability = NetworkReachability.NotReachable;
+        GameObject go = new GameObject("GameState");
+        go.SetActive(false);
+        GameState state = go.AddComponent<GameState>();
+        state.mainMenuActive = true;
+        go.SetActive(true);
+        Engine.Step();
+        return state;
+    }
+
+    static Button NewButton(string name, UnityEngine.Events.UnityAction action)
+    {
+        Button b = new GameObject(name).AddComponent<Button>();
+        b.onClick.AddListener(action);
+        return b;
+    }
+
+    // The "UI/DialogWindow" prefab as the scene holds it: a canvas, a text, an image in a frame and a template button.
+    static void DialogPrefab()
+    {
+        DialogWindowManager.windows.Clear();
+        DialogWindowManager.queuedWindows.Clear();
+        GameObject root = new GameObject("DialogWindow");
+        root.AddComponent<Canvas>();
+        DialogWindow win = root.AddComponent<DialogWindow>();
+        win.text = new GameObject("Text").AddComponent<Text>();
+        win.text.transform.SetParent(root.transform);
+        GameObject frame = new GameObject("Frame");
+        frame.transform.SetParent(root.transform);
+        win.image = new GameObject("Image").AddComponent<Image>();
+        win.image.transform.SetParent(frame.transform);
+        win.button = new GameObject("Button");
+        win.button.AddComponent<Image>();
+        win.button.AddComponent<Button>();
+        new GameObject("Label").AddComponent<Text>().transform.SetParent(win.button.transform);
+        win.button.transform.SetParent(root.transform);
+        typeof(DialogWindowManager).GetField("windowTemplate", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, root);
+    }
+
+    static void Click(DialogWindow win, DialogWindowResult result)
+    {
+        foreach (Button b in win.GetComponentsInChildren<Button>())
+            if (b.GetComponentInChildren<Text>().text == GameStrings.Get(result.ToString())) { b.onClick.Invoke(); return; }
+        throw new InvalidOperationException("no " + result + " button");
+    }
+
+    // New SQL on the player's database, values as parameters; the kept hash follows the change.
+    void Exec(string sql, params object[] values)
+    {
+        SqlUtils.OpenDB();
+        SqlUtils.CloseDB();
+        string path = Path.Combine(dataPath, GameParameters.Instance.dbName);
+        using (var con = new Mono.Data.Sqlite.SqliteConnection("URI=file:" + path))
+        {
+            con.Open();
+            using (var cmd = con.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                cmd.ExecuteNonQuery();
+            }
+        }
+        SQLite.SaveDBHash(path);
+    }
+
+    int Scalar(string sql) { return SqlUtils.OpenDB().ExecuteScalar(sql); }
+
+    // A loopback static file server over a temp folder; its address is the update root (…/sc/).
+    sealed class StaticServer : IDisposable
+    {
+        readonly HttpListener listener = new HttpListener();
+        readonly string folder = Path.Combine(Path.GetTempPath(), "sc-" + Guid.NewGuid().ToString("N"));
+        public readonly string Root;
+
+        public StaticServer(Dictionary<string, string> files)
+        {
+            foreach (var f in files)
+            {
+                string path = Path.Combine(folder, f.Key);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, f.Value);
+            }
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            Root = "http://127.0.0.1:" + port + "/sc/";
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+            listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        void Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext ctx;
+                try { ctx = listener.GetContext(); } catch (Exception) { return; }
+                string path = Path.Combine(folder, ctx.Request.Url.AbsolutePath.Substring("/sc/".Length));
+                byte[] body = File.Exists(path) ? File.ReadAllBytes(path) : new byte[0];
+                ctx.Response.StatusCode = File.Exists(path) ? 200 : 404;
+                ctx.Response.OutputStream.Write(body, 0, body.Length);
+                ctx.Response.Close();
+            }
+        }
+
+        public void Dispose()
+        {
+            listener.Stop();
+            listener.Close();
+            Directory.Delete(folder, true);
+        }
+    }
+
+    public override void Dispose()
+    {
+        DialogWindowManager.windows.Clear();
+        DialogWindowManager.queuedWindows.Clear();
+        base.Dispose();
+    }
+
+    // ---- 35. game services ----
+
+    [Fact]
+    public void GameServicesSignInIsNotGrantedSoTheMenuGoesOnSignedOut()
+    {
+        Settings("{\"m_googleGameCenterActive\": true}");
+        GameStrings.Refresh();
+        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelOrder = @p1", 1, 1);
+        PlayerPrefs.SetInt("lastLevelUpPlayed", 99);   // no character level-up pending
+        bool? saved = null, signedIn = null;
+        Singlet<GameServices>.Instance.OnAuthenticate += ok => signedIn = ok;
+        Singlet<SavedGameManager>.Instance.OnSaveComplete += ok => saved = ok;
+        using (StaticServer server = new StaticServer(new Dictionary<string, string> { { "Android/versionFile.txt", "1.0" } }))
+        {
+            // The update check has just found the content server, so the menu's internet check reuses that answer.
+            Engine.Step();
+            Singlet<InternetAvailability>.Instance.CheckAvailability(true, server.Root + "Android/versionFile.txt");
+            MenuGameState(true);
+            Engine.Run(4f);   // GameState signs in (silently) 3 s after the internet check
+        }
+
+        Assert.False(signedIn);
+        Assert.False(Singlet<GameServices>.Instance.isAuthenticated);
+        Assert.False(PlayerPrefs.GetBool("hasCheckedSavedGame"));
+        GameServices.Instance.SavePlayerGameData();
+        Assert.False(saved);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- 36. cloud save and restore ----
+
+    [Fact]
+    public void RestoreWithoutAConnectionTakesThePrefsBackupElseAsksToSignIn()
+    {
+        Settings(null);
+        GameStrings.Refresh();
+        DialogPrefab();
+        HelpUI help = HelpWindow();
+        Button restore = NewButton("Recover", help.RestoreGame);
+
+        restore.onClick.Invoke();   // no backup: the player is asked to sign in
+        Assert.Single(DialogWindowManager.windows);
+        Assert.Equal(string.Format(GameStrings.Get("MUSTBELOGGEDIN"), GameStrings.Get("GOOGLEPLAY")), DialogWindowManager.windows[0].text.text);
+        Click(DialogWindowManager.windows[0], DialogWindowResult.OK);
+
+        PlayerPrefs.SetInt("stars", 750);
+        PlayerPrefs.Flush();
+        File.Copy(PlayerPrefs.FilePath, PlayerPrefs.BackupFilePath);
+        PlayerPrefs.SetInt("stars", 0);
+        restore.onClick.Invoke();
+
+        Assert.Equal(750, PlayerPrefs.GetInt("stars"));
+        Assert.False(PlayerPrefs.IsBackupAvailable());
+        Assert.Empty(DialogWindowManager.windows);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    static HelpUI HelpWindow()
+    {
+        GameObject go = new GameObject("Help");
+        go.SetActive(false);
+        HelpUI help = go.AddComponent<HelpUI>();
+        help.mainMenuScreen = new GameObject("Main");
+        help.helpScreen = new GameObject("HelpScreen");
+        help.creditScreen = new GameObject("Credits");
+        help.languageScreen = new GameObject("Languages");
+        help.loginLabel = new GameObject("LoginLabel").AddComponent<Text>();
+        go.SetActive(true);
+        Engine.Step();
+        return help;
+    }
+
+    [Fact]
+    public void PlayerDataRefreshAndRestoreRoundTripTheProgress()
+    {
+        Settings(null);
+        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelOrder = @p1", 2, 1);
+        int level = Scalar("SELECT LevelID FROM Levels WHERE LevelOrder = 1");
+        PlayerPrefs.SetInt("stars", 1200);
+        PlayerPrefs.SetInt("Shield", 3);
+        GameState state = MenuGameState();
+
+        PlayerData data = new PlayerData();
+        Assert.Contains(data.completedLevels, l => l.level == level && l.timesCompleted == 2);
+
+        Exec("UPDATE Levels SET LevelCompleted = @p0", 0);
+        PlayerPrefs.SetInt("stars", 0);
+        PlayerPrefs.SetInt("Shield", 0);
+        data.Restore();
+
+        Assert.Equal(2, Scalar("SELECT LevelCompleted FROM Levels WHERE LevelOrder = 1"));
+        Assert.Equal(1200, PlayerPrefs.GetInt("stars"));
+        Assert.Equal(3, PlayerPrefs.GetInt("Shield"));
+        Assert.True(PlayerPrefs.GetBool("introPlayed"));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- 37. ads ----
+
+    [Fact]
+    public void AdsLoadNoFillSoTheRewardedVideoReportsFailedAd()
+    {
+        Settings("{\"m_googleAdMobActive\": true, \"m_googleAdMobMediationActive\": true}");
+        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelOrder = @p1", 1, 1);
+        AdsManager ads = Singlet<AdsManager>.Instance;
+        UnityEngine.SceneManagement.SceneManager.LoadScene("Menu");   // AdsManager observes GameStateInited from a scene load on
+        Engine.Step();
+        GameState state = MenuGameState();
+        int failed = 0;
+        FailedAdCounter.Posted = () => failed++;
+        new GameObject("Observer").AddComponent<FailedAdCounter>();
+
+        NotificationCenter.DefaultCenter.PostNotification(state, "GameStateInited");
+
+        Assert.Equal(1, failed);
+        Assert.False(ads.readyToShowRewardsVideo);
+        ads.ShowInterstitialAd(AdPlacement.Home);
+        Assert.False(ads.showingInterstitial);
+        ads.ShowBannerAd();
+        Assert.True(ads.isBannerShowing);
+        ads.HideBannerAd();
+        Assert.False(ads.isBannerShowing);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    public class FailedAdCounter : MonoBehaviour
+    {
+        public static Action Posted;
+        void Awake() { NotificationCenter.DefaultCenter.AddObserver(this, "FailedAd"); }
+        void FailedAd() { Posted(); }
+    }
+}
