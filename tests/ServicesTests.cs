@@ -102,17 +102,17 @@ public class ServicesTests : GameTest
 
         public StaticServer(Dictionary<string, string> files)
         {
-            foreach (var f in files)
-            {
-                string path = Path.Combine(folder, f.Key);
-                Directory.CreateDirectory(Path.GetDirectoryName(path));
-                File.WriteAllText(path, f.Value);
-            }
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             Root = "http://127.0.0.1:" + port + "/sc/";
+            foreach (var f in files)
+            {
+                string path = Path.Combine(folder, f.Key);
+                Directory.CreateDirectory(Path.GetDirectoryName(path));
+                File.WriteAllText(path, f.Value.Replace("{root}", Root));
+            }
             listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
@@ -277,5 +277,179 @@ public class ServicesTests : GameTest
         public static Action Posted;
         void Awake() { NotificationCenter.DefaultCenter.AddObserver(this, "FailedAd"); }
         void FailedAd() { Posted(); }
+    }
+
+    // ---- 38. Facebook ----
+
+    [Fact]
+    public void FacebookFriendsWindowLoginFailsSoNoConnectionShowsAndShareAndInviteGrantNothing()
+    {
+        Settings(null);
+        Application.internetReachability = NetworkReachability.NotReachable;
+        PlayerPrefs.SetBool("useFacebook", true);
+        GameState state = MenuGameState();
+        GameObject go = new GameObject("Friends");
+        go.SetActive(false);
+        FBHighScores friends = go.AddComponent<FBHighScores>();
+        foreach (string f in new[] { "joinScreen", "highScoreScreen", "highScoreContent", "noConnection", "joinButton", "loginButton" })
+            typeof(FBHighScores).GetField(f).SetValue(friends, new GameObject(f));
+        friends.parent = new GameObject("List").AddComponent<RectTransform>();
+        go.SetActive(true);
+        Engine.Step();
+
+        Assert.True(friends.noConnection.activeSelf);
+        Assert.False(friends.highScoreScreen.activeSelf);
+        int revives = state.playerRevives;
+        NewButton("Share", () => friends.OnFacebookButtonClicked()).onClick.Invoke();
+        NewButton("Invite", friends.InviteFriend).onClick.Invoke();
+        NewButton("Tweet", friends.PostOnTwitter).onClick.Invoke();
+
+        Assert.Equal(revives, (int)state.playerRevives);
+        Assert.StartsWith("http://twitter.com/intent/tweet?text=Playing+an+awesome+game", Assert.Single(Engine.OpenedURLs));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- 39. push notifications ----
+
+    [Fact]
+    public void PushPayloadKeysGrantRevivesAndStartAnUpdate()
+    {
+        Settings(null);
+        Application.internetReachability = NetworkReachability.NotReachable;
+        GameState state = MenuGameState();
+        new GameObject("Push").AddComponent<PushNotificationManager>();
+        Engine.Step();
+        int revives = state.playerRevives;
+
+        Assert.True(OneSignal.TestReceiveNotification("Gift", new Dictionary<string, object> { { "grantRevives", "1" } }));
+        Assert.Equal(revives + 50, (int)state.playerRevives);
+        Assert.True(OneSignal.TestReceiveNotification("Plain", null));
+        Assert.True(OneSignal.TestOpenNotification("Gift", new Dictionary<string, object> { { "grantRevives", "1" } }, "open"));
+        Assert.Equal(revives + 50, (int)state.playerRevives);   // opening acts on no key
+
+        Assert.True(OneSignal.TestReceiveNotification("New data", new Dictionary<string, object> { { "UpdateData", "1" } }));
+        Engine.Step();
+        Assert.False(Singlet<UpdateManager>.Instance.isConnectedToInternet);   // the update ran its check: offline
+        Assert.Equal("1.0", PlayerPrefs.GetString("lastAppVersion"));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- 40. content updates ----
+
+    [Fact]
+    public void UpdateFindsANewerAppPromptsAndCachesTheListedBundles()
+    {
+        Settings(null);
+        GameStrings.Refresh();
+        DialogPrefab();
+        PlayerPrefs.SetString("lastAppVersion", "1.0");
+        using (StaticServer server = new StaticServer(new Dictionary<string, string> {
+            { "Android/versionFile.txt", "1.1" },
+            { "Android/updateList.txt", "VERSION >= 1.0\n{root}Android/v1.0/themes 3 0 10 false\n\nVERSION < 1.0\n{root}Android/v0.9/themes 9 0\n" },
+            { "Android/v1.0/themes", "bundle" } }))
+        {
+            PlayerPrefs.SetString("updateListUrl", server.Root + "Android/");
+            UpdateManager updater = Singlet<UpdateManager>.Instance;
+            bool complete = false;
+            updater.OnComplete += () => complete = true;
+            updater.StartUpdate();
+
+            Assert.True(Engine.RunUntil(() => DialogWindowManager.windows.Count == 1, 5f), "no update prompt");
+            Assert.Equal(GameStrings.Get("DOWNLOADUPDATE"), DialogWindowManager.windows[0].text.text);
+            Click(DialogWindowManager.windows[0], DialogWindowResult.NO);
+            Assert.True(Engine.RunUntil(() => complete, 5f), "the update did not complete");
+        }
+        Assert.Equal(3, UpdateManager.GetAssetBundleVersion("themes"));
+        Assert.Empty(Engine.OpenedURLs);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void DatabaseUpdateRunsOnlyTheVersionsAboveTheDatabasesAndVersionsCompareByParts()
+    {
+        Settings(null);
+        UpdateManager updater = Singlet<UpdateManager>.Instance;
+        Engine.Step();
+        Assert.Equal(1, Scalar("PRAGMA user_version"));
+
+        updater.UpdateDB("// levels\nVERSION:1\nUPDATE Levels SET LevelCompleted = 9;\nVERSION:2\nBEGIN;\nUPDATE Levels SET LevelCompleted = {0} WHERE LevelOrder = {1};~5~1\nCOMMIT;\n");
+        Assert.Equal(2, Scalar("PRAGMA user_version"));
+        Assert.Equal(5, Scalar("SELECT LevelCompleted FROM Levels WHERE LevelOrder = 1"));
+        Assert.Equal(5, Scalar("SELECT MAX(LevelCompleted) FROM Levels"));
+        updater.UpdateDB("VERSION:2\nUPDATE Levels SET LevelCompleted = 7;\n");   // already applied
+        Assert.Equal(5, Scalar("SELECT MAX(LevelCompleted) FROM Levels"));
+
+        Assert.Equal(1, BundleVersionInfo.CompareTo("1.0.1"));
+        Assert.Equal(0, BundleVersionInfo.CompareTo(" 1 "));
+        Assert.Equal(-1, BundleVersionInfo.CompareTo("0.10"));
+        Assert.Equal(1, BundleVersionInfo.CompareTo("1.10"));
+        Assert.Throws<FormatException>(() => BundleVersionInfo.CompareTo("1.x"));
+    }
+
+    [Fact]
+    public void OfflineAfterAnAppUpdateTheLocalDatabaseUpdatesApply()
+    {
+        Settings(null);
+        Exec("PRAGMA user_version = 0");
+        Application.internetReachability = NetworkReachability.NotReachable;
+        Singlet<UpdateManager>.Instance.StartUpdate();
+        Engine.Step();
+
+        Assert.Equal(1, Scalar("PRAGMA user_version"));
+        Assert.Equal("1.0", PlayerPrefs.GetString("lastAppVersion"));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- 41. screen capture backdrop ----
+
+    [Fact]
+    public void ADialogShowsABlurredCaptureBehindItUntilItCloses()
+    {
+        Settings(null);
+        GameStrings.Refresh();
+        GameObject ui = new GameObject("UICamera") { tag = "UICamera" };
+        ui.AddComponent<Camera>();
+        Camera main = new GameObject("Main") { tag = "MainCamera" }.AddComponent<Camera>();
+        ScreenCapture capture = Singlet<ScreenCapture>.Instance;
+        capture.blur = true;
+        capture.material = new Material();
+        capture.SetCamera(main);
+        DialogPrefab();
+
+        DialogWindow win = DialogWindowManager.Open("Hello");
+
+        Assert.True(capture.isShowing);
+        Assert.NotNull(capture.material.mainTexture);
+        Assert.False(main.enabled);
+        Click(win, DialogWindowResult.OK);
+        Assert.False(capture.isShowing);
+        Assert.True(main.enabled);
+
+        Texture2D tex = new Texture2D(3, 1);
+        tex.SetPixels(new[] { Color.black, Color.white, Color.black });
+        Color[] px = BlurImage.FastBlur(tex, 1, 1).GetPixels();
+        Assert.Equal(1f / 3f, px[0].r, 3);   // the edge repeats: (b + b + w) / 3
+        Assert.Equal(1f / 3f, px[1].r, 3);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- 42. Twitter ----
+
+    [Fact]
+    public void TwitterSignInIsNotGrantedAndAStoredTokenSkipsIt()
+    {
+        TwitterManager twitter = Singlet<TwitterManager>.Instance;
+        twitter.Authenticate();
+        Engine.Step();
+        Assert.False(twitter.isAuthenticated);
+        Assert.Empty(Engine.OpenedURLs);
+        twitter.PostTweet("hi");
+
+        PlayerPrefs.SetString("TwitterUserScreenName", "runner");
+        PlayerPrefs.SetString("TwitterUserToken", "t");
+        PlayerPrefs.SetString("TwitterUserTokenSecret", "s");
+        twitter.Authenticate();
+        Assert.True(twitter.isAuthenticated);
+        Assert.Empty(Engine.ExceptionsLogged);
     }
 }
