@@ -130,6 +130,15 @@ namespace UnityEngine
 
         public static void Reset()
         {
+            // As when the player quits: every live script gets OnDisable and OnDestroy before all is dropped.
+            foreach (GameObject go in gameObjects.ToArray())
+            {
+                foreach (Component c in go.components.ToArray())
+                {
+                    MonoBehaviour mb = c as MonoBehaviour;
+                    if ((object)mb != null && !mb.destroyed) EndBehaviour(mb);
+                }
+            }
             foreach (GameObject go in gameObjects)
             {
                 foreach (Component c in go.components) c.destroyed = true;
