@@ -461,7 +461,10 @@ public class Store : Singlet<Store>, IStoreListener
 			}
             else if(productToBuy.productID.StartsWith("player", System.StringComparison.CurrentCultureIgnoreCase) || productToBuy.productID.StartsWith("char", System.StringComparison.CurrentCultureIgnoreCase))
 			{
-				PerformCharacterUnlock(productToBuy.itemID);
+				ProductItem product = productToBuy;
+				productToBuy = null;
+				PerformCharacterUnlock(product.productID);
+				productToBuy = product;
 			}
 			else if (productToBuy.productID.StartsWith("bundle", System.StringComparison.CurrentCultureIgnoreCase))
 			{

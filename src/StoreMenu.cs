@@ -428,7 +428,7 @@ public class StoreMenu : Singlet<StoreMenu>
         else {
             // Without an item ID there is nothing to update in place, so the whole list is
             // rebuilt.
-            Populate ();
+            Populate (true);
         }
 
         MasterAudio.PlaySoundAndForget ("fanFare", 1f, null, 0f, "fanFare1");
@@ -436,28 +436,28 @@ public class StoreMenu : Singlet<StoreMenu>
 
     void OnStarsPurchaseComplete ()
     {
-        Populate ();
+        Populate (true);
 
         MasterAudio.PlaySoundAndForget ("fanFare", 1f, null, 0f, "fanFare1");
     }
 
     void OnBundlePurchaseComplete ()
     {
-        Populate ();
+        Populate (true);
 
         MasterAudio.PlaySoundAndForget ("fanFare", 1f, null, 0f, "fanFare1");
     }
 
     void OnRevivesPurchaseComplete ()
     {
-        Populate ();
+        Populate (true);
 
         MasterAudio.PlaySoundAndForget ("fanFare", 1f, null, 0f, "fanFare1");
     }
 
     void OnDoublerPurchaseComplete ()
     {
-        Populate ();
+        Populate (true);
 
         MasterAudio.PlaySoundAndForget ("fanFare", 1f, null, 0f, "fanFare1");
     }
@@ -475,7 +475,7 @@ public class StoreMenu : Singlet<StoreMenu>
                 }
             }
         } else {
-            Populate ();
+            Populate (true);
         }
 
         MasterAudio.PlaySoundAndForget ("fanFare", 1f, null, 0f, "fanFare1");
@@ -497,14 +497,14 @@ public class StoreMenu : Singlet<StoreMenu>
 
     void OnRemoveAdsPurchaseComplete ()
     {
-        Populate ();
+        Populate (true);
 
         MasterAudio.PlaySoundAndForget ("fanFare", 1f, null, 0f, "fanFare1");
     }
 
     void OnRechargeStaminaPurchaseComplete ()
     {
-        Populate ();
+        Populate (true);
 
         MasterAudio.PlaySoundAndForget ("fanFare", 1f, null, 0f, "fanFare1");
     }

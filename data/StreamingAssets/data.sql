@@ -29,7 +29,7 @@ CREATE TABLE Characters (CharacterID INTEGER PRIMARY KEY, Character TEXT, Charac
   CharacterDescription TEXT, CharacterPrice REAL DEFAULT 0, PaymentTypeID INTEGER DEFAULT 1,
   CharacterActive INTEGER DEFAULT 0, CharacterVisible INTEGER DEFAULT 1, CharacterOrder INTEGER);
 CREATE TABLE Upgrades (UpgradeID INTEGER PRIMARY KEY, UpgradeName TEXT, UpgradeDesc TEXT, UpgradePrice INTEGER,
-  UpgradeValue REAL, UpgradeType TEXT, UpgradeImage TEXT, UpgradePrefab TEXT, UpgradeCharacterLevel INTEGER DEFAULT 0,
+  UpgradeValue INTEGER, UpgradeType TEXT, UpgradeImage TEXT, UpgradePrefab TEXT, UpgradeCharacterLevel INTEGER DEFAULT 0,
   UpgradeActive INTEGER DEFAULT 1, Upgraded INTEGER DEFAULT 0, PaymentTypeID INTEGER DEFAULT 1);
 CREATE TABLE Products (ItemID INTEGER PRIMARY KEY, ProductID TEXT, AltProductID1 TEXT, ItemName TEXT,
   ItemDescription TEXT, ItemSpecialText TEXT, ItemImage TEXT, ItemPrice REAL, ItemSalePrice REAL,
@@ -109,3 +109,27 @@ INSERT INTO Strings (key, en, zh_Hans) VALUES
   ('UNLOCK', 'Unlock', '解锁'),
   ('GET', 'Get', '获取'),
   ('STARS', 'stars', '星星');
+
+-- store-and-economy: a locked character, power-up upgrades (a tier and its maxed end), a product of each kind
+-- (PaymentTypeID 1 stars, 2 app store, 3 revives), a bundle's contents, and the strings the store builds.
+INSERT INTO Characters (CharacterID, Character, CharacterName, CharacterDescription, CharacterPrice, PaymentTypeID,
+  CharacterActive, CharacterVisible, CharacterOrder) VALUES (2, 'player01', 'Dasher', 'A faster runner.', 3000, 1, 0, 1, 2);
+INSERT INTO Upgrades (UpgradeID, UpgradeName, UpgradeDesc, UpgradePrice, UpgradeValue, UpgradeType, UpgradeImage,
+  UpgradePrefab, UpgradeCharacterLevel, UpgradeActive, Upgraded, PaymentTypeID) VALUES
+  (1, 'Shield', 'Shield lasts 8 seconds', 500, 8, 'seconds', 'ShieldIcon', 'UpgradeItem', 0, 1, 0, 1),
+  (2, 'Shield', 'Shield at its best', -1, 8, 'seconds', 'ShieldIcon', 'UpgradeItem', 0, 1, 0, 1);
+INSERT INTO Products (ItemID, ProductID, AltProductID1, ItemName, ItemDescription, ItemSpecialText, ItemImage,
+  ItemPrice, ItemSalePrice, ItemOnSale, ItemValue, PaymentTypeID, ItemPrefab, ItemLimitedCount, ItemOrder, ItemActive) VALUES
+  (1, 'stars_1000', NULL, 'Stack of stars', 'Stars', NULL, 'StarsIcon', 0.99, 0.99, 0, 1000, 2, 'StarItem', 0, 1, 1),
+  (2, 'revive_5', NULL, 'Five revives', 'Revives', NULL, 'ReviveIcon', 500, 500, 0, 5, 1, 'ReviveItem', 0, 2, 1),
+  (3, 'bundle_starter', NULL, 'Starter bundle', 'Stars and shields', 'Once only', 'BundleIcon', 1.99, 1.99, 0, 1, 2, 'BundleItem', 1, 3, 1),
+  (4, 'removeads', NULL, 'No ads', 'No more ads', NULL, 'NoAdsIcon', 2000, 2000, 0, 1, 1, 'OtherItem', 0, 4, 1),
+  (5, 'stamina_refill', NULL, 'Stamina refill', 'Full stamina', NULL, 'StaminaIcon', 2, 2, 0, 1, 3, 'OtherItem', 0, 5, 1),
+  (6, 'player01', NULL, 'Dasher', 'A faster runner', NULL, 'DasherIcon', 5000, 5000, 0, 1, 1, 'OtherItem', 0, 6, 1),
+  (7, 'shield_3', NULL, 'Three shields', 'Shield', NULL, 'ShieldIcon', 300, 300, 0, 3, 1, 'PowerupItem', 0, 7, 1);
+INSERT INTO Bundles (ProductItemID, IncludedItem, IncludedCount, ItemImage, ItemIncluded, CharacterLevel) VALUES
+  (3, 'stars', 500, 'StarsIcon', 1, 0), (3, 'Shield', 2, 'ShieldIcon', 1, 0);
+INSERT INTO Strings (key, en, zh_Hans) VALUES
+  ('STORE', 'Store', '商店'),
+  ('UPGRADES', 'Upgrades', '升级'),
+  ('ITEMS', 'Items', '道具');

@@ -162,6 +162,7 @@ namespace UnityEngine
             Input.ResetState();
             Screen.ResetState();
             Application.ResetState();
+            Resources.ResetState();
             SceneManager.ClearHandlers();
         }
 
@@ -187,6 +188,32 @@ namespace UnityEngine
         internal static void Register(MonoBehaviour mb)
         {
             behaviours.Add(mb);
+        }
+
+        // Takes an object and its children out of the frame loop and the scene (a prefab asset).
+        internal static void Unregister(GameObject go)
+        {
+            List<GameObject> tree = new List<GameObject>();
+            CollectSubtree(go, tree);
+            foreach (GameObject g in tree)
+            {
+                gameObjects.Remove(g);
+                foreach (Component c in g.components)
+                {
+                    if (c is MonoBehaviour) behaviours.Remove((MonoBehaviour)c);
+                }
+            }
+        }
+
+        internal static void MarkDestroyed(GameObject go)
+        {
+            List<GameObject> tree = new List<GameObject>();
+            CollectSubtree(go, tree);
+            foreach (GameObject g in tree)
+            {
+                foreach (Component c in g.components) c.destroyed = true;
+                g.destroyed = true;
+            }
         }
 
         internal static List<GameObject> LiveGameObjects()

@@ -14,6 +14,23 @@ namespace UnityEngine
 
         static string Folder { get { return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Resources"); } }
 
+        static readonly Dictionary<string, GameObject> prefabs = new Dictionary<string, GameObject>();
+
+        // host: makes an object a test built (inactive, so none of its scripts ran) the prefab asset that Load
+        // returns for path: it leaves the scene and counts as active, as a prefab asset does.
+        public static void AddPrefab(string path, GameObject prefab)
+        {
+            Engine.Unregister(prefab);
+            prefab.SetActiveSilently(true);
+            prefabs[path] = prefab;
+        }
+
+        internal static void ResetState()
+        {
+            foreach (GameObject go in prefabs.Values) Engine.MarkDestroyed(go);
+            prefabs.Clear();
+        }
+
         public static Object Load(string path)
         {
             return Load(path, typeof(Object));
@@ -27,6 +44,12 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             string basePath = Path.Combine(Folder, path);
+            GameObject prefab;
+            if (prefabs.TryGetValue(path, out prefab))
+            {
+                if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(GameObject)) return prefab;
+                if (typeof(Component).IsAssignableFrom(systemTypeInstance)) return prefab.GetComponent(systemTypeInstance);
+            }
             if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
             {
                 if (systemTypeInstance.IsAbstract || !File.Exists(basePath + ".json")) return null;

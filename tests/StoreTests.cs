@@ -1,0 +1,339 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using TouchScript.Gestures;
+using UnityEngine;
+using UnityEngine.Purchasing;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Xunit;
+using Prefs = PreviewLabs.PlayerPrefs;
+
+/// <summary>Jobs 12 to 19: the shop, buying, upgrades, unlocks, real money, the daily prize, stamina, promo codes.</summary>
+public class StoreTests : GameTest
+{
+    StoreMenu shop;
+
+    public StoreTests()
+    {
+        DialogWindowManager.windows.Clear();
+        DialogWindowManager.queuedWindows.Clear();
+        DialogWindowManager.otherCavasesHidden = false;
+        StandardPurchasingModule.TestPaysNextPurchase = false;
+    }
+
+    // ---- the scene and prefabs the tests build ----
+
+    static Component Ui(Transform parent, string name, Type type)
+    {
+        GameObject go = new GameObject(name);
+        go.AddComponent<RectTransform>();
+        go.transform.SetParent(parent, false);
+        if (type == typeof(Button)) go.AddComponent<Image>();
+        return type == typeof(RectTransform) ? go.transform : go.AddComponent(type);
+    }
+
+    // A prefab as the editor would save it: the component with each UI field pointing at a child of its own.
+    static GameObject Prefab<T>(string path) where T : MonoBehaviour
+    {
+        GameObject root = new GameObject(path);
+        root.SetActive(false);
+        root.AddComponent<RectTransform>();
+        T item = root.AddComponent<T>();
+        foreach (FieldInfo f in typeof(T).GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            Type t = f.FieldType;
+            if (t == typeof(Sprite[])) f.SetValue(item, Enumerable.Range(0, 10).Select(i => Resources.Load<Sprite>("sprite" + i)).ToArray());
+            else if (t == typeof(Image[])) f.SetValue(item, new[] { Ui(root.transform, "m0", typeof(Image)), Ui(root.transform, "m1", typeof(Image)) }.Cast<Image>().ToArray());
+            else if (t == typeof(GameObject)) f.SetValue(item, Ui(root.transform, f.Name, typeof(Image)).gameObject);
+            else if (t == typeof(Transform) || t == typeof(RectTransform)) f.SetValue(item, Ui(root.transform, f.Name, typeof(Image)).transform);
+            else if (typeof(Component).IsAssignableFrom(t) && !t.IsAbstract) f.SetValue(item, Ui(root.transform, f.Name, t));
+        }
+        Resources.AddPrefab(path, root);
+        return root;
+    }
+
+    // The dialog window prefab: its canvas, the text, an image in its frame and the template button with its label.
+    static void DialogPrefab()
+    {
+        GameObject root = new GameObject("DialogWindow");
+        root.SetActive(false);
+        root.AddComponent<Canvas>();
+        DialogWindow window = root.AddComponent<DialogWindow>();
+        window.text = (Text)Ui(root.transform, "text", typeof(Text));
+        window.image = (Image)Ui(Ui(root.transform, "frame", typeof(Image)).transform, "image", typeof(Image));
+        window.button = Ui((Transform)Ui(root.transform, "buttons", typeof(RectTransform)), "button", typeof(Button)).gameObject;
+        Ui(window.button.transform, "label", typeof(Text));
+        Resources.AddPrefab("UI/DialogWindow", root);
+    }
+
+    /// <summary>The menu scene with the game state, the UI camera and the shop window (closed), as the scene holds them.</summary>
+    GameState Menu(Action<GameState> build = null)
+    {
+        GameParameters.InitDefault();
+        GameStrings.Refresh();
+        DialogPrefab();
+        Prefab<UIBuyItem>("UI/StarItem");
+        Prefab<UIBuyItem>("UI/ReviveItem");
+        Prefab<UIBundleItem>("UI/BundleItem");
+        Prefab<UIOtherItem>("UI/OtherItem");
+        Prefab<UIPowerupItem>("UI/PowerupItem");
+        Prefab<UIUpgradeItem>("UI/UpgradeItem");
+        Engine.SceneBuilders["Menu"] = () =>
+        {
+            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
+            GameObject ui = new GameObject("UICamera", typeof(Camera));
+            ui.tag = "UICamera";
+            new GameObject("MainCamera", typeof(Camera)).tag = "MainCamera";
+            ScreenCapture capture = new GameObject("ScreenCapture").AddComponent<ScreenCapture>();
+            capture.uiCam = ui.GetComponent<Camera>();
+            capture.material = Resources.Load<Material>("captureMaterial");
+            GameState state = new GameObject("GameState").AddComponent<GameState>();
+            state.mainMenuActive = true;
+            new GameObject("MenuUIManager").AddComponent<MenuUIManager>().enabled = false;
+            GameObject window = new GameObject("ShopWindow");
+            window.SetActive(false);
+            shop = window.AddComponent<StoreMenu>();
+            shop.content = (RectTransform)Ui(window.transform, "content", typeof(RectTransform));
+            shop.shopMessage = Ui(shop.content, "message", typeof(Text)).GetComponent<RectTransform>();
+            shop.titleStringKey = (LocalizedString)Ui(window.transform, "title", typeof(LocalizedString));
+            shop.listItemType = StoreProductType.Upgrade;
+            if (build != null) build(state);
+        };
+        SceneManager.LoadScene("Menu");
+        Engine.Step();
+        return GameState.Instance;
+    }
+
+    T Listed<T>(string productId = null) where T : UIStoreItem
+    {
+        return shop.itemList.OfType<T>().FirstOrDefault(i => productId == null || (string)typeof(T).GetField("productID").GetValue(i) == productId);
+    }
+
+    static string[] ListedIds(StoreMenu menu)
+    {
+        return menu.itemList.Select(i => (string)(i.GetType().GetField("productID") ?? typeof(UIStoreItem).GetField("itemId")).GetValue(i).ToString()).ToArray();
+    }
+
+    // The Button's onClick as the prefab wires it: the item's OnClick.
+    static void Click(UIStoreItem item)
+    {
+        item.button.onClick.AddListener(() => item.GetType().GetMethod("OnClick").Invoke(item, null));
+        item.button.onClick.Invoke();
+    }
+
+    // Chooses a result through the open dialog's own button.
+    static void Answer(string label)
+    {
+        DialogWindow window = DialogWindowManager.windows.Last();
+        Button button = window.button.transform.parent.GetComponentsInChildren<Button>().First(b => b.gameObject.activeSelf && b.GetComponentInChildren<Text>().text == label);
+        button.onClick.Invoke();
+    }
+
+    static string DialogText { get { return DialogWindowManager.windows.Last().text.text; } }
+
+    static int Query(string sql, params object[] args)
+    {
+        return SqlUtils.OpenDB().ExecuteScalar(string.Format(sql, args));
+    }
+
+    // The shield power-up as the player prefab holds it (its scripts not running).
+    static float ShieldDuration()
+    {
+        GameObject go = new GameObject("shield");
+        go.SetActive(false);
+        PowerUp shield = go.AddComponent<PowerUp>();
+        shield.type = ItemType.Shield;
+        return shield.GetDuration();
+    }
+
+    // ---- the jobs ----
+
+    [Fact]
+    public void ShopOpensAndListsUpgradesProductsAndPowerups()
+    {
+        Menu();
+        shop.gameObject.SetActive(true);
+        Engine.Step();
+
+        Assert.True(Singlet<Store>.Instance.isInited);
+        Assert.Equal(1, Listed<UIUpgradeItem>().itemId);
+        Assert.Equal("500", Listed<UIUpgradeItem>().priceText.text);
+
+        shop.ShowItems("Product");
+        Assert.Equal(new[] { "stars_1000", "revive_5", "bundle_starter", "removeads", "player01" }, ListedIds(shop));
+        Assert.Equal("$0.99", Listed<UIBuyItem>("stars_1000").priceText.text);
+        Assert.Equal("Five revives", Listed<UIBuyItem>("revive_5").title.text);
+
+        shop.ShowItems("Powerup");
+        Assert.Equal(new[] { "shield_3" }, ListedIds(shop));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void BuyingWithStarsConfirmsPaysAndGrants()
+    {
+        Prefs.SetInt("stars", 600);
+        GameState state = Menu();
+        shop.gameObject.SetActive(true);
+        Engine.Step();
+        shop.ShowItems("Product");
+        int revives = state.playerRevives;
+
+        Click(Listed<UIBuyItem>("revive_5"));
+        Answer("Yes");
+
+        Assert.Equal(100, Prefs.GetInt("stars"));
+        Assert.Equal(revives + 5, (int)state.playerRevives);
+        Assert.Empty(DialogWindowManager.windows);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void NotEnoughStarsOrRevivesSaysSoAndTakesNothing()
+    {
+        Prefs.SetInt("stars", 100);
+        Prefs.SetInt("playerRevives", 1);
+        GameState state = Menu();
+        Store store = Singlet<Store>.Instance;
+
+        store.BuyItem("revive_5");
+        Assert.Single(DialogWindowManager.windows);
+        Answer("OK");
+        store.BuyItem("stamina_refill");
+        Answer("OK");
+
+        Assert.Equal(100, (int)state.gameStats.stars);
+        Assert.Equal(1, (int)state.playerRevives);
+        Assert.Equal(100, Prefs.GetInt("stars"));
+    }
+
+    [Fact]
+    public void EachKindOfProductIsGrantedByItsKind()
+    {
+        Prefs.SetInt("stars", 10000);
+        Prefs.SetInt("playerRevives", 5);
+        JsonUtility.FromJsonOverwrite("{\"m_useStamina\":true}", GameParameters.Instance);
+        GameState state = Menu();
+        Store store = Singlet<Store>.Instance;
+        Singlet<StaminaManager>.Instance.SetPlayerStamina(1);
+
+        foreach (string product in new[] { "removeads", "player01", "shield_3", "stamina_refill" })
+        {
+            store.BuyItem(product);
+            Answer("Yes");
+        }
+        Engine.Run(1f);
+
+        Assert.False(Prefs.GetBool("showAds", true));
+        Assert.Equal(1, Query("SELECT CharacterActive FROM Characters WHERE Character = 'player01'"));
+        Assert.Equal(3, Prefs.GetInt("Shield"));
+        Assert.True(Singlet<StaminaManager>.Instance.isStaminaFull);
+        Assert.Equal(3, (int)state.playerRevives);
+        Assert.Equal(10000 - 2000 - 5000 - 300, Prefs.GetInt("stars"));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void UpgradingMarksTheUpgradeAndLengthensThePowerUpUntilMaxed()
+    {
+        Prefs.SetInt("stars", 600);
+        Menu();
+        Assert.Equal(5f, ShieldDuration());
+        shop.gameObject.SetActive(true);
+        Engine.Step();
+
+        UIUpgradeItem item = Listed<UIUpgradeItem>();
+        Click(item);
+        Answer("Yes");
+
+        Assert.Equal(1, Query("SELECT Upgraded FROM Upgrades WHERE UpgradeID = 1"));
+        Assert.Equal(100, Prefs.GetInt("stars"));
+        Assert.Equal(8f, ShieldDuration());
+        // listed anew, the line shows its maxed end: no price, no button
+        shop.ShowItems("Product");
+        shop.ShowItems("Upgrade");
+        item = Listed<UIUpgradeItem>();
+        Assert.Equal(2, item.itemId);
+        Assert.Equal("MAX", item.priceText.text);
+        Assert.False(item.button.interactable);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void UnlockingACharacterPaysAndMarksItActive()
+    {
+        Prefs.SetInt("stars", 3500);
+        CharacterInfoDisplay info = null;
+        MenuCharacterManager characters = null;
+        Menu(state =>
+        {
+            characters = new GameObject("Characters").AddComponent<MenuCharacterManager>();
+            characters.enabled = false;
+            characters.selectedCharacterName = "player01";
+            GameObject bubble = new GameObject("Bubble", typeof(RectTransform), typeof(Animator));
+            info = bubble.AddComponent<CharacterInfoDisplay>();
+            info.characterManager = characters;
+            info.price = (Text)Ui(bubble.transform, "price", typeof(Text));
+            info.charactername = (Text)Ui(bubble.transform, "name", typeof(Text));
+            info.description = (Text)Ui(bubble.transform, "description", typeof(Text));
+            info.priceSymbol = (Image)Ui(bubble.transform, "symbol", typeof(Image));
+            info.symbols = new[] { Resources.Load<Sprite>("star"), Resources.Load<Sprite>("money"), Resources.Load<Sprite>("revive") };
+            info.selectedTextPanel = Ui(bubble.transform, "selected", typeof(Image)).gameObject;
+            info.buyCharacterButton = Ui(bubble.transform, "buy", typeof(Button)).gameObject;
+            info.minimizeIcons = new GameObject[0];
+        });
+        characters.OnSpawn();
+        Assert.True(info.buyCharacterButton.activeSelf);
+        Assert.Equal("3,000", info.price.text);
+
+        Button buy = info.buyCharacterButton.GetComponent<Button>();
+        buy.onClick.AddListener(info.HandleOnButtonClick);
+        buy.onClick.Invoke();
+        Answer("Yes");
+
+        Assert.Equal(1, Query("SELECT CharacterActive FROM Characters WHERE CharacterID = 2"));
+        Assert.Equal(500, Prefs.GetInt("stars"));
+        characters.OnSpawn();
+        Assert.False(info.buyCharacterButton.activeSelf);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void RealMoneyFailsUnpaidAndGrantsOnlyWhenTheTestPays()
+    {
+        GameState state = Menu();
+        shop.gameObject.SetActive(true);
+        Engine.Step();
+        shop.ShowItems("Product");
+
+        Click(Listed<UIBuyItem>("stars_1000"));
+        Assert.Equal(0, (int)state.gameStats.stars);
+        Assert.Equal(0, Query("SELECT COUNT(*) FROM Transactions"));
+
+        StandardPurchasingModule.TestPaysNextPurchase = true;
+        Click(Listed<UIBuyItem>("stars_1000"));
+
+        Assert.Equal(1000, Prefs.GetInt("stars"));
+        Assert.Equal(1, Query("SELECT COUNT(*) FROM Transactions WHERE ItemTypeID = 1 AND ItemID = 1 AND PaymentTypeID = 2 AND Receipt = 'test-transaction-1'"));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void ALimitedBundleGrantsItsContentsAndLeavesTheShopOnceBought()
+    {
+        GameState state = Menu();
+        shop.gameObject.SetActive(true);
+        Engine.Step();
+        shop.ShowItems("Product");
+
+        StandardPurchasingModule.TestPaysNextPurchase = true;
+        Click(Listed<UIBundleItem>("bundle_starter"));
+
+        Assert.Equal(500, (int)state.gameStats.stars);
+        Assert.Equal(2, Prefs.GetInt("Shield"));
+        Assert.False(Prefs.GetBool("showAds", true));
+        Assert.DoesNotContain("bundle_starter", ListedIds(shop));
+        Assert.Contains("stars_1000", ListedIds(shop));
+    }
+}
