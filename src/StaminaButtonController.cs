@@ -8,7 +8,7 @@ public class StaminaButtonController : MonoBehaviour {
 
 	void Start(){
 		NotificationCenter.DefaultCenter.AddObserver(this, "StaminaCharged");
-		NotificationCenter.DefaultCenter.AddObserver(this, "CompleteAd");
+		NotificationCenter.DefaultCenter.AddObserver(this, "CompletedAd");
 	}
 
 	void OnEnable() {
@@ -67,9 +67,6 @@ public class StaminaButtonController : MonoBehaviour {
         }
     }
 
-    /// <summary>
-    /// No observer is registered under this name; Start subscribes to "CompleteAd".
-    /// </summary>
     void CompletedAd(){
         DarkTonic.MasterAudio.MasterAudio.PlaySoundAndForget("fanFare", 1, null, 0.0f, "fanFare1");
         startButton.SetActive(true);

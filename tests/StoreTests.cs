@@ -68,9 +68,10 @@ public class StoreTests : GameTest
     }
 
     /// <summary>The menu scene with the game state, the UI camera and the shop window (closed), as the scene holds them.</summary>
-    GameState Menu(Action<GameState> build = null)
+    GameState Menu(Action<GameState> build = null, bool useStamina = false)
     {
         GameParameters.InitDefault();
+        if (useStamina) JsonUtility.FromJsonOverwrite("{\"m_useStamina\":true}", GameParameters.Instance);
         GameStrings.Refresh();
         DialogPrefab();
         Prefab<UIBuyItem>("UI/StarItem");
@@ -213,8 +214,7 @@ public class StoreTests : GameTest
     {
         Prefs.SetInt("stars", 10000);
         Prefs.SetInt("playerRevives", 5);
-        JsonUtility.FromJsonOverwrite("{\"m_useStamina\":true}", GameParameters.Instance);
-        GameState state = Menu();
+        GameState state = Menu(null, true);
         Store store = Singlet<Store>.Instance;
         Singlet<StaminaManager>.Instance.SetPlayerStamina(1);
 
@@ -335,5 +335,134 @@ public class StoreTests : GameTest
         Assert.False(Prefs.GetBool("showAds", true));
         Assert.DoesNotContain("bundle_starter", ListedIds(shop));
         Assert.Contains("stars_1000", ListedIds(shop));
+    }
+
+    [Fact]
+    public void TheDailyPrizeIsOfferedOnceADayAndCreditsAWeightedPick()
+    {
+        Prefs.SetString("dailyPrizeLastPickupDate", DateTime.Now.AddDays(-1).ToShortDateString());
+        UIDailyButton daily = null;
+        GameState state = Menu(s =>
+        {
+            GameObject prize = new GameObject("Prize");
+            prize.AddComponent<Animator>();
+            daily = new GameObject("DailyPrize", typeof(Animator), typeof(ParticleSystem)).AddComponent<UIDailyButton>();
+            daily.itemRenderer = daily.gameObject.AddComponent<MeshRenderer>();
+            daily.itemCollider = daily.gameObject.AddComponent<BoxCollider>();
+            daily.items = new[]
+            {
+                new SurpriseItem { item = prize, weight = 1, creditType = DataStorageType.GameStat, creditField = "stars", creditAmount = 12 },
+                new SurpriseItem { item = prize, weight = 0, creditType = DataStorageType.PlayerPref, creditField = "Shield", creditAmount = 1 },
+                new SurpriseItem { item = prize, weight = 5, activeLevel = 99, creditType = DataStorageType.PlayerPref, creditField = "Shield", creditAmount = 1 },
+            };
+        });
+        MenuUIManager menu = Singlet<MenuUIManager>.Instance;
+        Assert.False(menu.IsDailyPrizePickedUp());
+
+        daily.tapGesture.PerformTap(Vector2.zero);
+        Engine.Run(5f);
+
+        Assert.Equal(12, Prefs.GetInt("stars"));
+        Assert.Equal(12, (int)state.gameStats.stars);
+        Assert.Equal(0, Prefs.GetInt("Shield"));
+        Assert.True(menu.IsDailyPrizePickedUp());
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void TheDailyDateCheckCountsANewPlayerAsServedToday()
+    {
+        MenuUIManager menu = new GameObject("MenuUIManager").AddComponent<MenuUIManager>();
+        Assert.True(menu.IsDailyPrizePickedUp());
+        Assert.Equal(DateTime.Now.ToShortDateString(), Prefs.GetString("dailyPrizeLastPickupDate"));
+        Prefs.SetString("dailyPrizeLastPickupDate", DateTime.Now.AddDays(-3).ToShortDateString());
+        Assert.False(menu.IsDailyPrizePickedUp());
+    }
+
+    // The stamina meter (hearts and timer) and the start and stamina buttons of the level window.
+    StaminaMeter meter;
+    StaminaButtonController buttons;
+
+    GameState StaminaMenu()
+    {
+        return Menu(s =>
+        {
+            GameObject hearts = new GameObject("StaminaMeter");
+            hearts.SetActive(false);
+            meter = hearts.AddComponent<StaminaMeter>();
+            meter.timerText = (Text)Ui(hearts.transform, "timer", typeof(Text));
+            meter.fullHeart = Ui(hearts.transform, "full", typeof(Image)).gameObject;
+            meter.emptyHeart = Ui(hearts.transform, "empty", typeof(Image)).gameObject;
+            GameObject window = new GameObject("LevelWindow");
+            window.SetActive(false);
+            buttons = window.AddComponent<StaminaButtonController>();
+            buttons.startButton = Ui(window.transform, "start", typeof(Button)).gameObject;
+            buttons.staminaButton = Ui(window.transform, "stamina", typeof(Button)).gameObject;
+        }, true);
+    }
+
+    static int Hearts(string name)
+    {
+        return UnityEngine.Object.FindObjectsOfType<Image>().Count(i => i.name == name + "(Clone)");
+    }
+
+    [Fact]
+    public void StaminaIsSpentByAPlayedLevelAndShownByTheMeterAndButtons()
+    {
+        Prefs.SetInt("playerStamina", 1);
+        GameState state = StaminaMenu();
+        meter.gameObject.SetActive(true);
+        Assert.Equal(1, Hearts("full"));
+        Assert.Equal(4, Hearts("empty"));
+
+        state.SetLevel("Level1");
+        state.gameStarted = true;
+        Engine.ApplicationQuit();
+        buttons.gameObject.SetActive(true);
+        Engine.Run(1.5f);
+
+        Assert.Equal(0, Prefs.GetInt("playerStamina"));
+        Assert.True(buttons.staminaButton.activeSelf);
+        Assert.False(buttons.startButton.activeSelf);
+        Assert.Matches("^0:(0[0-7]|08):[0-5][0-9]$", meter.timerText.text);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void StaminaRefillsAPointPerRechargeTimeUpToFull()
+    {
+        GameParameters.InitDefault();
+        long interval = TimeSpan.FromSeconds(GameParameters.Instance.staminaRechargeTime).Ticks;
+        Prefs.SetInt("playerStamina", 1);
+        Prefs.SetLong("lastStaminaRechargeTime", DateTime.UtcNow.Ticks - 2 * interval - TimeSpan.FromSeconds(60).Ticks);
+        StaminaMenu();
+        StaminaManager stamina = Singlet<StaminaManager>.Instance;
+
+        Assert.Equal(3, stamina.playerStamina);
+        long left = stamina.GetRemainingTime();
+        Assert.InRange(left, interval - TimeSpan.FromSeconds(65).Ticks, interval - TimeSpan.FromSeconds(55).Ticks);
+        Assert.InRange(stamina.GetRemainingTimeToFull(), left + interval - TimeSpan.FromSeconds(1).Ticks, left + interval);
+
+        Prefs.SetLong("lastStaminaRechargeTime", DateTime.UtcNow.Ticks - 10 * interval);
+        UnityEngine.Object.DestroyImmediate(stamina.gameObject);
+        Assert.True(Singlet<StaminaManager>.Instance.isStaminaFull);
+        Assert.Equal(0, Singlet<StaminaManager>.Instance.GetRemainingTime());
+    }
+
+    [Fact]
+    public void APromoCodeStopsAtTheCipherThatIsNotWritten()
+    {
+        Prefs.SetInt("stars", 5);
+        Menu();
+        PromoManager promo = Singlet<PromoManager>.Instance;
+
+        promo.OnClick();
+        TouchScreenKeyboard.Last.text = "free stars";
+        TouchScreenKeyboard.Last.done = true;
+        Engine.Step();
+
+        Assert.IsType<NotSupportedException>(Assert.Single(Engine.ExceptionsLogged));
+        Assert.Empty(DialogWindowManager.windows);
+        Assert.Equal(5, Prefs.GetInt("stars"));
     }
 }
