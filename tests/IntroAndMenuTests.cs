@@ -49,7 +49,7 @@ public class IntroAndMenuTests : GameTest
         win.button = Make<Button>("Button", win.transform).gameObject;
         win.button.AddComponent<Image>();
         Make<Text>("Label", win.button.transform);
-        Resources.Prefabs[DialogWindowManager.windowResource] = win.gameObject;
+        Resources.AddPrefab(DialogWindowManager.windowResource, win.gameObject);
     }
 
     static void ClickDialog(string label)
@@ -285,7 +285,7 @@ public class IntroAndMenuTests : GameTest
                 effect.particleSystems = new ParticleSystem[0];
                 fx.fxList.Add(new FXHandler.CharacterFX { fx = effect.transform });
             }
-            Resources.Prefabs["Characters/" + name] = fx.gameObject;
+            Resources.AddPrefab("Characters/" + name, fx.gameObject);
         }
     }
 

@@ -82,7 +82,7 @@ public static class Level
             motor.state.jumpEnabled = motor.state.dodgeDownEnabled = motor.state.laneChangeEnabled = true;
             return c;
         });
-        Resources.Prefabs["Characters/" + name] = go;
+        Resources.AddPrefab("Characters/" + name, go);
         return go;
     }
 
@@ -102,7 +102,7 @@ public static class Level
     public static void Build()
     {
         CharacterController.GroundHeight = 0f;
-        if (!Resources.Prefabs.ContainsKey("Characters/player00")) CharacterPrefab("player00");
+        if (Resources.Load("Characters/player00") == null) CharacterPrefab("player00");
 
         GameObject camRig = new GameObject("CameraRig");
         camRig.AddComponent<CameraController>();
@@ -192,12 +192,12 @@ public static class Level
     {
         foreach (string name in new[] { "player00HiRes", "player01HiRes" })
         {
-            Resources.Prefabs["Characters/" + name] = Engine.BuildPrefab(() =>
+            Resources.AddPrefab("Characters/" + name, Engine.BuildPrefab(() =>
             {
                 GameObject c = new GameObject(name);
                 c.AddComponent<Animator>();
                 return c;
-            });
+            }));
         }
         GameObject uiCam = new GameObject("UICamera");
         uiCam.tag = "UICamera";
