@@ -14,5 +14,10 @@ public enum GameEventType
 	RemoveObstacle,
 	RemovePickupItem,
 	RemoveProp,
-	RemovePowerUp
+	RemovePowerUp,
+	IncreaseObstacleToRoadRatio, IncreaseCharacterSpeed, IncreaseModuleObstacleCount, IncreaseLaneObstacleCount,
+	IncreaseTotalModules, AddPropLayout, RemovePropLayout, SetObstacleToRoadRatio, SetCharacterSpeed,
+	SetModuleObstacleCount, SetLaneObstacleCount, SetTotalModules, SetScatterStars, SetScatterDensity,
+	SetCollectorAllowedRotation, SetFlyerAllowedRotation, SetParticleEmissionRate, ToggleCharacterState,
+	SetModulesOnScreen, SetRareItemManagerActive, DeactivateTutorial, SetPowerUpMinDistance, SetModuleOffsetFrequency
 }

@@ -38,14 +38,30 @@ public static class Level
         {
             GameObject m = new GameObject(name);
             Child(m, "hook").transform.localPosition = new Vector3(0, 0, 10);
-            foreach (string lane in new[] { "left", "center", "right" })
+            Point[,] grid = new Point[3, 3];
+            string[] lanes = { "left", "center", "right" };
+            for (int l = 0; l < 3; l++)
             {
-                GameObject points = Child(m, lane + "Points/" + lane + "GenericPoints");
+                GameObject points = Child(m, lanes[l] + "Points/" + lanes[l] + "GenericPoints");
                 for (int i = 0; i < 3; i++)
                 {
                     GameObject p = Child(points, "p" + i);
-                    p.transform.localPosition = new Vector3(0, 0, 2 + 3 * i);
-                    p.AddComponent<Point>();
+                    p.transform.localPosition = new Vector3(l - 1, 0, 2 + 3 * i);
+                    Point point = grid[l, i] = p.AddComponent<Point>();
+                    point.itemMask = ItemMask.Exclude; // any item may stand on it
+                    point.itemList = new string[0];
+                }
+            }
+            // The links a designer sets between neighbouring points.
+            for (int l = 0; l < 3; l++)
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    Point p = grid[l, i];
+                    if (i > 0) { p.previousPoint = grid[l, i - 1]; p.previousTransform = p.previousPoint.transform; }
+                    if (i < 2) { p.nextPoint = grid[l, i + 1]; p.nextTransform = p.nextPoint.transform; }
+                    if (l > 0) { p.leftPoint = grid[l - 1, i]; p.leftTransform = p.leftPoint.transform; }
+                    if (l < 2) { p.rightPoint = grid[l + 1, i]; p.rightTransform = p.rightPoint.transform; }
                 }
             }
             LevelModule module = m.AddComponent<LevelModule>();
@@ -317,6 +333,93 @@ public class RunTests : GameTest
         Assert.False(Level.Motor.state.dead);
         Assert.Equal(1, (int)Level.State.playStats.revives);
         Assert.Equal(2, Level.State.GetRevivesNeeded());
+        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    static T Item<T>(string name, ItemType type = default(ItemType)) where T : WorldItem
+    {
+        return Engine.BuildPrefab(() =>
+        {
+            GameObject g = new GameObject(name);
+            if (name == "star") g.AddComponent<PickupItem>().items = new Transform[0];
+            T item = g.AddComponent<T>();
+            item.itemType = type;
+            item.belongsTo = (LevelSet)1;
+            return g;
+        }).GetComponent<T>();
+    }
+
+    static GameEventTrigger Trigger(GameTriggerType trigger, string value, GameEventType type, string input)
+    {
+        GameEventTrigger t = new GameEventTrigger();
+        t.trigger = trigger;
+        t.value = value;
+        GameEvent e = new GameEvent();
+        e.type = type;
+        e.inputValue = input;
+        t.gameEvents = new[] { e };
+        return t;
+    }
+
+    /// <summary>The level with items for each manager: an obstacle, a star, a prop, a magnet, a rare item.</summary>
+    static void BuildTrack()
+    {
+        Level.Build();
+        Object.FindObjectOfType<ObstacleManager>().itemPrefabs.Add(Item<Obstacle>("rock"));
+        Object.FindObjectOfType<PickupItemManager>().itemPrefabs.Add(Item<WorldItem>("star"));
+        GameObject props = new GameObject("PropManager");
+        props.tag = "PropManager";
+        props.AddComponent<PropManager>().milestones = new ItemMilestone[0];
+        props.GetComponent<PropManager>().itemPrefabs.Add(Item<PropItem>("bush"));
+        GameObject powerUps = new GameObject("PowerUpManager");
+        powerUps.tag = "PowerUpManager";
+        PowerUpManager powerUpManager = powerUps.AddComponent<PowerUpManager>();
+        powerUpManager.milestones = new ItemMilestone[0];
+        powerUpManager.minDistanceApart = 0;
+        powerUpManager.obstacleBuffer = 0;
+        powerUpManager.itemPrefabs.Add(Item<PowerUpItem>("magnet", ItemType.Magnet));
+        RareItemManager rare = new GameObject("RareItemManager").AddComponent<RareItemManager>();
+        rare.milestones = new ItemMilestone[0];
+        RareItem gem = new RareItem();
+        gem.worldItem = Item<WorldItem>("gem");
+        gem.item = gem.worldItem.gameObject.transform;
+        gem.oddsOfAppearing = 1;
+        gem.minimumDistanceAppart = 0;
+        rare.rareItems.Add(gem);
+        rare.itemPrefabs.Add(gem.worldItem);
+    }
+
+    [Fact]
+    public void TheTrackIsBuiltAheadFilledWithItemsAndChangedByGameEvents()
+    {
+        Engine.SceneBuilders[Level.Scene] = () =>
+        {
+            BuildTrack();
+            Object.FindObjectOfType<GameManager>().gameEventTriggers = new List<GameEventTrigger>
+            {
+                Trigger(GameTriggerType.Distance, "15", GameEventType.IncreaseCharacterSpeed, "2"),
+                Trigger(GameTriggerType.PlayTime, "1", GameEventType.SetObstacleToRoadRatio, "0"),
+                Trigger(GameTriggerType.ModuleIndex, "5", GameEventType.IncreaseTotalModules, "4"),
+            };
+        };
+        Level.StartRunning();
+        float speed = Level.Motor.originalSpeed;
+        Engine.Run(4f);
+
+        LevelBuilder builder = Level.Builder;
+        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.True(builder.modulesLoaded > 7, "modules were not loaded ahead: " + builder.modulesLoaded);
+        Assert.Equal(16, builder.totalModules);
+        Assert.Equal(speed + 2, Level.Motor.originalSpeed);
+        Assert.All(Object.FindObjectOfType<GameManager>().gameEventTriggers, t => Assert.True(t.triggered));
+        foreach (WorldItemManager manager in new WorldItemManager[] { Object.FindObjectOfType<ObstacleManager>(),
+            Object.FindObjectOfType<PickupItemManager>(), Object.FindObjectOfType<PropManager>(),
+            Object.FindObjectOfType<PowerUpManager>(), Object.FindObjectOfType<RareItemManager>() })
+        {
+            Assert.True(manager.itemsGenerated > 0, manager.name + " placed nothing");
+            // Items of modules already passed were taken back with their module.
+            Assert.All(manager.itemParents, p => Assert.True(p.gameObject.activeSelf, manager.name + " kept an item of an unloaded module"));
+        }
         foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
