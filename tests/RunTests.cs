@@ -423,4 +423,48 @@ public class RunTests : GameTest
         foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
+    static void Touch(Component item)
+    {
+        item.gameObject.SendMessage("OnTriggerEnter", Level.Motor.GetComponent<CharacterController>());
+    }
+
+    [Fact]
+    public void StarsTouchedAddScoreAStreakBonusAndFillTheSpeedMeter()
+    {
+        Engine.SceneBuilders[Level.Scene] = () => { Level.Build(); Object.FindObjectOfType<GameState>().starStreakMarks = new[] { 5, 10, 100 }; };
+        Level.StartRunning();
+        Engine.Run(0.5f);
+        Counter locks = new GameObject("meter").AddComponent<Counter>();
+        NotificationCenter.DefaultCenter.AddObserver(locks, "StarStreakLocked");
+        PickupItem star = Item<WorldItem>("star").GetComponent<PickupItem>();
+        int score = Level.State.playStats.score;
+        for (int i = 0; i < 12; i++)
+        {
+            PickupItem copy = Object.Instantiate(star);
+            Touch(copy);
+            Touch(copy); // a second contact of the same star counts nothing
+            Assert.True(copy.wasPickedUp);
+        }
+        GameState state = Level.State;
+        Assert.Equal(12, (int)state.playStats.stars);
+        Assert.True(state.playStats.score >= score + 12);
+        Assert.Equal(1, state.starStreakLock);
+        Assert.Equal(2, locks.count);
+        Assert.Equal(12, PickupItemManager.streak);
+
+        // Half a second without a star ends the streak: 12 at least 10 scores a bonus of 12.
+        score = state.playStats.score;
+        Engine.Run(0.7f);
+        Assert.Equal(0, PickupItemManager.streak);
+        Assert.Equal(12, (int)state.playStats.highestStreak);
+        Assert.True(state.playStats.score >= score + 12, "no streak bonus");
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+}
+
+/// <summary>Counts the notifications it observes.</summary>
+public class Counter : MonoBehaviour
+{
+    public int count;
+    void StarStreakLocked() { count++; }
 }

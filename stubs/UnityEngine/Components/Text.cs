@@ -99,6 +99,7 @@ namespace UnityEngine
         }
     }
 
+    [RequireComponent(typeof(MeshRenderer))] // as Unity declares it: a TextMesh brings its renderer
     public class TextMesh : Component
     {
         private Color tint = Color.white;
