@@ -460,6 +460,60 @@ public class RunTests : GameTest
         Assert.True(state.playStats.score >= score + 12, "no streak bonus");
         Assert.Empty(Engine.ExceptionsLogged);
     }
+    static T PowerUpPrefab<T>(ItemType type) where T : PowerUp
+    {
+        return Engine.BuildPrefab(() =>
+        {
+            T power = new GameObject(type.ToString()).AddComponent<T>();
+            power.type = type;
+            return power.gameObject;
+        }).GetComponent<T>();
+    }
+
+    [Fact]
+    public void PowerUpsFromTheTrackOrTheInventoryRunForTheirUpgradedTime()
+    {
+        GameObject character = Level.CharacterPrefab("player00");
+        character.GetComponent<PowerUpper>().powerUps = new PowerUp[] { PowerUpPrefab<PowerUpMagnet>(ItemType.Magnet), PowerUpPrefab<PowerUpMultiplier>(ItemType.Multiplier) };
+        PreviewLabs.PlayerPrefs.SetInt("Multiplier", 1);
+        UIPowerUpButton button = null;
+        Engine.SceneBuilders[Level.Scene] = () =>
+        {
+            Level.Build();
+            Object.FindObjectOfType<LevelBuilder>().totalModules = 0; // endless: the run outlasts the power-ups
+            button = Level.UI("multiplierButton", Level.UI("powerUps")).AddComponent<UIPowerUpButton>();
+            button.powerupType = ItemType.Multiplier;
+            button.countText = Level.UI("count", button.gameObject).AddComponent<Text>();
+            button.gameObject.AddComponent<Button>().onClick.AddListener(button.ActivatePowerup);
+        };
+        Level.StartRunning();
+        PowerUpper powerUpper = Level.Motor.powerUpper;
+        PowerUp magnet = powerUpper.GetPowerUp(ItemType.Magnet);
+
+        // A magnet on the track, touched: the bought upgrade (8 s) is its time, not the one still in the shop.
+        Touch(Object.Instantiate(Item<PowerUpItem>("magnet", ItemType.Magnet)));
+        Assert.True(magnet.isActive);
+        Assert.Equal(8f, magnet.GetDuration());
+        Assert.Equal(1, (int)Level.State.playStats.magnets);
+        Engine.Run(6f);
+        Assert.True(magnet.isActive, "the magnet ended before its time");
+        Engine.Run(2.5f);
+        Assert.False(magnet.isActive, "the magnet did not expire");
+
+        // The inventory's multiplier, tapped: one is spent, stars count double for the default 5 s.
+        Assert.Equal("1", button.countText.text);
+        button.GetComponent<Button>().onClick.Invoke();
+        PowerUp multiplier = powerUpper.GetPowerUp(ItemType.Multiplier);
+        Assert.True(multiplier.isActive);
+        Assert.Equal(0, PreviewLabs.PlayerPrefs.GetInt("Multiplier", 0));
+        Assert.False(button.gameObject.activeSelf, "the empty button stays");
+        Assert.Equal(2, (int)Level.State.starMultiplier);
+        Engine.Run(5.5f);
+        Assert.False(multiplier.isActive);
+        Assert.Equal(1, (int)Level.State.starMultiplier);
+        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
 }
 
 /// <summary>Counts the notifications it observes.</summary>

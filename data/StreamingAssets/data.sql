@@ -29,7 +29,7 @@ CREATE TABLE Characters (CharacterID INTEGER PRIMARY KEY, Character TEXT, Charac
   CharacterDescription TEXT, CharacterPrice REAL DEFAULT 0, PaymentTypeID INTEGER DEFAULT 1,
   CharacterActive INTEGER DEFAULT 0, CharacterVisible INTEGER DEFAULT 1, CharacterOrder INTEGER);
 CREATE TABLE Upgrades (UpgradeID INTEGER PRIMARY KEY, UpgradeName TEXT, UpgradeDesc TEXT, UpgradePrice INTEGER,
-  UpgradeValue REAL, UpgradeType TEXT, UpgradeImage TEXT, UpgradePrefab TEXT, UpgradeCharacterLevel INTEGER DEFAULT 0,
+  UpgradeValue INTEGER, UpgradeType TEXT, UpgradeImage TEXT, UpgradePrefab TEXT, UpgradeCharacterLevel INTEGER DEFAULT 0,
   UpgradeActive INTEGER DEFAULT 1, Upgraded INTEGER DEFAULT 0, PaymentTypeID INTEGER DEFAULT 1);
 CREATE TABLE Products (ItemID INTEGER PRIMARY KEY, ProductID TEXT, AltProductID1 TEXT, ItemName TEXT,
   ItemDescription TEXT, ItemSpecialText TEXT, ItemImage TEXT, ItemPrice REAL, ItemSalePrice REAL,
@@ -127,3 +127,7 @@ INSERT INTO Characters (CharacterID, Character, CharacterName, CharacterDescript
   CharacterActive, CharacterVisible, CharacterOrder) VALUES (2, 'player01', 'Sprinter', 'A faster runner.', 5000, 1, 0, 1, 2);
 INSERT INTO Tips (TipID, Tip, Tip_zh_Hans, TipMinLevelID, TipMinCharLevel, TipActive) VALUES
   (1, 'Swipe up to jump.', '向上滑动跳跃。', 0, 0, 1), (2, 'Upgrade your power-ups in the shop.', '在商店升级你的道具。', 2, 0, 1);
+
+-- The run: a bought and a not yet bought magnet duration (seconds) that power-ups read.
+INSERT INTO Upgrades (UpgradeName, UpgradeDesc, UpgradePrice, UpgradeValue, UpgradeType, Upgraded) VALUES
+  ('Magnet', 'Magnet lasts 8 s', 500, 8, 'seconds', 1), ('Magnet', 'Magnet lasts 12 s', 1000, 12, 'seconds', 0);
