@@ -179,6 +179,7 @@ public static class Level
         preloader.additionalObjects = new GameObject[0];
         preloader.additionalMaterials = new Material[0];
 
+        new GameObject("ScreenCapture").AddComponent<ScreenCapture>().material = new Material();
         new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
         GameObject input = new GameObject("Input");
         input.tag = "UserInputManager";
@@ -511,6 +512,91 @@ public class RunTests : GameTest
         Engine.Run(5.5f);
         Assert.False(multiplier.isActive);
         Assert.Equal(1, (int)Level.State.starMultiplier);
+        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    static Button ButtonOn(GameObject parent, string name, UnityEngine.Events.UnityAction click)
+    {
+        Button b = Level.UI(name, parent).AddComponent<Button>();
+        b.onClick.AddListener(click);
+        return b;
+    }
+
+    /// <summary>The revive menu's content under GameUIManager's reviveMenu, as the scene holds it.</summary>
+    static UIReviveMenu BuildReviveMenu()
+    {
+        GameUIManager ui = Object.FindObjectOfType<GameUIManager>();
+        ui.reviveMenu.SetActive(false);
+        UIReviveMenu menu = ui.reviveMenu.AddComponent<UIReviveMenu>();
+        menu.revivesNeededText = Level.UI("needed", ui.reviveMenu).AddComponent<Text>();
+        menu.revivesHaveText = Level.UI("have", ui.reviveMenu).AddComponent<Text>();
+        menu.addRevivesButton = Level.UI("addRevives", ui.reviveMenu);
+        menu.watchAdButton = ButtonOn(ui.reviveMenu, "watchAd", menu.WatchAd).gameObject;
+        ButtonOn(ui.reviveMenu, "revive", menu.Revive);
+        GameObject meter = Level.UI("meter", ui.reviveMenu);
+        meter.AddComponent<Slider>();
+        menu.reviveCountdown = meter.AddComponent<ReviveCountdown>();
+        menu.reviveCountdown.seconds = 3f;
+        ButtonOn(ui.replayMenu, "replay", ui.Replay);
+        ButtonOn(ui.replayMenu, "quit", ui.QuitGame);
+        return menu;
+    }
+
+    static void Tap(GameObject menu, string button)
+    {
+        menu.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+    }
+
+    [Fact]
+    public void TheReviveMenuRevivesForRevivesOffersNoPackOrAdAndExpiresToTheReplayMenu()
+    {
+        PreviewLabs.PlayerPrefs.SetInt("playerRevives", 0);
+        UIReviveMenu menu = null;
+        Engine.SceneBuilders[Level.Scene] = () => { Level.Build(); menu = BuildReviveMenu(); };
+        Level.StartRunning();
+        ServicesTests.DialogPrefab();
+        GameState state = Level.State;
+        GameObject window = menu.gameObject;
+
+        Level.Motor.PlayerDead("test");
+        Engine.Run(1.2f);
+        Assert.True(window.activeSelf, "no revive menu");
+        Assert.Equal("1", menu.revivesNeededText.text);
+        Assert.Equal("0", menu.revivesHaveText.text);
+        Assert.False(menu.watchAdButton.activeSelf, "an ad is offered while none is filled");
+        Assert.True(menu.reviveCountdown.IsCountingDown);
+
+        // Too few revives: the shop has no revive pack to offer; closing the notice resumes the meter.
+        Tap(window, "revive");
+        Assert.True(menu.reviveCountdown.IsPaused);
+        Assert.Single(DialogWindowManager.windows);
+        Assert.Equal(GameStrings.Get("NOREVIVESNOW"), DialogWindowManager.windows[0].text.text);
+        ServicesTests.Click(DialogWindowManager.windows[0], DialogWindowResult.OK);
+        Assert.False(menu.reviveCountdown.IsPaused);
+
+        // With revives the revive is paid for and the runner respawns.
+        state.playerRevives = 3;
+        Tap(window, "revive");
+        Engine.Run(0.5f);
+        Assert.Equal(2, (int)state.playerRevives);
+        Assert.False(Level.Motor.state.dead);
+        Assert.False(window.activeSelf);
+
+        // The next death costs 2; the ad asked for fails (no fill): the meter restarts and runs out.
+        state.playerRevives = 0;
+        Level.Motor.PlayerDead("test");
+        Engine.Run(1.2f);
+        Assert.Equal("2", menu.revivesNeededText.text);
+        menu.watchAdButton.SetActive(true);
+        Tap(window, "watchAd");
+        Assert.True(menu.reviveCountdown.IsPaused);
+        NotificationCenter.DefaultCenter.PostNotification(null, "FailedAd");
+        Assert.False(menu.watchAdButton.activeSelf);
+        Assert.True(menu.reviveCountdown.IsCountingDown);
+        GameObject replay = Object.FindObjectOfType<GameUIManager>().replayMenu;
+        Assert.True(Engine.RunUntil(() => replay.activeSelf, 5f), "the expired meter did not show the replay menu");
+        Assert.False(window.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
         foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }

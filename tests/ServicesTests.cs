@@ -44,7 +44,7 @@ public class ServicesTests : GameTest
     }
 
     // The "UI/DialogWindow" prefab as the scene holds it: a canvas, a text, an image in a frame and a template button.
-    static void DialogPrefab()
+    internal static void DialogPrefab()
     {
         DialogWindowManager.windows.Clear();
         DialogWindowManager.queuedWindows.Clear();
@@ -65,7 +65,7 @@ public class ServicesTests : GameTest
         typeof(DialogWindowManager).GetField("windowTemplate", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, root);
     }
 
-    static void Click(DialogWindow win, DialogWindowResult result)
+    internal static void Click(DialogWindow win, DialogWindowResult result)
     {
         foreach (Button b in win.GetComponentsInChildren<Button>())
             if (b.GetComponentInChildren<Text>().text == GameStrings.Get(result.ToString())) { b.onClick.Invoke(); return; }
