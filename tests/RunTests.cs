@@ -600,6 +600,75 @@ public class RunTests : GameTest
         foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
+    static T GestureButton<T>(GameObject menu, string name) where T : UIButton
+    {
+        GameObject b = Level.UI(name, menu);
+        b.AddComponent<BoxCollider>();
+        b.AddComponent<TouchScript.Gestures.PressGesture>();
+        b.AddComponent<TouchScript.Gestures.TransformGesture>();
+        b.AddComponent<TouchScript.Gestures.ReleaseGesture>();
+        return b.AddComponent<T>();
+    }
+
+    static void Press(UIButton button)
+    {
+        button.GetComponent<TouchScript.Gestures.PressGesture>().PerformPress(new Vector2(10, 10));
+        button.GetComponent<TouchScript.Gestures.ReleaseGesture>().PerformRelease(new Vector2(10, 10));
+    }
+
+    [Fact]
+    public void PauseResumeReplayAndQuitThroughTheirButtons()
+    {
+        UIButton pause = null, resume = null, replay = null, quit = null;
+        Engine.SceneBuilders[Level.Scene] = () =>
+        {
+            Level.Build();
+            GameUIManager ui = Object.FindObjectOfType<GameUIManager>();
+            pause = GestureButton<UIPauseButton>(ui.gameMenu, "pause");
+            resume = GestureButton<UIResumeButton>(ui.pauseMenu, "resume");
+            replay = GestureButton<UIReplayButton>(ui.pauseMenu, "replay");
+            quit = GestureButton<UIQuitButton>(ui.pauseMenu, "quit");
+        };
+        Engine.SceneBuilders["Menu"] = () => { };
+        Level.StartRunning();
+        GameState state = Level.State;
+        GameUIManager menus = Object.FindObjectOfType<GameUIManager>();
+        Engine.Run(1f);
+
+        Press(pause);
+        Assert.True(state.gamePaused);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(menus.pauseMenu.activeSelf && !menus.gameMenu.activeSelf);
+        float distance = state.playStats.distance;
+        Engine.Run(1f);
+        Assert.Equal(distance, (float)state.playStats.distance);
+
+        // Resume counts down, then the run goes on.
+        Press(resume);
+        Assert.True(menus.gameMenu.activeSelf && !menus.pauseMenu.activeSelf);
+        Assert.True(Engine.RunUntil(() => !state.gamePaused, 10f), "the game stayed paused");
+        Engine.Run(0.5f);
+        Assert.True(state.playStats.distance > distance);
+
+        // Replay: a fresh run of the same level.
+        Press(pause);
+        Press(replay);
+        Assert.Equal(1, PreviewLabs.PlayerPrefs.GetInt("lifetimeReplayCount", 0));
+        Assert.True(state.playStats.distance < 1f);
+        Assert.False(state.gamePaused);
+        Level.StartRunning(false);
+        Engine.Run(0.5f);
+        Assert.True(state.playStats.distance > 1f);
+
+        // Quit: back to the menu.
+        Press(pause);
+        Press(quit);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 5f), "the menu was not loaded");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal((int)LoadMenuFrom.ExitLevel, PreviewLabs.PlayerPrefs.GetInt("toMenuFrom", 0));
+        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
 }
 
 /// <summary>Counts the notifications it observes.</summary>
