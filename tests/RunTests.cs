@@ -38,14 +38,30 @@ public static class Level
         {
             GameObject m = new GameObject(name);
             Child(m, "hook").transform.localPosition = new Vector3(0, 0, 10);
-            foreach (string lane in new[] { "left", "center", "right" })
+            Point[,] grid = new Point[3, 3];
+            string[] lanes = { "left", "center", "right" };
+            for (int l = 0; l < 3; l++)
             {
-                GameObject points = Child(m, lane + "Points/" + lane + "GenericPoints");
+                GameObject points = Child(m, lanes[l] + "Points/" + lanes[l] + "GenericPoints");
                 for (int i = 0; i < 3; i++)
                 {
                     GameObject p = Child(points, "p" + i);
-                    p.transform.localPosition = new Vector3(0, 0, 2 + 3 * i);
-                    p.AddComponent<Point>();
+                    p.transform.localPosition = new Vector3(l - 1, 0, 2 + 3 * i);
+                    Point point = grid[l, i] = p.AddComponent<Point>();
+                    point.itemMask = ItemMask.Exclude; // any item may stand on it
+                    point.itemList = new string[0];
+                }
+            }
+            // The links a designer sets between neighbouring points.
+            for (int l = 0; l < 3; l++)
+            {
+                for (int i = 0; i < 3; i++)
+                {
+                    Point p = grid[l, i];
+                    if (i > 0) { p.previousPoint = grid[l, i - 1]; p.previousTransform = p.previousPoint.transform; }
+                    if (i < 2) { p.nextPoint = grid[l, i + 1]; p.nextTransform = p.nextPoint.transform; }
+                    if (l > 0) { p.leftPoint = grid[l - 1, i]; p.leftTransform = p.leftPoint.transform; }
+                    if (l < 2) { p.rightPoint = grid[l + 1, i]; p.rightTransform = p.rightPoint.transform; }
                 }
             }
             LevelModule module = m.AddComponent<LevelModule>();
@@ -163,6 +179,7 @@ public static class Level
         preloader.additionalObjects = new GameObject[0];
         preloader.additionalMaterials = new Material[0];
 
+        new GameObject("ScreenCapture").AddComponent<ScreenCapture>().material = new Material();
         new GameObject("EventSystem").AddComponent<UnityEngine.EventSystems.EventSystem>();
         GameObject input = new GameObject("Input");
         input.tag = "UserInputManager";
@@ -320,4 +337,374 @@ public class RunTests : GameTest
         foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
+    static T Item<T>(string name, ItemType type = default(ItemType)) where T : WorldItem
+    {
+        return Engine.BuildPrefab(() =>
+        {
+            GameObject g = new GameObject(name);
+            if (name == "star") g.AddComponent<PickupItem>().items = new Transform[0];
+            T item = g.AddComponent<T>();
+            item.itemType = type;
+            item.belongsTo = (LevelSet)1;
+            return g;
+        }).GetComponent<T>();
+    }
+
+    static GameEventTrigger Trigger(GameTriggerType trigger, string value, GameEventType type, string input)
+    {
+        GameEventTrigger t = new GameEventTrigger();
+        t.trigger = trigger;
+        t.value = value;
+        GameEvent e = new GameEvent();
+        e.type = type;
+        e.inputValue = input;
+        t.gameEvents = new[] { e };
+        return t;
+    }
+
+    /// <summary>The level with items for each manager: an obstacle, a star, a prop, a magnet, a rare item.</summary>
+    static void BuildTrack()
+    {
+        Level.Build();
+        Object.FindObjectOfType<ObstacleManager>().itemPrefabs.Add(Item<Obstacle>("rock"));
+        Object.FindObjectOfType<PickupItemManager>().itemPrefabs.Add(Item<WorldItem>("star"));
+        GameObject props = new GameObject("PropManager");
+        props.tag = "PropManager";
+        props.AddComponent<PropManager>().milestones = new ItemMilestone[0];
+        props.GetComponent<PropManager>().itemPrefabs.Add(Item<PropItem>("bush"));
+        GameObject powerUps = new GameObject("PowerUpManager");
+        powerUps.tag = "PowerUpManager";
+        PowerUpManager powerUpManager = powerUps.AddComponent<PowerUpManager>();
+        powerUpManager.milestones = new ItemMilestone[0];
+        powerUpManager.minDistanceApart = 0;
+        powerUpManager.obstacleBuffer = 0;
+        powerUpManager.itemPrefabs.Add(Item<PowerUpItem>("magnet", ItemType.Magnet));
+        RareItemManager rare = new GameObject("RareItemManager").AddComponent<RareItemManager>();
+        rare.milestones = new ItemMilestone[0];
+        RareItem gem = new RareItem();
+        gem.worldItem = Item<WorldItem>("gem");
+        gem.item = gem.worldItem.gameObject.transform;
+        gem.oddsOfAppearing = 1;
+        gem.minimumDistanceAppart = 0;
+        rare.rareItems.Add(gem);
+        rare.itemPrefabs.Add(gem.worldItem);
+    }
+
+    [Fact]
+    public void TheTrackIsBuiltAheadFilledWithItemsAndChangedByGameEvents()
+    {
+        Engine.SceneBuilders[Level.Scene] = () =>
+        {
+            BuildTrack();
+            Object.FindObjectOfType<GameManager>().gameEventTriggers = new List<GameEventTrigger>
+            {
+                Trigger(GameTriggerType.Distance, "15", GameEventType.IncreaseCharacterSpeed, "2"),
+                Trigger(GameTriggerType.PlayTime, "1", GameEventType.SetObstacleToRoadRatio, "0"),
+                Trigger(GameTriggerType.ModuleIndex, "5", GameEventType.IncreaseTotalModules, "4"),
+            };
+        };
+        Level.StartRunning();
+        float speed = Level.Motor.originalSpeed;
+        Engine.Run(4f);
+
+        LevelBuilder builder = Level.Builder;
+        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.True(builder.modulesLoaded > 7, "modules were not loaded ahead: " + builder.modulesLoaded);
+        Assert.Equal(16, builder.totalModules);
+        Assert.Equal(speed + 2, Level.Motor.originalSpeed);
+        Assert.All(Object.FindObjectOfType<GameManager>().gameEventTriggers, t => Assert.True(t.triggered));
+        foreach (WorldItemManager manager in new WorldItemManager[] { Object.FindObjectOfType<ObstacleManager>(),
+            Object.FindObjectOfType<PickupItemManager>(), Object.FindObjectOfType<PropManager>(),
+            Object.FindObjectOfType<PowerUpManager>(), Object.FindObjectOfType<RareItemManager>() })
+        {
+            Assert.True(manager.itemsGenerated > 0, manager.name + " placed nothing");
+            // Items of modules already passed were taken back with their module.
+            Assert.All(manager.itemParents, p => Assert.True(p.gameObject.activeSelf, manager.name + " kept an item of an unloaded module"));
+        }
+        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    static void Touch(Component item)
+    {
+        item.gameObject.SendMessage("OnTriggerEnter", Level.Motor.GetComponent<CharacterController>());
+    }
+
+    [Fact]
+    public void StarsTouchedAddScoreAStreakBonusAndFillTheSpeedMeter()
+    {
+        Engine.SceneBuilders[Level.Scene] = () => { Level.Build(); Object.FindObjectOfType<GameState>().starStreakMarks = new[] { 5, 10, 100 }; };
+        Level.StartRunning();
+        Engine.Run(0.5f);
+        Counter locks = new GameObject("meter").AddComponent<Counter>();
+        NotificationCenter.DefaultCenter.AddObserver(locks, "StarStreakLocked");
+        PickupItem star = Item<WorldItem>("star").GetComponent<PickupItem>();
+        int score = Level.State.playStats.score;
+        for (int i = 0; i < 12; i++)
+        {
+            PickupItem copy = Object.Instantiate(star);
+            Touch(copy);
+            Touch(copy); // a second contact of the same star counts nothing
+            Assert.True(copy.wasPickedUp);
+        }
+        GameState state = Level.State;
+        Assert.Equal(12, (int)state.playStats.stars);
+        Assert.True(state.playStats.score >= score + 12);
+        Assert.Equal(1, state.starStreakLock);
+        Assert.Equal(2, locks.count);
+        Assert.Equal(12, PickupItemManager.streak);
+
+        // Half a second without a star ends the streak: 12 at least 10 scores a bonus of 12.
+        score = state.playStats.score;
+        Engine.Run(0.7f);
+        Assert.Equal(0, PickupItemManager.streak);
+        Assert.Equal(12, (int)state.playStats.highestStreak);
+        Assert.True(state.playStats.score >= score + 12, "no streak bonus");
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    static T PowerUpPrefab<T>(ItemType type) where T : PowerUp
+    {
+        return Engine.BuildPrefab(() =>
+        {
+            T power = new GameObject(type.ToString()).AddComponent<T>();
+            power.type = type;
+            return power.gameObject;
+        }).GetComponent<T>();
+    }
+
+    [Fact]
+    public void PowerUpsFromTheTrackOrTheInventoryRunForTheirUpgradedTime()
+    {
+        GameObject character = Level.CharacterPrefab("player00");
+        character.GetComponent<PowerUpper>().powerUps = new PowerUp[] { PowerUpPrefab<PowerUpMagnet>(ItemType.Magnet), PowerUpPrefab<PowerUpMultiplier>(ItemType.Multiplier) };
+        PreviewLabs.PlayerPrefs.SetInt("Multiplier", 1);
+        UIPowerUpButton button = null;
+        Engine.SceneBuilders[Level.Scene] = () =>
+        {
+            Level.Build();
+            Object.FindObjectOfType<LevelBuilder>().totalModules = 0; // endless: the run outlasts the power-ups
+            button = Level.UI("multiplierButton", Level.UI("powerUps")).AddComponent<UIPowerUpButton>();
+            button.powerupType = ItemType.Multiplier;
+            button.countText = Level.UI("count", button.gameObject).AddComponent<Text>();
+            button.gameObject.AddComponent<Button>().onClick.AddListener(button.ActivatePowerup);
+        };
+        Level.StartRunning();
+        PowerUpper powerUpper = Level.Motor.powerUpper;
+        PowerUp magnet = powerUpper.GetPowerUp(ItemType.Magnet);
+
+        // A magnet on the track, touched: the bought upgrade (8 s) is its time, not the one still in the shop.
+        Touch(Object.Instantiate(Item<PowerUpItem>("magnet", ItemType.Magnet)));
+        Assert.True(magnet.isActive);
+        Assert.Equal(8f, magnet.GetDuration());
+        Assert.Equal(1, (int)Level.State.playStats.magnets);
+        Engine.Run(6f);
+        Assert.True(magnet.isActive, "the magnet ended before its time");
+        Engine.Run(2.5f);
+        Assert.False(magnet.isActive, "the magnet did not expire");
+
+        // The inventory's multiplier, tapped: one is spent, stars count double for the default 5 s.
+        Assert.Equal("1", button.countText.text);
+        button.GetComponent<Button>().onClick.Invoke();
+        PowerUp multiplier = powerUpper.GetPowerUp(ItemType.Multiplier);
+        Assert.True(multiplier.isActive);
+        Assert.Equal(0, PreviewLabs.PlayerPrefs.GetInt("Multiplier", 0));
+        Assert.False(button.gameObject.activeSelf, "the empty button stays");
+        Assert.Equal(2, (int)Level.State.starMultiplier);
+        Engine.Run(5.5f);
+        Assert.False(multiplier.isActive);
+        Assert.Equal(1, (int)Level.State.starMultiplier);
+        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    static Button ButtonOn(GameObject parent, string name, UnityEngine.Events.UnityAction click)
+    {
+        Button b = Level.UI(name, parent).AddComponent<Button>();
+        b.onClick.AddListener(click);
+        return b;
+    }
+
+    /// <summary>The revive menu's content under GameUIManager's reviveMenu, as the scene holds it.</summary>
+    static UIReviveMenu BuildReviveMenu()
+    {
+        GameUIManager ui = Object.FindObjectOfType<GameUIManager>();
+        ui.reviveMenu.SetActive(false);
+        UIReviveMenu menu = ui.reviveMenu.AddComponent<UIReviveMenu>();
+        menu.revivesNeededText = Level.UI("needed", ui.reviveMenu).AddComponent<Text>();
+        menu.revivesHaveText = Level.UI("have", ui.reviveMenu).AddComponent<Text>();
+        menu.addRevivesButton = Level.UI("addRevives", ui.reviveMenu);
+        menu.watchAdButton = ButtonOn(ui.reviveMenu, "watchAd", menu.WatchAd).gameObject;
+        ButtonOn(ui.reviveMenu, "revive", menu.Revive);
+        GameObject meter = Level.UI("meter", ui.reviveMenu);
+        meter.AddComponent<Slider>();
+        menu.reviveCountdown = meter.AddComponent<ReviveCountdown>();
+        menu.reviveCountdown.seconds = 3f;
+        ButtonOn(ui.replayMenu, "replay", ui.Replay);
+        ButtonOn(ui.replayMenu, "quit", ui.QuitGame);
+        return menu;
+    }
+
+    static void Tap(GameObject menu, string button)
+    {
+        menu.transform.Find(button).GetComponent<Button>().onClick.Invoke();
+    }
+
+    [Fact]
+    public void TheReviveMenuRevivesForRevivesOrNotOfflineAndExpiresToTheReplayMenu()
+    {
+        PreviewLabs.PlayerPrefs.SetInt("playerRevives", 0);
+        UIReviveMenu menu = null;
+        Engine.SceneBuilders[Level.Scene] = () => { Level.Build(); menu = BuildReviveMenu(); };
+        Level.StartRunning();
+        ServicesTests.DialogPrefab();
+        GameState state = Level.State;
+        GameObject window = menu.gameObject;
+
+        Level.Motor.PlayerDead("test");
+        Engine.Run(1.2f);
+        Assert.True(window.activeSelf, "no revive menu");
+        Assert.Equal("1", menu.revivesNeededText.text);
+        Assert.Equal("0", menu.revivesHaveText.text);
+        Assert.False(menu.watchAdButton.activeSelf, "an ad is offered while none is filled");
+        Assert.True(menu.reviveCountdown.IsCountingDown);
+
+        // Too few revives: offline, the shop's revive pack cannot be bought; a notice, and the meter restarts.
+        Application.internetReachability = NetworkReachability.NotReachable;
+        Tap(window, "revive");
+        Assert.Single(DialogWindowManager.windows);
+        Assert.Equal(GameStrings.Get("NOMOREREVIVES"), DialogWindowManager.windows[0].text.text);
+        ServicesTests.Click(DialogWindowManager.windows[0], DialogWindowResult.OK);
+        Assert.True(menu.reviveCountdown.IsCountingDown);
+
+        // With revives the revive is paid for and the runner respawns.
+        state.playerRevives = 3;
+        Tap(window, "revive");
+        Engine.Run(0.5f);
+        Assert.Equal(2, (int)state.playerRevives);
+        Assert.False(Level.Motor.state.dead);
+        Assert.False(window.activeSelf);
+
+        // The next death costs 2; the ad asked for fails (no fill): the meter restarts and runs out.
+        state.playerRevives = 0;
+        Level.Motor.PlayerDead("test");
+        Engine.Run(1.2f);
+        Assert.Equal("2", menu.revivesNeededText.text);
+        menu.watchAdButton.SetActive(true);
+        Tap(window, "watchAd");
+        Assert.True(menu.reviveCountdown.IsPaused);
+        NotificationCenter.DefaultCenter.PostNotification(null, "FailedAd");
+        Assert.False(menu.watchAdButton.activeSelf);
+        Assert.True(menu.reviveCountdown.IsCountingDown);
+        GameObject replay = Object.FindObjectOfType<GameUIManager>().replayMenu;
+        Assert.True(Engine.RunUntil(() => replay.activeSelf, 5f), "the expired meter did not show the replay menu");
+        Assert.False(window.activeSelf);
+        Assert.Equal(0f, Time.timeScale);
+        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    static T GestureButton<T>(GameObject menu, string name) where T : UIButton
+    {
+        GameObject b = Level.UI(name, menu);
+        b.AddComponent<BoxCollider>();
+        b.AddComponent<TouchScript.Gestures.PressGesture>();
+        b.AddComponent<TouchScript.Gestures.TransformGesture>();
+        b.AddComponent<TouchScript.Gestures.ReleaseGesture>();
+        return b.AddComponent<T>();
+    }
+
+    static void Press(UIButton button)
+    {
+        button.GetComponent<TouchScript.Gestures.PressGesture>().PerformPress(new Vector2(10, 10));
+        button.GetComponent<TouchScript.Gestures.ReleaseGesture>().PerformRelease(new Vector2(10, 10));
+    }
+
+    [Fact]
+    public void PauseResumeReplayAndQuitThroughTheirButtons()
+    {
+        UIButton pause = null, resume = null, replay = null, quit = null;
+        Engine.SceneBuilders[Level.Scene] = () =>
+        {
+            Level.Build();
+            GameUIManager ui = Object.FindObjectOfType<GameUIManager>();
+            pause = GestureButton<UIPauseButton>(ui.gameMenu, "pause");
+            resume = GestureButton<UIResumeButton>(ui.pauseMenu, "resume");
+            replay = GestureButton<UIReplayButton>(ui.pauseMenu, "replay");
+            quit = GestureButton<UIQuitButton>(ui.pauseMenu, "quit");
+        };
+        Engine.SceneBuilders["Menu"] = () => { };
+        Level.StartRunning();
+        GameState state = Level.State;
+        GameUIManager menus = Object.FindObjectOfType<GameUIManager>();
+        Engine.Run(1f);
+
+        Press(pause);
+        Assert.True(state.gamePaused);
+        Assert.Equal(0f, Time.timeScale);
+        Assert.True(menus.pauseMenu.activeSelf && !menus.gameMenu.activeSelf);
+        float distance = state.playStats.distance;
+        Engine.Run(1f);
+        Assert.Equal(distance, (float)state.playStats.distance);
+
+        // Resume counts down, then the run goes on.
+        Press(resume);
+        Assert.True(menus.gameMenu.activeSelf && !menus.pauseMenu.activeSelf);
+        Assert.True(Engine.RunUntil(() => !state.gamePaused, 10f), "the game stayed paused");
+        Engine.Run(0.5f);
+        Assert.True(state.playStats.distance > distance);
+
+        // Replay: a fresh run of the same level.
+        Press(pause);
+        Press(replay);
+        Assert.Equal(1, PreviewLabs.PlayerPrefs.GetInt("lifetimeReplayCount", 0));
+        Assert.True(state.playStats.distance < 1f);
+        Assert.False(state.gamePaused);
+        Level.StartRunning(false);
+        Engine.Run(0.5f);
+        Assert.True(state.playStats.distance > 1f);
+
+        // Quit: back to the menu.
+        Press(pause);
+        Press(quit);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 5f), "the menu was not loaded");
+        Assert.Equal(1f, Time.timeScale);
+        Assert.Equal((int)LoadMenuFrom.ExitLevel, PreviewLabs.PlayerPrefs.GetInt("toMenuFrom", 0));
+        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    [Fact]
+    public void TheLastModulesTriggersEndTheLevelMarkItCompletedAndShowTheResults()
+    {
+        ElevatePlayerTrigger elevate = null;
+        CompleteLevelTrigger complete = null;
+        Engine.SceneBuilders[Level.Scene] = () =>
+        {
+            Level.Build();
+            complete = new GameObject("complete").AddComponent<CompleteLevelTrigger>();
+            elevate = new GameObject("elevate").AddComponent<ElevatePlayerTrigger>();
+            foreach (string fx in new[] { "elevateFX", "starSpreadFX", "booster" }) typeof(ElevatePlayerTrigger).GetField(fx).SetValue(elevate, Level.UI(fx, elevate.gameObject));
+            elevate.elevateLightFX = Level.UI("light", elevate.gameObject).AddComponent<ParticleSystem>();
+            elevate.starDustFX = Level.UI("dust", elevate.gameObject).AddComponent<ParticleSystem>();
+            elevate.finalDestination = Level.UI("top", elevate.gameObject).transform;
+            Level.Child(GameObject.FindGameObjectWithTag("MainCamera"), "sky").AddComponent<MeshRenderer>();
+        };
+        Level.StartRunning();
+        Engine.Run(1f);
+        complete.SendMessage("OnTriggerEnter", Level.Motor.GetComponent<CharacterController>());
+        elevate.SendMessage("OnTriggerEnter", Level.Motor.GetComponent<CharacterController>());
+        Assert.False(Level.Motor.state.running);
+        GameObject results = Object.FindObjectOfType<GameUIManager>().endMenu;
+        Assert.True(Engine.RunUntil(() => results.activeSelf, 10f), "no results");
+        Assert.False(Level.State.gameStarted);
+        Assert.Equal(1, (int)Level.State.levelCompleted);
+        Assert.Equal((int)LoadMenuFrom.Level, PreviewLabs.PlayerPrefs.GetInt("toMenuFrom", 0));
+        SQLite db = SqlUtils.OpenDB();
+        Assert.Equal(1, db.ExecuteScalar("SELECT LevelCompleted FROM Levels WHERE LevelID = 1"));
+        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+}
+
+/// <summary>Counts the notifications it observes.</summary>
+public class Counter : MonoBehaviour
+{
+    public int count;
+    void StarStreakLocked() { count++; }
 }

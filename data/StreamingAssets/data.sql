@@ -148,3 +148,8 @@ INSERT INTO Strings (key, en, zh_Hans) VALUES
   ('STORE', 'Store', '商店'),
   ('UPGRADES', 'Upgrades', '升级'),
   ('ITEMS', 'Items', '道具');
+
+-- The run: a bought and a not yet bought magnet duration (seconds) that power-ups read.
+INSERT INTO Upgrades (UpgradeName, UpgradeDesc, UpgradePrice, UpgradeValue, UpgradeType, UpgradeImage, UpgradePrefab, Upgraded) VALUES
+  ('Magnet', 'Magnet lasts 8 s', 500, 8, 'seconds', 'MagnetIcon', 'UpgradeItem', 1),
+  ('Magnet', 'Magnet lasts 12 s', 1000, 12, 'seconds', 'MagnetIcon', 'UpgradeItem', 0);
