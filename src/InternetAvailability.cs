@@ -37,7 +37,7 @@ public class InternetAvailability : Singlet<InternetAvailability> {
 		if(!inited) {
 			DontDestroyOnLoad( gameObject );
 			originalTimeoutTime = timeoutTime;
-			defaultAddressToCheck = string.Format( defaultAddressToCheck, defaultHost, "Android" );
+			defaultAddressToCheck = string.Format( defaultAddressToCheck, GetHost(), "Android" );
 			inited = true;
 		}
 	}
