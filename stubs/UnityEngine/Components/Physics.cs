@@ -218,10 +218,12 @@ namespace UnityEngine
         public float radius { get { return controllerRadius; } set { controllerRadius = value; } }
         public Vector3 velocity { get; private set; }
         private CollisionFlags collisionFlags;
+        // host: the controller stands on ground that physics does not simulate here (a test sets it).
+        public bool hostGrounded;
 
         public bool isGrounded
         {
-            get { return (collisionFlags & CollisionFlags.Below) != 0; }
+            get { return hostGrounded || (collisionFlags & CollisionFlags.Below) != 0; }
         }
 
         public CollisionFlags Move(Vector3 motion)

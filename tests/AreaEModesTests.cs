@@ -1,0 +1,155 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Area E: special moves, shooting, surprise wheel, modes, struggle, tutorials, themes and music.</summary>
+public class AreaEModesTests : GameTest
+{
+    GameState gameState;
+    CharacterMotor motor;
+
+    /// <summary>
+    /// The fewest objects of a running level: the camera rig, the GameState of the level and the player
+    /// (the character prefab is not shipped, so the player is built here and handed to GameState as
+    /// SpawnPlayer would).
+    /// </summary>
+    void Level()
+    {
+        GameParameters.InitDefault();
+        GameObject rig = new GameObject("CameraRig");
+        rig.AddComponent<CameraController>();
+        GameObject camGo = new GameObject("Main Camera");
+        camGo.tag = "MainCamera";
+        camGo.transform.SetParent(rig.transform, false);
+        camGo.AddComponent<Camera>();
+        camGo.AddComponent<CameraShake>();
+
+        GameObject gsGo = new GameObject("GameState");
+        gsGo.SetActive(false);
+        gameState = gsGo.AddComponent<GameState>();
+        gameState.activeLevel = "Level1";
+        GameObject progress = new GameObject("ProgressManager");
+        progress.SetActive(false);
+        gameState.gameManager = progress.AddComponent<GameManager>();
+        gsGo.SetActive(true);
+        Engine.ExceptionsLogged.Clear();
+
+        GameObject player = new GameObject("Player");
+        player.tag = "Player";
+        player.AddComponent<CharacterController>();
+        player.AddComponent<Animator>();
+        new GameObject("cameraTarget").transform.SetParent(player.transform, false);
+        player.SetActive(false);
+        player.AddComponent<TweenManager>();
+        PowerUpper powerUpper = player.AddComponent<PowerUpper>();
+        powerUpper.powerUps = new PowerUp[0];
+        powerUpper.attachTo = new Transform[0];
+        motor = player.AddComponent<CharacterMotor>();
+        motor.cameraTarget = player.transform.Find("cameraTarget");
+        PlayerState moves = motor.state;
+        moves.runEnabled = moves.jumpEnabled = moves.dodgeDownEnabled = moves.vaultEnabled = moves.barJumpEnabled = moves.laneChangeEnabled = true;
+        player.SetActive(true);
+        gameState.playerMotor = motor;
+        Engine.Step();
+    }
+
+    /// <summary>A trigger volume sent OnTriggerEnter/Stay by the test, as the physics engine would.</summary>
+    T Trigger<T>(string name) where T : Component
+    {
+        GameObject go = new GameObject(name);
+        go.AddComponent<BoxCollider>();
+        T t = go.AddComponent<T>();
+        Engine.Step();
+        return t;
+    }
+
+    TutorialManager Tutorials(params Tutorial[] tutorials)
+    {
+        GameObject go = new GameObject("TutorialManager");
+        go.tag = "TutorialManager";
+        TutorialManager manager = go.AddComponent<TutorialManager>();
+        manager.tutorials.AddRange(tutorials);
+        gameState.tutorialActive = true;
+        gameState.tutorial = manager;
+        return manager;
+    }
+
+    static Tutorial Tutorial(int id, TutorialType type)
+    {
+        return new Tutorial { tutorialID = id, type = type, triggerAfterModule = -1, displayMessage = false };
+    }
+
+    [Fact]
+    public void ATutorialTriggerPlaysItsTutorialUntilTheAskedSwipe()
+    {
+        Level();
+        TutorialManager manager = Tutorials(Tutorial(5, TutorialType.SwipeUp));
+        TutorialTrigger trigger = Trigger<TutorialTrigger>("tutorialTrigger");
+        trigger.enabled = false;
+        trigger.tutorialID = 5;
+        trigger.enabled = true;
+
+        trigger.SendMessage("OnTriggerEnter", motor.controller);
+        Engine.Step();
+        Assert.True(manager.playing);
+        Assert.Equal(0.1f, Time.timeScale, 3);
+
+        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+
+        Assert.False(manager.playing);
+        Assert.True(manager.GetTutorialByID(5).completed);
+        Assert.Equal(1f, Time.timeScale, 3);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void ATutorialFailsOnAnotherInputOrTimeAndACompletedOneDoesNotReplay()
+    {
+        Level();
+        Tutorial up = Tutorial(1, TutorialType.SwipeUp), linked = Tutorial(2, TutorialType.Tap);
+        up.linkedTutorial = 2;
+        TutorialManager manager = Tutorials(up, linked);
+
+        manager.Play(1);
+        Engine.Step();
+        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeLeft");
+        Assert.False(manager.playing);
+        Assert.False(up.completed);
+        Assert.False(up.reserved);
+
+        manager.Play(1);
+        Engine.Run(4.5f);
+        Assert.False(manager.playing);
+        Assert.False(up.completed);
+
+        manager.Play(1);
+        Engine.Step();
+        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        Assert.True(up.completed && linked.completed);
+        manager.Play(1);
+        Assert.False(manager.playing);
+    }
+
+    [Fact]
+    public void AVaultTriggerTweensTheGroundedPlayerOverTheObstacleOnASwipeUp()
+    {
+        Level();
+        motor.state.running = true;
+        motor.controller.hostGrounded = true;
+        VaultTrigger vault = Trigger<VaultTrigger>("vaultTrigger");
+        Transform target = new GameObject("vaultTarget").transform;
+        target.position = motor.transform.position + new Vector3(0f, 1f, 4f);
+        vault.targetPoint = new[] { target };
+
+        vault.SendMessage("OnTriggerStay", motor.controller);
+        Assert.True(motor.state.vaultActive);
+        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        Assert.True(motor.animator.GetBool(HashIDs.vault));
+        motor.animator.Play("vault");
+        Engine.RunUntil(() => !motor.tweenManager.tweening, 3f);
+
+        Assert.Equal(target.position.z, motor.transform.position.z, 1);
+        Assert.False(motor.state.vaultActive);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+}
