@@ -152,4 +152,60 @@ public class AreaEModesTests : GameTest
         Assert.False(motor.state.vaultActive);
         Assert.Empty(Engine.ExceptionsLogged);
     }
+
+    [Fact]
+    public void APickedSurpriseIsPlayedOnTheWheelAndItsWinCredited()
+    {
+        Level();
+        GameObject pickup = new GameObject("surprisePickup");
+        pickup.SetActive(false);
+        pickup.AddComponent<PickupItem>().items = new Transform[0];
+        GameObject box = new GameObject("surprise");
+        box.transform.SetParent(pickup.transform, false);
+        box.AddComponent<BoxCollider>();
+        box.AddComponent<Animation>();
+        box.AddComponent<SurpriseTrigger>();
+        pickup.SetActive(true);
+        box.SendMessage("OnTriggerEnter", motor.controller);
+        Assert.Equal(1, (int)gameState.playStats.surprises);
+
+        GameObject prize = new GameObject("prize");
+        prize.AddComponent<Animator>();
+        GameObject screen = new GameObject("surpriseScreen");
+        screen.SetActive(false);
+        screen.AddComponent<Animator>();
+        SurpriseItemManager wheel = screen.AddComponent<SurpriseItemManager>();
+        wheel.instructions = new GameObject("instructions").AddComponent<TextMesh>();
+        wheel.items = new[] { new SurpriseItem { item = prize, weight = 1, creditType = DataStorageType.PlayerPref, creditField = "playerRevives", creditAmount = 2 } };
+        wheel.buttons = Enumerable.Range(0, 3).Select(i =>
+        {
+            GameObject b = new GameObject("button" + i);
+            b.transform.SetParent(screen.transform, false);
+            b.AddComponent<BoxCollider>();
+            b.AddComponent<MeshRenderer>();
+            b.AddComponent<Animation>();
+            b.AddComponent<TouchScript.Gestures.PressGesture>();
+            b.AddComponent<TouchScript.Gestures.TransformGesture>();
+            b.AddComponent<TouchScript.Gestures.ReleaseGesture>();
+            UISurpriseButton button = b.AddComponent<UISurpriseButton>();
+            button.revealFX = new GameObject("fx" + i);
+            return button;
+        }).ToArray();
+        screen.SetActive(true);
+        Engine.Step();
+        int revives = PreviewLabs.PlayerPrefs.GetInt("playerRevives", 0);
+
+        wheel.PlaySurprise();
+        wheel.SendMessage("SurpriseReady");
+        foreach (UISurpriseButton button in wheel.buttons)
+        {
+            button.GetComponent<TouchScript.Gestures.PressGesture>().PerformPress(Vector2.zero);
+            button.GetComponent<TouchScript.Gestures.ReleaseGesture>().PerformRelease(Vector2.zero);
+        }
+        Engine.Run(3f);
+
+        Assert.Equal(0, (int)gameState.playStats.surprises);
+        Assert.Equal(revives + 2, PreviewLabs.PlayerPrefs.GetInt("playerRevives", 0));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
 }
