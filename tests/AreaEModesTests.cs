@@ -41,6 +41,7 @@ public class AreaEModesTests : GameTest
         new GameObject("cameraTarget").transform.SetParent(player.transform, false);
         player.SetActive(false);
         player.AddComponent<TweenManager>();
+        player.AddComponent<FXHandler>().fxList.AddRange(Enumerable.Range(0, 3).Select(i => new FXHandler.CharacterFX { fx = new GameObject("fx").transform }));
         PowerUpper powerUpper = player.AddComponent<PowerUpper>();
         powerUpper.powerUps = new PowerUp[0];
         powerUpper.attachTo = new Transform[0];
@@ -206,6 +207,65 @@ public class AreaEModesTests : GameTest
 
         Assert.Equal(0, (int)gameState.playStats.surprises);
         Assert.Equal(revives + 2, PreviewLabs.PlayerPrefs.GetInt("playerRevives", 0));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    Transform Point(float y, float z)
+    {
+        Transform t = new GameObject("target").transform;
+        t.position = motor.transform.position + new Vector3(0f, y, z);
+        return t;
+    }
+
+    [Fact]
+    public void TheMoveTriggersDodgeFancyJumpBarJumpAndWallRunThePlayer()
+    {
+        Level();
+        motor.state.running = true;
+        motor.state.wallRunEnabled = true;
+        motor.controller.hostGrounded = true;
+
+        Trigger<DodgeDownTrigger>("dodge").SendMessage("OnTriggerEnter", motor.controller);
+        Assert.True(motor.state.dodgeDownActive && !motor.state.jumpEnabled);
+        Engine.Run(0.3f);
+        Assert.True(!motor.state.dodgeDownActive && motor.state.jumpEnabled);
+
+        JumpFancyTrigger fancy = Trigger<JumpFancyTrigger>("fancy");
+        fancy.SendMessage("OnTriggerEnter", motor.controller);
+        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        Assert.True(motor.animator.GetBool(HashIDs.jumpFancy));
+        Assert.False(motor.state.jumpFancyActive);
+        Engine.Run(0.5f);
+
+        BarJumpTrigger bar = Trigger<BarJumpTrigger>("barJump");
+        bar.jumpToBar = true;
+        Transform barTop = Point(2f, 3f);
+        bar.targetPoint = new[] { barTop };
+        bar.SendMessage("OnTriggerStay", motor.controller);
+        Assert.True(motor.state.barJumpActive);
+        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        Assert.True(motor.animator.GetBool(HashIDs.jumpingBig));
+        motor.animator.Play("barJump");
+        Engine.RunUntil(() => !motor.tweenManager.tweening, 3f);
+        Assert.Equal(barTop.position.z, motor.transform.position.z, 1);
+        BarJumpTrigger barEnd = Trigger<BarJumpTrigger>("barJumpEnd");
+        barEnd.endBarJump = true;
+        barEnd.SendMessage("OnTriggerEnter", motor.controller);
+        Assert.False(motor.state.barJumpActive);
+
+        GameObject module = new GameObject("wallRunModule");
+        module.AddComponent<WallRunModule>();
+        WallRunTrigger wall = Trigger<WallRunTrigger>("wallRun");
+        wall.transform.SetParent(module.transform, false);
+        wall.lane = Lane.Right;
+        wall.wallRunModule = module.GetComponent<WallRunModule>();
+        wall.targetPoints = new[] { Point(1f, 3f), Point(1f, 8f) };
+        motor.SetCurrentLane(1);
+        wall.SendMessage("OnTriggerStay", motor.controller);
+        Assert.True(motor.state.wallRunActive);
+        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        motor.animator.Play("wallJump");
+        Engine.RunUntil(() => motor.animator.GetBool(HashIDs.wallRunRight), 3f);
+        Assert.True(motor.animator.GetBool(HashIDs.wallRunRight));
         Assert.Empty(Engine.ExceptionsLogged);
     }
 }
