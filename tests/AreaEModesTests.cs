@@ -41,6 +41,7 @@ public class AreaEModesTests : GameTest
         new GameObject("cameraTarget").transform.SetParent(player.transform, false);
         player.SetActive(false);
         player.AddComponent<TweenManager>();
+        player.AddComponent<RaycastEveryFrame>();
         player.AddComponent<FXHandler>().fxList.AddRange(Enumerable.Range(0, 3).Select(i => new FXHandler.CharacterFX { fx = new GameObject("fx").transform }));
         PowerUpper powerUpper = player.AddComponent<PowerUpper>();
         powerUpper.powerUps = new PowerUp[0];
@@ -266,6 +267,49 @@ public class AreaEModesTests : GameTest
         motor.animator.Play("wallJump");
         Engine.RunUntil(() => motor.animator.GetBool(HashIDs.wallRunRight), 3f);
         Assert.True(motor.animator.GetBool(HashIDs.wallRunRight));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    PushOutTrigger PushOut(PushOutType type, bool onlyWhenPoweredup = false)
+    {
+        PushOutTrigger push = Trigger<PushOutTrigger>("pushOut");
+        push.pushOutType = type;
+        push.onlyWhenPoweredup = onlyWhenPoweredup;
+        push.lane = Lane.Left;
+        push.SendMessage("OnTriggerEnter", motor.controller);
+        return push;
+    }
+
+    [Fact]
+    public void APushOutTriggerMovesThePlayerByItsTypeAndKillsAnUnpoweredPlayerAtAWall()
+    {
+        Level();
+        Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module").AddComponent<LevelModule>());
+        motor.state.running = true;
+
+        PushOut(PushOutType.Slide);
+        Assert.True(motor.state.dodgeDownActive);
+        PushOut(PushOutType.SpecifiedLane);
+        Assert.Equal(-1, motor.currentLane);
+        motor.SetCurrentLane(0);
+        motor.previousLane = 1;
+        PushOut(PushOutType.PreviousLane);
+        Assert.Equal(1, motor.currentLane);
+        PushOutTrigger target = Trigger<PushOutTrigger>("pushOutTarget");
+        target.pushOutType = PushOutType.Target;
+        target.target = new[] { Point(0f, 3f) };
+        target.SendMessage("OnTriggerEnter", motor.controller);
+        Assert.True(motor.tweenManager.IsTweenReady("pushOut"));
+
+        PushOutTrigger passed = null;
+        PushOutTrigger door = Trigger<PushOutTrigger>("door");
+        door.actAsWall = false;
+        door.onlyWhenPoweredup = true;
+        door.OnPassthrough = t => passed = t;
+        door.SendMessage("OnTriggerEnter", motor.controller);
+        Assert.Same(door, passed);
+        Assert.False(motor.state.dead);
+        PushOut(PushOutType.Jump, true);
+        Assert.True(motor.state.dead);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 }
