@@ -267,6 +267,24 @@ public class AreaEModesTests : GameTest
         motor.animator.Play("wallJump");
         Engine.RunUntil(() => motor.animator.GetBool(HashIDs.wallRunRight), 3f);
         Assert.True(motor.animator.GetBool(HashIDs.wallRunRight));
+        motor.EndWallRun();
+        motor.tweenManager.Clear();
+        Engine.Run(0.5f);
+
+        GameObject rollGo = new GameObject("roll");
+        rollGo.SetActive(false);
+        RollTrigger roll = rollGo.AddComponent<RollTrigger>();
+        roll.theWallCollider = new GameObject("wall").AddComponent<BoxCollider>();
+        roll.target = new[] { Point(0f, 3f) };
+        rollGo.SetActive(true);
+        roll.SendMessage("OnTriggerStay", motor.controller);
+        Assert.True(motor.state.rollActive);
+        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        Assert.True(motor.animator.GetBool(HashIDs.roll));
+        motor.animator.Play("roll");
+        Engine.RunUntil(() => !motor.tweenManager.tweening, 3f);
+        Assert.False(roll.theWallCollider.enabled);
+        Assert.False(motor.animator.GetBool(HashIDs.roll));
         Assert.Empty(Engine.ExceptionsLogged);
     }
     PushOutTrigger PushOut(PushOutType type, bool onlyWhenPoweredup = false)
@@ -310,6 +328,48 @@ public class AreaEModesTests : GameTest
         Assert.False(motor.state.dead);
         PushOut(PushOutType.Jump, true);
         Assert.True(motor.state.dead);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    [Fact]
+    public void AFlyerReleasedByItsTriggerIsRiddenOnItsAnimationEventUntilASwipeUp()
+    {
+        Level();
+        motor.state.running = motor.state.syncMoveEnabled = true;
+        gameState.playStats.elapsedTime = 10f;
+        for (int i = 0; i < 3; i++)
+            Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module" + i).AddComponent<LevelModule>());
+        GameObject managerGo = new GameObject("ObstacleManager");
+        managerGo.tag = "ObstacleManager";
+        managerGo.SetActive(false);
+        managerGo.AddComponent<ObstacleManager>().milestones = new ItemMilestone[0];
+        managerGo.SetActive(true);
+        GameObject prefab = new GameObject("flyer");
+        prefab.SetActive(false);
+        prefab.AddComponent<Rigidbody>();
+        prefab.AddComponent<BoxCollider>();
+        prefab.AddComponent<Animator>();
+        prefab.AddComponent<PlayerDistanceTrigger>();
+        Obstacle flyerObstacle = prefab.AddComponent<Obstacle>();
+        flyerObstacle.go = prefab;
+        prefab.AddComponent<SyncMove>().animToPlay = "rideFlyer";
+        FlyerAnimator flyerPrefab = prefab.AddComponent<FlyerAnimator>();
+        flyerPrefab.targetMark = new GameObject("mark").transform;
+        flyerPrefab.objsToShow = flyerPrefab.objsToHide = new GameObject[0];
+        FlyerSyncMoveTrigger trigger = Trigger<FlyerSyncMoveTrigger>("flyerTrigger");
+        trigger.flyer = flyerObstacle;
+
+        trigger.SendMessage("OnTriggerEnter", motor.controller);
+        FlyerAnimator flyer = Object.FindObjectsOfType<FlyerAnimator>().Single(f => f.gameObject.activeInHierarchy);
+        Assert.True(flyer.GetComponent<SyncMove>().syncMoveActive);
+        flyer.SendMessage("StartSyncMove");
+        Engine.Step();
+        Assert.True(motor.state.syncMoveActive);
+        Assert.Equal(1, (int)gameState.playStats.flyerRides);
+        Assert.Equal(motor.transform.position, flyer.transform.position);
+
+        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        Assert.False(motor.state.syncMoveActive);
+        Assert.False(flyer.GetComponent<SyncMove>().syncMoveActive);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 }
