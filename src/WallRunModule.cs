@@ -8,7 +8,8 @@ public class WallRunModule : MonoBehaviour
 {
 	public enum GateType
 	{
-		Large
+		Large,
+		Small
 	}
 
 	public GateType gateActive;

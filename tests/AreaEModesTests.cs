@@ -372,4 +372,20 @@ public class AreaEModesTests : GameTest
         Assert.False(flyer.GetComponent<SyncMove>().syncMoveActive);
         Assert.Empty(Engine.ExceptionsLogged);
     }
+    [Fact]
+    public void AWallRunStartsOutOfItsLaneOnlyWhenTheModuleGateIsNotLarge()
+    {
+        Level();
+        motor.state.wallRunEnabled = true;
+        foreach (WallRunModule.GateType gate in new[] { WallRunModule.GateType.Large, WallRunModule.GateType.Small })
+        {
+            WallRunTrigger wall = Trigger<WallRunTrigger>("wallRun");
+            wall.lane = Lane.Left;
+            wall.wallRunModule = new GameObject("module").AddComponent<WallRunModule>();
+            wall.wallRunModule.gateActive = gate;
+            wall.targetPoints = new[] { Point(1f, 3f), Point(1f, 8f) };
+            wall.SendMessage("OnTriggerStay", motor.controller);
+            Assert.Equal(gate != WallRunModule.GateType.Large, motor.state.wallRunActive);
+        }
+    }
 }
