@@ -13,7 +13,7 @@ public class AreaEModesTests : GameTest
     /// (the character prefab is not shipped, so the player is built here and handed to GameState as
     /// SpawnPlayer would).
     /// </summary>
-    void Level()
+    void Level(System.Action<GameObject> prefab = null)
     {
         GameParameters.InitDefault();
         GameObject rig = new GameObject("CameraRig");
@@ -50,6 +50,7 @@ public class AreaEModesTests : GameTest
         motor.cameraTarget = player.transform.Find("cameraTarget");
         PlayerState moves = motor.state;
         moves.runEnabled = moves.jumpEnabled = moves.dodgeDownEnabled = moves.vaultEnabled = moves.barJumpEnabled = moves.laneChangeEnabled = true;
+        if (prefab != null) prefab(player);
         player.SetActive(true);
         gameState.playerMotor = motor;
         Engine.Step();
@@ -338,11 +339,7 @@ public class AreaEModesTests : GameTest
         gameState.playStats.elapsedTime = 10f;
         for (int i = 0; i < 3; i++)
             Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module" + i).AddComponent<LevelModule>());
-        GameObject managerGo = new GameObject("ObstacleManager");
-        managerGo.tag = "ObstacleManager";
-        managerGo.SetActive(false);
-        managerGo.AddComponent<ObstacleManager>().milestones = new ItemMilestone[0];
-        managerGo.SetActive(true);
+        Obstacles();
         GameObject prefab = new GameObject("flyer");
         prefab.SetActive(false);
         prefab.AddComponent<Rigidbody>();
@@ -387,5 +384,62 @@ public class AreaEModesTests : GameTest
             wall.SendMessage("OnTriggerStay", motor.controller);
             Assert.Equal(gate != WallRunModule.GateType.Large, motor.state.wallRunActive);
         }
+    }
+    ObstacleManager Obstacles()
+    {
+        GameObject managerGo = new GameObject("ObstacleManager");
+        managerGo.tag = "ObstacleManager";
+        managerGo.SetActive(false);
+        ObstacleManager manager = managerGo.AddComponent<ObstacleManager>();
+        manager.milestones = new ItemMilestone[0];
+        managerGo.SetActive(true);
+        return manager;
+    }
+
+    [Fact]
+    public void ATapShootsAStarThatBreaksTheNearestEnemyAndReturnsToItsPool()
+    {
+        GameObject star = new GameObject("star");
+        star.SetActive(false);
+        star.AddComponent<SphereCollider>();
+        Projectile projectile = star.AddComponent<Projectile>();
+        projectile.go = star;
+        star.AddComponent<WeaponTrigger>().weaponType = WeaponType.Star;
+        Level(player =>
+        {
+            ShootingManager shooter = player.AddComponent<ShootingManager>();
+            shooter.projectilePrefab = projectile;
+            shooter.ignoreColliders = new Collider[0];
+        });
+        ObstacleManager manager = motor.shooter.obstacleManager = Obstacles();
+        motor.state.running = motor.state.shootingEnabled = true;
+        motor.controller.hostGrounded = true;
+        gameState.playStats.stars = 3;
+
+        GameObject enemyGo = new GameObject("shooter");
+        enemyGo.SetActive(false);
+        enemyGo.AddComponent<BoxCollider>();
+        ShooterAnimator enemy = enemyGo.AddComponent<ShooterAnimator>();
+        enemy.animator = enemyGo.AddComponent<Animator>();
+        enemy.scorePoints = 0;
+        enemy.playerDistance = enemyGo.AddComponent<PlayerDistanceTrigger>();
+        enemy.objsToShow = enemy.objsToHide = new GameObject[0];
+        enemy.weaponTypes = WeaponType.Star;
+        Obstacle obstacle = enemyGo.AddComponent<Obstacle>();
+        obstacle.breakableObstacle = enemy;
+        manager.Add(motor.transform, obstacle, motor.transform.position + new Vector3(0f, 0f, 10f), Quaternion.identity, false);
+        Engine.Step();
+
+        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnTap");
+        Assert.Equal(2, (int)gameState.playStats.stars);
+        Projectile shot = Object.FindObjectsOfType<Projectile>().Single(p => p.gameObject.activeInHierarchy);
+        Engine.Run(0.1f);
+        Assert.True(shot.transform.position.z > motor.transform.position.z);
+        shot.SendMessage("OnTriggerEnter", enemyGo.GetComponent<Collider>());
+        Assert.True(enemy.broken);
+        Assert.Equal(1, (int)gameState.playStats.guards);
+        Engine.Run(1.5f);
+        Assert.False(shot.gameObject.activeSelf);
+        Assert.Empty(Engine.ExceptionsLogged);
     }
 }
