@@ -23,6 +23,9 @@ public class AreaEModesTests : GameTest
         camGo.transform.SetParent(rig.transform, false);
         camGo.AddComponent<Camera>();
         camGo.AddComponent<CameraShake>();
+        GameObject uiCam = new GameObject("UICamera");
+        uiCam.tag = "UICamera";
+        uiCam.AddComponent<Camera>();
 
         GameObject gsGo = new GameObject("GameState");
         gsGo.SetActive(false);
@@ -421,7 +424,6 @@ public class AreaEModesTests : GameTest
         enemyGo.AddComponent<BoxCollider>();
         ShooterAnimator enemy = enemyGo.AddComponent<ShooterAnimator>();
         enemy.animator = enemyGo.AddComponent<Animator>();
-        enemy.scorePoints = 0;
         enemy.playerDistance = enemyGo.AddComponent<PlayerDistanceTrigger>();
         enemy.objsToShow = enemy.objsToHide = new GameObject[0];
         enemy.weaponTypes = WeaponType.Star;
@@ -440,6 +442,42 @@ public class AreaEModesTests : GameTest
         Assert.Equal(1, (int)gameState.playStats.guards);
         Engine.Run(1.5f);
         Assert.False(shot.gameObject.activeSelf);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    [Fact]
+    public void ACollectorThePlayerRunsIntoDiesWithHimAndLeansTheWayHeHitIt()
+    {
+        Level();
+        Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module").AddComponent<LevelModule>());
+        Obstacles();
+        GameObject pickups = new GameObject("PickupItemManager");
+        pickups.tag = "PickupItemManager";
+        pickups.SetActive(false);
+        pickups.AddComponent<PickupItemManager>().milestones = new ItemMilestone[0];
+        pickups.SetActive(true);
+        motor.state.running = true;
+        foreach (float facing in new[] { 180f, 0f })
+        {
+            GameObject go = new GameObject("collector");
+            go.SetActive(false);
+            go.tag = "DeathCollider";
+            go.AddComponent<BoxCollider>();
+            go.AddComponent<Rigidbody>();
+            go.AddComponent<Animator>();
+            go.AddComponent<PlayerDistanceTrigger>();
+            Obstacle obstacle = go.AddComponent<Obstacle>();
+            CollectorAnimator collector = go.AddComponent<CollectorAnimator>();
+            collector.objsToShow = collector.objsToHide = new GameObject[0];
+            obstacle.breakableObstacle = collector;
+            go.transform.rotation = Quaternion.Euler(0f, facing, 0f);
+            go.SetActive(true);
+            motor.state.dead = false;
+
+            motor.controller.HostHit(go.GetComponent<Collider>(), motor.transform.forward);
+            Assert.True(motor.state.dead);
+            Assert.True(collector.broken);
+            Assert.True(collector.animator.GetBool(facing == 0f ? HashIDs.bumpBack : HashIDs.bumpFront));
+        }
         Assert.Empty(Engine.ExceptionsLogged);
     }
 }

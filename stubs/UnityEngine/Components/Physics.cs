@@ -236,6 +236,12 @@ namespace UnityEngine
             return collisionFlags;
         }
 
+        // host: the controller ran into a collider while moving (physics is not simulated here; a test performs it).
+        public void HostHit(Collider other, Vector3 moveDirection)
+        {
+            SendMessage("OnControllerColliderHit", new ControllerColliderHit { collider = other, moveDirection = moveDirection });
+        }
+
         internal override Bounds LocalBounds()
         {
             float d = 2f * controllerRadius;
