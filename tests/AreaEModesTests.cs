@@ -480,4 +480,66 @@ public class AreaEModesTests : GameTest
         }
         Assert.Empty(Engine.ExceptionsLogged);
     }
+    /// <summary>A scene object built inactive, its serialized fields set, then woken.</summary>
+    static T Add<T>(string tag, System.Action<T> set = null) where T : Component
+    {
+        GameObject go = new GameObject(typeof(T).Name);
+        go.tag = tag;
+        go.SetActive(false);
+        T t = go.AddComponent<T>();
+        if (set != null) set(t);
+        go.SetActive(true);
+        return t;
+    }
+
+    [Fact]
+    public void ALookBackStretchMirrorsTheSwipesFromItsStartToItsEndModule()
+    {
+        Level();
+        LevelBuilder builder = Singlet<LevelBuilder>.Instance;
+        builder.moduleSets.Add(new LevelModuleSet { modulesOnScreen = 3 });
+        builder.modulesOnScreen = 3;
+        builder.modulesLoaded = 5;
+        new GameObject("listener").AddComponent<AudioListener>();
+        Obstacles();
+        Add<PickupItemManager>("PickupItemManager", m => m.milestones = new ItemMilestone[0]);
+        Add<PowerUpManager>("PowerUpManager", m => m.milestones = new ItemMilestone[0]);
+        LookBackGameplay stretch = new LookBackGameplay { startModuleNumber = 4, endModuleNumber = 6 };
+        Add<LookBackGameManager>("Untagged", m => m.lookBackGameplays = new[] { stretch });
+        builder.OnFirstModulesLoaded();
+        Engine.Step();
+        motor.state.running = true;
+
+        for (motor.modulesCrossed = 2; motor.modulesCrossed <= 4; motor.modulesCrossed++)
+            motor.OnModuleCrossed();
+        Assert.True(gameState.mirrorControls && stretch.isStarted);
+        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeLeft");
+        Assert.Equal(1, motor.currentLane);
+
+        motor.modulesCrossed = 6;
+        motor.OnModuleCrossed();
+        Assert.False(gameState.mirrorControls);
+        Assert.True(stretch.isComplete);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    [Fact]
+    public void TheEndlessLevelMenuCountsUpEachPlayStatInTurn()
+    {
+        Level();
+        Assert.True(Singlet<LevelBuilder>.Instance.IsEndless);
+        gameState.playStats.score = 1234;
+        gameState.playStats.stars = 56;
+        string[] names = { "score", "stars" };
+        PlayStatDisplay[] stats = names.Select(n => Add<PlayStatDisplay>("Untagged", d => { d.stat = n; d.text = d.gameObject.AddComponent<UnityEngine.UI.Text>(); })).ToArray();
+        GameObject stars = new GameObject("starsCollected");
+        stars.AddComponent<Animator>();
+        Add<UIEndlessLevel>("Untagged", menu => { menu.stats = stats; menu.starsCollected = stars; });
+
+        Engine.RunUntil(() => stats[0].isDone, 3f);
+        Assert.Equal("1234", stats[0].text.text);
+        Assert.Equal("", stats[1].text.text);
+        Engine.RunUntil(() => stats[1].isDone, 3f);
+        Assert.Equal("56", stats[1].text.text);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
 }
