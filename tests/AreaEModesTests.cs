@@ -47,7 +47,10 @@ public class AreaEModesTests : GameTest
         player.AddComponent<RaycastEveryFrame>();
         player.AddComponent<FXHandler>().fxList.AddRange(Enumerable.Range(0, 3).Select(i => new FXHandler.CharacterFX { fx = new GameObject("fx").transform }));
         PowerUpper powerUpper = player.AddComponent<PowerUpper>();
-        powerUpper.powerUps = new PowerUp[0];
+        PowerUpShield shield = new GameObject("shield").AddComponent<PowerUpShield>();
+        shield.gameObject.AddComponent<SphereCollider>();
+        shield.type = ItemType.Shield;
+        powerUpper.powerUps = new PowerUp[] { shield };
         powerUpper.attachTo = new Transform[0];
         motor = player.AddComponent<CharacterMotor>();
         motor.cameraTarget = player.transform.Find("cameraTarget");
@@ -275,12 +278,7 @@ public class AreaEModesTests : GameTest
         motor.tweenManager.Clear();
         Engine.Run(0.5f);
 
-        GameObject rollGo = new GameObject("roll");
-        rollGo.SetActive(false);
-        RollTrigger roll = rollGo.AddComponent<RollTrigger>();
-        roll.theWallCollider = new GameObject("wall").AddComponent<BoxCollider>();
-        roll.target = new[] { Point(0f, 3f) };
-        rollGo.SetActive(true);
+        RollTrigger roll = Add<RollTrigger>("Untagged", r => { r.theWallCollider = new GameObject("wall").AddComponent<BoxCollider>(); r.target = new[] { Point(0f, 3f) }; });
         roll.SendMessage("OnTriggerStay", motor.controller);
         Assert.True(motor.state.rollActive);
         NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
@@ -388,15 +386,9 @@ public class AreaEModesTests : GameTest
             Assert.Equal(gate != WallRunModule.GateType.Large, motor.state.wallRunActive);
         }
     }
-    ObstacleManager Obstacles()
+    static ObstacleManager Obstacles()
     {
-        GameObject managerGo = new GameObject("ObstacleManager");
-        managerGo.tag = "ObstacleManager";
-        managerGo.SetActive(false);
-        ObstacleManager manager = managerGo.AddComponent<ObstacleManager>();
-        manager.milestones = new ItemMilestone[0];
-        managerGo.SetActive(true);
-        return manager;
+        return Add<ObstacleManager>("ObstacleManager", m => m.milestones = new ItemMilestone[0]);
     }
 
     [Fact]
@@ -450,11 +442,7 @@ public class AreaEModesTests : GameTest
         Level();
         Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module").AddComponent<LevelModule>());
         Obstacles();
-        GameObject pickups = new GameObject("PickupItemManager");
-        pickups.tag = "PickupItemManager";
-        pickups.SetActive(false);
-        pickups.AddComponent<PickupItemManager>().milestones = new ItemMilestone[0];
-        pickups.SetActive(true);
+        Add<PickupItemManager>("PickupItemManager", m => m.milestones = new ItemMilestone[0]);
         motor.state.running = true;
         foreach (float facing in new[] { 180f, 0f })
         {
@@ -540,6 +528,38 @@ public class AreaEModesTests : GameTest
         Assert.Equal("", stats[1].text.text);
         Engine.RunUntil(() => stats[1].isDone, 3f);
         Assert.Equal("56", stats[1].text.text);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    [Fact]
+    public void ASinkholeStartsAStruggleThatTapsWinAndTimeLoses()
+    {
+        Level();
+        Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module").AddComponent<LevelModule>());
+        Obstacles();
+        Add<PickupItemManager>("PickupItemManager", m => m.milestones = new ItemMilestone[0]);
+        motor.state.running = true;
+        foreach (bool tapping in new[] { true, false })
+        {
+            SinkTrigger sink = Trigger<SinkTrigger>("sinkHole");
+            sink.struggleMiniGame.failTime = 2f;
+            sink.struggleMiniGame.disableJump = sink.struggleMiniGame.disableShooting = true;
+            sink.SendMessage("OnTriggerEnter", motor.controller);
+            Assert.True(motor.state.sinking && !motor.state.jumpEnabled);
+            for (int f = 0; f < 150 && tapping && motor.state.sinking; f++)
+            {
+                gameState.playStats.elapsedTime += Time.deltaTime;
+                NotificationCenter.DefaultCenter.PostNotification(gameState, "OnTap");
+                Engine.Step();
+            }
+            for (int f = 0; f < 150 && !tapping && motor.state.sinking; f++)
+            {
+                gameState.playStats.elapsedTime += Time.deltaTime;
+                Engine.Step();
+            }
+            Assert.False(motor.state.sinking);
+            Assert.Equal(tapping, motor.state.jumpEnabled && !motor.state.dead);
+        }
+        Assert.Equal(1, (int)gameState.playStats.struggleFailed);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 }
