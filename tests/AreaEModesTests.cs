@@ -1,4 +1,5 @@
 using System.Linq;
+using DarkTonic.MasterAudio;
 using UnityEngine;
 using Xunit;
 
@@ -561,5 +562,28 @@ public class AreaEModesTests : GameTest
         }
         Assert.Equal(1, (int)gameState.playStats.struggleFailed);
         Assert.Empty(Engine.ExceptionsLogged);
+    }
+    [Fact]
+    public void TheThemeAndTheBundledMusicFillThePlaylistsThatStartOnceTheLevelIsLoaded()
+    {
+        Level();
+        string[] songs = { "SGGP1Intro", "SGGP1IntroLoop", "SGGP1v3", "SGLevelComplete2" };
+        Add<MasterAudio>("Untagged", a => a.musicPlaylists.AddRange(new[] { "music", "theme" }.Select(n => new MasterAudio.Playlist
+            { playlistName = n, MusicSettings = songs.Select(c => new MusicSetting { alias = c, clip = Resources.Load<AudioClip>("Music/" + c) }).ToList() })));
+        PlaylistController music = Add<PlaylistController>("Untagged", c => c.name = "MusicPlaylistController");
+        PlaylistController themeMusic = Add<PlaylistController>("Untagged", c => c.startPlaylistName = "theme");
+        Add<ThemeManager>("Untagged", t => { t.themeIndex = 0; t.musicController = themeMusic; t.themes = new[] { new Theme
+            { music = new[] { new MusicClipInfo { clipName = "SGGP1v3" } }, ambient = new MusicClipInfo(), allowedPropItems = new WorldItem[0] } }; });
+        Add<BundledMusicManager>("Untagged", b => b.audioClips = new[] { new MusicClipInfo { clipName = "SGGP1IntroLoop" } });
+        Engine.Step();
+        Assert.Equal(new[] { "SGGP1v3", "SGGP1IntroLoop", "SGGP1v3", "SGLevelComplete2" }, MasterAudio.GrabPlaylist("theme").MusicSettings.Select(m => m.alias));
+
+        NotificationCenter.DefaultCenter.PostNotification(gameState, "PreloadComplete");
+        Engine.Step();
+        Assert.NotEqual(PlaylistController.PlaylistStates.Playing, music.PlaylistState);
+        gameState.levelLoaded = true;
+        Engine.Step();
+        Assert.Equal(PlaylistController.PlaylistStates.Playing, music.PlaylistState);
+        Assert.Equal("SGGP1IntroLoop", music.CurrentPlaylist.MusicSettings[0].alias);
     }
 }
