@@ -46,7 +46,7 @@ public class AreaEModesTests : GameTest
         player.SetActive(false);
         player.AddComponent<TweenManager>();
         player.AddComponent<RaycastEveryFrame>();
-        player.AddComponent<FXHandler>().fxList.AddRange(Enumerable.Range(0, 3).Select(i => new FXHandler.CharacterFX { fx = new GameObject("fx").transform }));
+        player.AddComponent<FXHandler>().fxList.AddRange(Enumerable.Range(0, 4).Select(i => new FXHandler.CharacterFX { fx = new GameObject("fx").transform }));
         PowerUpper powerUpper = player.AddComponent<PowerUpper>();
         PowerUpShield shield = new GameObject("shield").AddComponent<PowerUpShield>();
         shield.gameObject.AddComponent<SphereCollider>();
@@ -585,5 +585,40 @@ public class AreaEModesTests : GameTest
         Engine.Step();
         Assert.Equal(PlaylistController.PlaylistStates.Playing, music.PlaylistState);
         Assert.Equal("SGGP1IntroLoop", music.CurrentPlaylist.MusicSettings[0].alias);
+    }
+    [Fact]
+    public void ALightTunnelTriggerHoversThePlayerInTheTunnelUntilTheMiniGameEnds()
+    {
+        Level();
+        GameObject panel = new GameObject("panel");
+        Add<GameUIManager>("UIManager", u => u.replayMenu = u.reviveMenu = u.freeReviveMenu = u.pauseMenu = u.gameMenu = u.speedMeter = u.powerUps = u.cameraTransition = u.eventSystem = panel);
+        LightTunnel prefab = Add<LightTunnel>("Untagged", t =>
+        {
+            t.playerStartPoint = new GameObject("start").transform;
+            t.playerStartPoint.position = new Vector3(0f, 50f, 0f);
+            t.camController = new GameObject("tunnelCam").AddComponent<CameraController>();
+        });
+        LightTunnelTrigger trigger = Add<LightTunnelTrigger>("Untagged", t => { t.lightTunnel = prefab.gameObject; t.replacementItem = t.gameObject.AddComponent<WorldItem>(); });
+        motor.state.running = true;
+
+        trigger.SendMessage("OnTriggerEnter", motor.controller);
+        Engine.Run(0.2f);
+        Assert.True(motor.state.runningInPlace && motor.state.miniGameActive);
+        Assert.Equal(50f, motor.transform.position.y, 1);
+        Assert.True(motor.animator.GetBool(HashIDs.hover));
+        Assert.Equal(1, (int)gameState.playStats.portal);
+
+        GameObject rig = GameObject.Find("CameraRig");
+        rig.SetActive(false);
+        SkyAndFogManager sky = rig.AddComponent<SkyAndFogManager>();
+        sky.skyAndFog.Add(new SkyAndFog { skyBox = new GameObject("sky").transform });
+        sky.cam = rig.transform;
+        Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module").AddComponent<LevelModule>());
+        rig.SetActive(true);
+        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnMinigameEnd");
+        Engine.Run(1f);
+        Assert.False(motor.state.runningInPlace || motor.state.miniGameActive);
+        Assert.NotNull(Camera.main);
+        Assert.Empty(Engine.ExceptionsLogged);
     }
 }
