@@ -104,7 +104,7 @@ public class AreaEModesTests : GameTest
         Assert.True(manager.playing);
         Assert.Equal(0.1f, Time.timeScale, 3);
 
-        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        Post("OnSwipeUp");
 
         Assert.False(manager.playing);
         Assert.True(manager.GetTutorialByID(5).completed);
@@ -122,7 +122,7 @@ public class AreaEModesTests : GameTest
 
         manager.Play(1);
         Engine.Step();
-        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeLeft");
+        Post("OnSwipeLeft");
         Assert.False(manager.playing);
         Assert.False(up.completed);
         Assert.False(up.reserved);
@@ -134,7 +134,7 @@ public class AreaEModesTests : GameTest
 
         manager.Play(1);
         Engine.Step();
-        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        Post("OnSwipeUp");
         Assert.True(up.completed && linked.completed);
         manager.Play(1);
         Assert.False(manager.playing);
@@ -153,7 +153,7 @@ public class AreaEModesTests : GameTest
 
         vault.SendMessage("OnTriggerStay", motor.controller);
         Assert.True(motor.state.vaultActive);
-        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        Post("OnSwipeUp");
         Assert.True(motor.animator.GetBool(HashIDs.vault));
         motor.animator.Play("vault");
         Engine.RunUntil(() => !motor.tweenManager.tweening, 3f);
@@ -218,6 +218,10 @@ public class AreaEModesTests : GameTest
         Assert.Equal(revives + 2, PreviewLabs.PlayerPrefs.GetInt("playerRevives", 0));
         Assert.Empty(Engine.ExceptionsLogged);
     }
+    void Post(string name) { NotificationCenter.DefaultCenter.PostNotification(gameState, name); }
+
+    static void Module() { Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module").AddComponent<LevelModule>()); }
+
     Transform Point(float y, float z)
     {
         Transform t = new GameObject("target").transform;
@@ -238,11 +242,9 @@ public class AreaEModesTests : GameTest
         Engine.Run(0.3f);
         Assert.True(!motor.state.dodgeDownActive && motor.state.jumpEnabled);
 
-        JumpFancyTrigger fancy = Trigger<JumpFancyTrigger>("fancy");
-        fancy.SendMessage("OnTriggerEnter", motor.controller);
-        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
-        Assert.True(motor.animator.GetBool(HashIDs.jumpFancy));
-        Assert.False(motor.state.jumpFancyActive);
+        Trigger<JumpFancyTrigger>("fancy").SendMessage("OnTriggerEnter", motor.controller);
+        Post("OnSwipeUp");
+        Assert.True(motor.animator.GetBool(HashIDs.jumpFancy) && !motor.state.jumpFancyActive);
         Engine.Run(0.5f);
 
         BarJumpTrigger bar = Trigger<BarJumpTrigger>("barJump");
@@ -251,27 +253,22 @@ public class AreaEModesTests : GameTest
         bar.targetPoint = new[] { barTop };
         bar.SendMessage("OnTriggerStay", motor.controller);
         Assert.True(motor.state.barJumpActive);
-        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        Post("OnSwipeUp");
         Assert.True(motor.animator.GetBool(HashIDs.jumpingBig));
         motor.animator.Play("barJump");
         Engine.RunUntil(() => !motor.tweenManager.tweening, 3f);
         Assert.Equal(barTop.position.z, motor.transform.position.z, 1);
-        BarJumpTrigger barEnd = Trigger<BarJumpTrigger>("barJumpEnd");
-        barEnd.endBarJump = true;
-        barEnd.SendMessage("OnTriggerEnter", motor.controller);
+        Add<BarJumpTrigger>(b => b.endBarJump = true).SendMessage("OnTriggerEnter", motor.controller);
         Assert.False(motor.state.barJumpActive);
 
-        GameObject module = new GameObject("wallRunModule");
-        module.AddComponent<WallRunModule>();
         WallRunTrigger wall = Trigger<WallRunTrigger>("wallRun");
-        wall.transform.SetParent(module.transform, false);
         wall.lane = Lane.Right;
-        wall.wallRunModule = module.GetComponent<WallRunModule>();
+        wall.wallRunModule = new GameObject("wallRunModule").AddComponent<WallRunModule>();
         wall.targetPoints = new[] { Point(1f, 3f), Point(1f, 8f) };
         motor.SetCurrentLane(1);
         wall.SendMessage("OnTriggerStay", motor.controller);
         Assert.True(motor.state.wallRunActive);
-        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        Post("OnSwipeUp");
         motor.animator.Play("wallJump");
         Engine.RunUntil(() => motor.animator.GetBool(HashIDs.wallRunRight), 3f);
         Assert.True(motor.animator.GetBool(HashIDs.wallRunRight));
@@ -279,10 +276,10 @@ public class AreaEModesTests : GameTest
         motor.tweenManager.Clear();
         Engine.Run(0.5f);
 
-        RollTrigger roll = Add<RollTrigger>("Untagged", r => { r.theWallCollider = new GameObject("wall").AddComponent<BoxCollider>(); r.target = new[] { Point(0f, 3f) }; });
+        RollTrigger roll = Add<RollTrigger>(r => { r.theWallCollider = new GameObject("wall").AddComponent<BoxCollider>(); r.target = new[] { Point(0f, 3f) }; });
         roll.SendMessage("OnTriggerStay", motor.controller);
         Assert.True(motor.state.rollActive);
-        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        Post("OnSwipeUp");
         Assert.True(motor.animator.GetBool(HashIDs.roll));
         motor.animator.Play("roll");
         Engine.RunUntil(() => !motor.tweenManager.tweening, 3f);
@@ -304,7 +301,7 @@ public class AreaEModesTests : GameTest
     public void APushOutTriggerMovesThePlayerByItsTypeAndKillsAnUnpoweredPlayerAtAWall()
     {
         Level();
-        Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module").AddComponent<LevelModule>());
+        Module();
         motor.state.running = true;
 
         PushOut(PushOutType.Slide);
@@ -315,16 +312,11 @@ public class AreaEModesTests : GameTest
         motor.previousLane = 1;
         PushOut(PushOutType.PreviousLane);
         Assert.Equal(1, motor.currentLane);
-        PushOutTrigger target = Trigger<PushOutTrigger>("pushOutTarget");
-        target.pushOutType = PushOutType.Target;
-        target.target = new[] { Point(0f, 3f) };
-        target.SendMessage("OnTriggerEnter", motor.controller);
+        Add<PushOutTrigger>(t => { t.pushOutType = PushOutType.Target; t.target = new[] { Point(0f, 3f) }; }).SendMessage("OnTriggerEnter", motor.controller);
         Assert.True(motor.tweenManager.IsTweenReady("pushOut"));
 
         PushOutTrigger passed = null;
-        PushOutTrigger door = Trigger<PushOutTrigger>("door");
-        door.actAsWall = false;
-        door.onlyWhenPoweredup = true;
+        PushOutTrigger door = Add<PushOutTrigger>(d => { d.actAsWall = false; d.onlyWhenPoweredup = true; });
         door.OnPassthrough = t => passed = t;
         door.SendMessage("OnTriggerEnter", motor.controller);
         Assert.Same(door, passed);
@@ -339,25 +331,12 @@ public class AreaEModesTests : GameTest
         Level();
         motor.state.running = motor.state.syncMoveEnabled = true;
         gameState.playStats.elapsedTime = 10f;
-        for (int i = 0; i < 3; i++)
-            Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module" + i).AddComponent<LevelModule>());
+        Module(); Module(); Module();
         Obstacles();
-        GameObject prefab = new GameObject("flyer");
-        prefab.SetActive(false);
-        prefab.AddComponent<Rigidbody>();
-        prefab.AddComponent<BoxCollider>();
-        prefab.AddComponent<Animator>();
-        prefab.AddComponent<PlayerDistanceTrigger>();
-        Obstacle flyerObstacle = prefab.AddComponent<Obstacle>();
-        flyerObstacle.go = prefab;
-        prefab.AddComponent<SyncMove>().animToPlay = "rideFlyer";
-        FlyerAnimator flyerPrefab = prefab.AddComponent<FlyerAnimator>();
-        flyerPrefab.targetMark = new GameObject("mark").transform;
-        flyerPrefab.objsToShow = flyerPrefab.objsToHide = new GameObject[0];
-        FlyerSyncMoveTrigger trigger = Trigger<FlyerSyncMoveTrigger>("flyerTrigger");
-        trigger.flyer = flyerObstacle;
-
-        trigger.SendMessage("OnTriggerEnter", motor.controller);
+        FlyerAnimator prefab = Enemy<FlyerAnimator>();
+        prefab.targetMark = new GameObject("mark").transform;
+        prefab.gameObject.AddComponent<SyncMove>();
+        Add<FlyerSyncMoveTrigger>(t => t.flyer = prefab.GetComponent<Obstacle>()).SendMessage("OnTriggerEnter", motor.controller);
         FlyerAnimator flyer = Object.FindObjectsOfType<FlyerAnimator>().Single(f => f.gameObject.activeInHierarchy);
         Assert.True(flyer.GetComponent<SyncMove>().syncMoveActive);
         flyer.SendMessage("StartSyncMove");
@@ -366,7 +345,7 @@ public class AreaEModesTests : GameTest
         Assert.Equal(1, (int)gameState.playStats.flyerRides);
         Assert.Equal(motor.transform.position, flyer.transform.position);
 
-        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeUp");
+        Post("OnSwipeUp");
         Assert.False(motor.state.syncMoveActive);
         Assert.False(flyer.GetComponent<SyncMove>().syncMoveActive);
         Assert.Empty(Engine.ExceptionsLogged);
@@ -378,18 +357,35 @@ public class AreaEModesTests : GameTest
         motor.state.wallRunEnabled = true;
         foreach (WallRunModule.GateType gate in new[] { WallRunModule.GateType.Large, WallRunModule.GateType.Small })
         {
-            WallRunTrigger wall = Trigger<WallRunTrigger>("wallRun");
+            WallRunTrigger wall = Add<WallRunModule>(m => m.gateActive = gate).gameObject.AddComponent<WallRunTrigger>();
             wall.lane = Lane.Left;
-            wall.wallRunModule = new GameObject("module").AddComponent<WallRunModule>();
-            wall.wallRunModule.gateActive = gate;
             wall.targetPoints = new[] { Point(1f, 3f), Point(1f, 8f) };
+            Engine.Step();
             wall.SendMessage("OnTriggerStay", motor.controller);
             Assert.Equal(gate != WallRunModule.GateType.Large, motor.state.wallRunActive);
         }
     }
+    /// <summary>An enemy prefab of the level, still asleep: its body, animator, distance trigger and obstacle.</summary>
+    static T Enemy<T>(string tag = "Untagged") where T : BreakableObstacle
+    {
+        GameObject go = new GameObject(typeof(T).Name);
+        go.tag = tag;
+        go.SetActive(false);
+        go.AddComponent<BoxCollider>();
+        go.AddComponent<Rigidbody>();
+        go.AddComponent<Animator>();
+        go.AddComponent<PlayerDistanceTrigger>();
+        Obstacle obstacle = go.AddComponent<Obstacle>();
+        obstacle.go = go;
+        T enemy = go.AddComponent<T>();
+        enemy.objsToShow = enemy.objsToHide = new GameObject[0];
+        obstacle.breakableObstacle = enemy;
+        return enemy;
+    }
+
     static ObstacleManager Obstacles()
     {
-        return Add<ObstacleManager>("ObstacleManager", m => m.milestones = new ItemMilestone[0]);
+        return Add<ObstacleManager>(m => m.milestones = new ItemMilestone[0], "ObstacleManager");
     }
 
     [Fact]
@@ -412,25 +408,19 @@ public class AreaEModesTests : GameTest
         motor.controller.hostGrounded = true;
         gameState.playStats.stars = 3;
 
-        GameObject enemyGo = new GameObject("shooter");
-        enemyGo.SetActive(false);
-        enemyGo.AddComponent<BoxCollider>();
-        ShooterAnimator enemy = enemyGo.AddComponent<ShooterAnimator>();
-        enemy.animator = enemyGo.AddComponent<Animator>();
-        enemy.playerDistance = enemyGo.AddComponent<PlayerDistanceTrigger>();
-        enemy.objsToShow = enemy.objsToHide = new GameObject[0];
+        ShooterAnimator enemy = Enemy<ShooterAnimator>();
+        enemy.animator = enemy.GetComponent<Animator>();
+        enemy.playerDistance = enemy.GetComponent<PlayerDistanceTrigger>();
         enemy.weaponTypes = WeaponType.Star;
-        Obstacle obstacle = enemyGo.AddComponent<Obstacle>();
-        obstacle.breakableObstacle = enemy;
-        manager.Add(motor.transform, obstacle, motor.transform.position + new Vector3(0f, 0f, 10f), Quaternion.identity, false);
+        manager.Add(motor.transform, enemy.GetComponent<Obstacle>(), motor.transform.position + new Vector3(0f, 0f, 10f), Quaternion.identity, false);
         Engine.Step();
 
-        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnTap");
+        Post("OnTap");
         Assert.Equal(2, (int)gameState.playStats.stars);
         Projectile shot = Object.FindObjectsOfType<Projectile>().Single(p => p.gameObject.activeInHierarchy);
         Engine.Run(0.1f);
         Assert.True(shot.transform.position.z > motor.transform.position.z);
-        shot.SendMessage("OnTriggerEnter", enemyGo.GetComponent<Collider>());
+        shot.SendMessage("OnTriggerEnter", enemy.GetComponent<Collider>());
         Assert.True(enemy.broken);
         Assert.Equal(1, (int)gameState.playStats.guards);
         Engine.Run(1.5f);
@@ -441,36 +431,25 @@ public class AreaEModesTests : GameTest
     public void ACollectorThePlayerRunsIntoDiesWithHimAndLeansTheWayHeHitIt()
     {
         Level();
-        Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module").AddComponent<LevelModule>());
+        Module();
         Obstacles();
-        Add<PickupItemManager>("PickupItemManager", m => m.milestones = new ItemMilestone[0]);
+        Add<PickupItemManager>(m => m.milestones = new ItemMilestone[0], "PickupItemManager");
         motor.state.running = true;
         foreach (float facing in new[] { 180f, 0f })
         {
-            GameObject go = new GameObject("collector");
-            go.SetActive(false);
-            go.tag = "DeathCollider";
-            go.AddComponent<BoxCollider>();
-            go.AddComponent<Rigidbody>();
-            go.AddComponent<Animator>();
-            go.AddComponent<PlayerDistanceTrigger>();
-            Obstacle obstacle = go.AddComponent<Obstacle>();
-            CollectorAnimator collector = go.AddComponent<CollectorAnimator>();
-            collector.objsToShow = collector.objsToHide = new GameObject[0];
-            obstacle.breakableObstacle = collector;
-            go.transform.rotation = Quaternion.Euler(0f, facing, 0f);
-            go.SetActive(true);
+            CollectorAnimator collector = Enemy<CollectorAnimator>("DeathCollider");
+            collector.transform.rotation = Quaternion.Euler(0f, facing, 0f);
+            collector.gameObject.SetActive(true);
             motor.state.dead = false;
 
-            motor.controller.HostHit(go.GetComponent<Collider>(), motor.transform.forward);
-            Assert.True(motor.state.dead);
-            Assert.True(collector.broken);
+            motor.controller.HostHit(collector.GetComponent<Collider>(), motor.transform.forward);
+            Assert.True(motor.state.dead && collector.broken);
             Assert.True(collector.animator.GetBool(facing == 0f ? HashIDs.bumpBack : HashIDs.bumpFront));
         }
         Assert.Empty(Engine.ExceptionsLogged);
     }
-    /// <summary>A scene object built inactive, its serialized fields set, then woken.</summary>
-    static T Add<T>(string tag, System.Action<T> set = null) where T : Component
+    /// <summary>A scene object built inactive, its serialized fields set, then woken and started.</summary>
+    static T Add<T>(System.Action<T> set, string tag = "Untagged") where T : Component
     {
         GameObject go = new GameObject(typeof(T).Name);
         go.tag = tag;
@@ -478,6 +457,7 @@ public class AreaEModesTests : GameTest
         T t = go.AddComponent<T>();
         if (set != null) set(t);
         go.SetActive(true);
+        Engine.Step();
         return t;
     }
 
@@ -491,10 +471,10 @@ public class AreaEModesTests : GameTest
         builder.modulesLoaded = 5;
         new GameObject("listener").AddComponent<AudioListener>();
         Obstacles();
-        Add<PickupItemManager>("PickupItemManager", m => m.milestones = new ItemMilestone[0]);
-        Add<PowerUpManager>("PowerUpManager", m => m.milestones = new ItemMilestone[0]);
+        Add<PickupItemManager>(m => m.milestones = new ItemMilestone[0], "PickupItemManager");
+        Add<PowerUpManager>(m => m.milestones = new ItemMilestone[0], "PowerUpManager");
         LookBackGameplay stretch = new LookBackGameplay { startModuleNumber = 4, endModuleNumber = 6 };
-        Add<LookBackGameManager>("Untagged", m => m.lookBackGameplays = new[] { stretch });
+        Add<LookBackGameManager>(m => m.lookBackGameplays = new[] { stretch });
         builder.OnFirstModulesLoaded();
         Engine.Step();
         motor.state.running = true;
@@ -502,7 +482,7 @@ public class AreaEModesTests : GameTest
         for (motor.modulesCrossed = 2; motor.modulesCrossed <= 4; motor.modulesCrossed++)
             motor.OnModuleCrossed();
         Assert.True(gameState.mirrorControls && stretch.isStarted);
-        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnSwipeLeft");
+        Post("OnSwipeLeft");
         Assert.Equal(1, motor.currentLane);
 
         motor.modulesCrossed = 6;
@@ -518,11 +498,8 @@ public class AreaEModesTests : GameTest
         Assert.True(Singlet<LevelBuilder>.Instance.IsEndless);
         gameState.playStats.score = 1234;
         gameState.playStats.stars = 56;
-        string[] names = { "score", "stars" };
-        PlayStatDisplay[] stats = names.Select(n => Add<PlayStatDisplay>("Untagged", d => { d.stat = n; d.text = d.gameObject.AddComponent<UnityEngine.UI.Text>(); })).ToArray();
-        GameObject stars = new GameObject("starsCollected");
-        stars.AddComponent<Animator>();
-        Add<UIEndlessLevel>("Untagged", menu => { menu.stats = stats; menu.starsCollected = stars; });
+        PlayStatDisplay[] stats = new[] { "score", "stars" }.Select(n => Add<PlayStatDisplay>(d => { d.stat = n; d.text = d.gameObject.AddComponent<UnityEngine.UI.Text>(); })).ToArray();
+        Add<UIEndlessLevel>(menu => { menu.stats = stats; menu.starsCollected = new GameObject("stars", typeof(Animator)); });
 
         Engine.RunUntil(() => stats[0].isDone, 3f);
         Assert.Equal("1234", stats[0].text.text);
@@ -535,9 +512,9 @@ public class AreaEModesTests : GameTest
     public void ASinkholeStartsAStruggleThatTapsWinAndTimeLoses()
     {
         Level();
-        Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module").AddComponent<LevelModule>());
+        Module();
         Obstacles();
-        Add<PickupItemManager>("PickupItemManager", m => m.milestones = new ItemMilestone[0]);
+        Add<PickupItemManager>(m => m.milestones = new ItemMilestone[0], "PickupItemManager");
         motor.state.running = true;
         foreach (bool tapping in new[] { true, false })
         {
@@ -546,15 +523,10 @@ public class AreaEModesTests : GameTest
             sink.struggleMiniGame.disableJump = sink.struggleMiniGame.disableShooting = true;
             sink.SendMessage("OnTriggerEnter", motor.controller);
             Assert.True(motor.state.sinking && !motor.state.jumpEnabled);
-            for (int f = 0; f < 150 && tapping && motor.state.sinking; f++)
+            for (int f = 0; f < 150 && motor.state.sinking; f++)
             {
                 gameState.playStats.elapsedTime += Time.deltaTime;
-                NotificationCenter.DefaultCenter.PostNotification(gameState, "OnTap");
-                Engine.Step();
-            }
-            for (int f = 0; f < 150 && !tapping && motor.state.sinking; f++)
-            {
-                gameState.playStats.elapsedTime += Time.deltaTime;
+                if (tapping) Post("OnTap");
                 Engine.Step();
             }
             Assert.False(motor.state.sinking);
@@ -568,17 +540,17 @@ public class AreaEModesTests : GameTest
     {
         Level();
         string[] songs = { "SGGP1Intro", "SGGP1IntroLoop", "SGGP1v3", "SGLevelComplete2" };
-        Add<MasterAudio>("Untagged", a => a.musicPlaylists.AddRange(new[] { "music", "theme" }.Select(n => new MasterAudio.Playlist
+        Add<MasterAudio>(a => a.musicPlaylists.AddRange(new[] { "music", "theme" }.Select(n => new MasterAudio.Playlist
             { playlistName = n, MusicSettings = songs.Select(c => new MusicSetting { alias = c, clip = Resources.Load<AudioClip>("Music/" + c) }).ToList() })));
-        PlaylistController music = Add<PlaylistController>("Untagged", c => c.name = "MusicPlaylistController");
-        PlaylistController themeMusic = Add<PlaylistController>("Untagged", c => c.startPlaylistName = "theme");
-        Add<ThemeManager>("Untagged", t => { t.themeIndex = 0; t.musicController = themeMusic; t.themes = new[] { new Theme
+        PlaylistController music = Add<PlaylistController>(c => c.name = "MusicPlaylistController");
+        PlaylistController themeMusic = Add<PlaylistController>(c => c.startPlaylistName = "theme");
+        Add<ThemeManager>(t => { t.themeIndex = 0; t.musicController = themeMusic; t.themes = new[] { new Theme
             { music = new[] { new MusicClipInfo { clipName = "SGGP1v3" } }, ambient = new MusicClipInfo(), allowedPropItems = new WorldItem[0] } }; });
-        Add<BundledMusicManager>("Untagged", b => b.audioClips = new[] { new MusicClipInfo { clipName = "SGGP1IntroLoop" } });
+        Add<BundledMusicManager>(b => b.audioClips = new[] { new MusicClipInfo { clipName = "SGGP1IntroLoop" } });
         Engine.Step();
         Assert.Equal(new[] { "SGGP1v3", "SGGP1IntroLoop", "SGGP1v3", "SGLevelComplete2" }, MasterAudio.GrabPlaylist("theme").MusicSettings.Select(m => m.alias));
 
-        NotificationCenter.DefaultCenter.PostNotification(gameState, "PreloadComplete");
+        Post("PreloadComplete");
         Engine.Step();
         Assert.NotEqual(PlaylistController.PlaylistStates.Playing, music.PlaylistState);
         gameState.levelLoaded = true;
@@ -591,20 +563,16 @@ public class AreaEModesTests : GameTest
     {
         Level();
         GameObject panel = new GameObject("panel");
-        Add<GameUIManager>("UIManager", u => u.replayMenu = u.reviveMenu = u.freeReviveMenu = u.pauseMenu = u.gameMenu = u.speedMeter = u.powerUps = u.cameraTransition = u.eventSystem = panel);
-        LightTunnel prefab = Add<LightTunnel>("Untagged", t =>
-        {
-            t.playerStartPoint = new GameObject("start").transform;
-            t.playerStartPoint.position = new Vector3(0f, 50f, 0f);
-            t.camController = new GameObject("tunnelCam").AddComponent<CameraController>();
-        });
-        LightTunnelTrigger trigger = Add<LightTunnelTrigger>("Untagged", t => { t.lightTunnel = prefab.gameObject; t.replacementItem = t.gameObject.AddComponent<WorldItem>(); });
+        Transform start = Point(50f, 0f);
+        Add<GameUIManager>(u => u.replayMenu = u.reviveMenu = u.freeReviveMenu = u.pauseMenu = u.gameMenu = u.speedMeter = u.powerUps = u.cameraTransition = u.eventSystem = panel, "UIManager");
+        LightTunnel prefab = Add<LightTunnel>(t => { t.playerStartPoint = start; t.camController = new GameObject("tunnelCam").AddComponent<CameraController>(); });
+        LightTunnelTrigger trigger = Add<LightTunnelTrigger>(t => { t.lightTunnel = prefab.gameObject; t.replacementItem = t.gameObject.AddComponent<WorldItem>(); });
         motor.state.running = true;
 
         trigger.SendMessage("OnTriggerEnter", motor.controller);
         Engine.Run(0.2f);
         Assert.True(motor.state.runningInPlace && motor.state.miniGameActive);
-        Assert.Equal(50f, motor.transform.position.y, 1);
+        Assert.Equal(start.position, motor.transform.position);
         Assert.True(motor.animator.GetBool(HashIDs.hover));
         Assert.Equal(1, (int)gameState.playStats.portal);
 
@@ -613,9 +581,9 @@ public class AreaEModesTests : GameTest
         SkyAndFogManager sky = rig.AddComponent<SkyAndFogManager>();
         sky.skyAndFog.Add(new SkyAndFog { skyBox = new GameObject("sky").transform });
         sky.cam = rig.transform;
-        Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module").AddComponent<LevelModule>());
+        Module();
         rig.SetActive(true);
-        NotificationCenter.DefaultCenter.PostNotification(gameState, "OnMinigameEnd");
+        Post("OnMinigameEnd");
         Engine.Run(1f);
         Assert.False(motor.state.runningInPlace || motor.state.miniGameActive);
         Assert.NotNull(Camera.main);
