@@ -24,9 +24,7 @@ public class AreaEModesTests : GameTest
         camGo.transform.SetParent(rig.transform, false);
         camGo.AddComponent<Camera>();
         camGo.AddComponent<CameraShake>();
-        GameObject uiCam = new GameObject("UICamera");
-        uiCam.tag = "UICamera";
-        uiCam.AddComponent<Camera>();
+        new GameObject("UICamera", typeof(Camera)).tag = "UICamera";
 
         GameObject gsGo = new GameObject("GameState");
         gsGo.SetActive(false);
@@ -48,8 +46,7 @@ public class AreaEModesTests : GameTest
         player.AddComponent<RaycastEveryFrame>();
         player.AddComponent<FXHandler>().fxList.AddRange(Enumerable.Range(0, 4).Select(i => new FXHandler.CharacterFX { fx = new GameObject("fx").transform }));
         PowerUpper powerUpper = player.AddComponent<PowerUpper>();
-        PowerUpShield shield = new GameObject("shield").AddComponent<PowerUpShield>();
-        shield.gameObject.AddComponent<SphereCollider>();
+        PowerUpShield shield = new GameObject("shield", typeof(SphereCollider)).AddComponent<PowerUpShield>();
         shield.type = ItemType.Shield;
         powerUpper.powerUps = new PowerUp[] { shield };
         powerUpper.attachTo = new Transform[0];
@@ -99,7 +96,7 @@ public class AreaEModesTests : GameTest
         trigger.tutorialID = 5;
         trigger.enabled = true;
 
-        trigger.SendMessage("OnTriggerEnter", motor.controller);
+        Touch(trigger);
         Engine.Step();
         Assert.True(manager.playing);
         Assert.Equal(0.1f, Time.timeScale, 3);
@@ -151,7 +148,7 @@ public class AreaEModesTests : GameTest
         target.position = motor.transform.position + new Vector3(0f, 1f, 4f);
         vault.targetPoint = new[] { target };
 
-        vault.SendMessage("OnTriggerStay", motor.controller);
+        Touch(vault, "OnTriggerStay");
         Assert.True(motor.state.vaultActive);
         Post("OnSwipeUp");
         Assert.True(motor.animator.GetBool(HashIDs.vault));
@@ -218,6 +215,9 @@ public class AreaEModesTests : GameTest
         Assert.Equal(revives + 2, PreviewLabs.PlayerPrefs.GetInt("playerRevives", 0));
         Assert.Empty(Engine.ExceptionsLogged);
     }
+    /// <summary>The player's collider in a trigger volume, as the physics engine reports it.</summary>
+    void Touch(Component trigger, string message = "OnTriggerEnter") { trigger.SendMessage(message, motor.controller); }
+
     void Post(string name) { NotificationCenter.DefaultCenter.PostNotification(gameState, name); }
 
     static void Module() { Singlet<LevelBuilder>.Instance.activeModules.Add(new GameObject("module").AddComponent<LevelModule>()); }
@@ -237,12 +237,12 @@ public class AreaEModesTests : GameTest
         motor.state.wallRunEnabled = true;
         motor.controller.hostGrounded = true;
 
-        Trigger<DodgeDownTrigger>("dodge").SendMessage("OnTriggerEnter", motor.controller);
+        Touch(Trigger<DodgeDownTrigger>("dodge"));
         Assert.True(motor.state.dodgeDownActive && !motor.state.jumpEnabled);
         Engine.Run(0.3f);
         Assert.True(!motor.state.dodgeDownActive && motor.state.jumpEnabled);
 
-        Trigger<JumpFancyTrigger>("fancy").SendMessage("OnTriggerEnter", motor.controller);
+        Touch(Trigger<JumpFancyTrigger>("fancy"));
         Post("OnSwipeUp");
         Assert.True(motor.animator.GetBool(HashIDs.jumpFancy) && !motor.state.jumpFancyActive);
         Engine.Run(0.5f);
@@ -251,14 +251,14 @@ public class AreaEModesTests : GameTest
         bar.jumpToBar = true;
         Transform barTop = Point(2f, 3f);
         bar.targetPoint = new[] { barTop };
-        bar.SendMessage("OnTriggerStay", motor.controller);
+        Touch(bar, "OnTriggerStay");
         Assert.True(motor.state.barJumpActive);
         Post("OnSwipeUp");
         Assert.True(motor.animator.GetBool(HashIDs.jumpingBig));
         motor.animator.Play("barJump");
         Engine.RunUntil(() => !motor.tweenManager.tweening, 3f);
         Assert.Equal(barTop.position.z, motor.transform.position.z, 1);
-        Add<BarJumpTrigger>(b => b.endBarJump = true).SendMessage("OnTriggerEnter", motor.controller);
+        Touch(Add<BarJumpTrigger>(b => b.endBarJump = true));
         Assert.False(motor.state.barJumpActive);
 
         WallRunTrigger wall = Trigger<WallRunTrigger>("wallRun");
@@ -266,7 +266,7 @@ public class AreaEModesTests : GameTest
         wall.wallRunModule = new GameObject("wallRunModule").AddComponent<WallRunModule>();
         wall.targetPoints = new[] { Point(1f, 3f), Point(1f, 8f) };
         motor.SetCurrentLane(1);
-        wall.SendMessage("OnTriggerStay", motor.controller);
+        Touch(wall, "OnTriggerStay");
         Assert.True(motor.state.wallRunActive);
         Post("OnSwipeUp");
         motor.animator.Play("wallJump");
@@ -277,7 +277,7 @@ public class AreaEModesTests : GameTest
         Engine.Run(0.5f);
 
         RollTrigger roll = Add<RollTrigger>(r => { r.theWallCollider = new GameObject("wall").AddComponent<BoxCollider>(); r.target = new[] { Point(0f, 3f) }; });
-        roll.SendMessage("OnTriggerStay", motor.controller);
+        Touch(roll, "OnTriggerStay");
         Assert.True(motor.state.rollActive);
         Post("OnSwipeUp");
         Assert.True(motor.animator.GetBool(HashIDs.roll));
@@ -293,7 +293,7 @@ public class AreaEModesTests : GameTest
         push.pushOutType = type;
         push.onlyWhenPoweredup = onlyWhenPoweredup;
         push.lane = Lane.Left;
-        push.SendMessage("OnTriggerEnter", motor.controller);
+        Touch(push);
         return push;
     }
 
@@ -312,13 +312,13 @@ public class AreaEModesTests : GameTest
         motor.previousLane = 1;
         PushOut(PushOutType.PreviousLane);
         Assert.Equal(1, motor.currentLane);
-        Add<PushOutTrigger>(t => { t.pushOutType = PushOutType.Target; t.target = new[] { Point(0f, 3f) }; }).SendMessage("OnTriggerEnter", motor.controller);
+        Touch(Add<PushOutTrigger>(t => { t.pushOutType = PushOutType.Target; t.target = new[] { Point(0f, 3f) }; }));
         Assert.True(motor.tweenManager.IsTweenReady("pushOut"));
 
         PushOutTrigger passed = null;
         PushOutTrigger door = Add<PushOutTrigger>(d => { d.actAsWall = false; d.onlyWhenPoweredup = true; });
         door.OnPassthrough = t => passed = t;
-        door.SendMessage("OnTriggerEnter", motor.controller);
+        Touch(door);
         Assert.Same(door, passed);
         Assert.False(motor.state.dead);
         PushOut(PushOutType.Jump, true);
@@ -336,7 +336,7 @@ public class AreaEModesTests : GameTest
         FlyerAnimator prefab = Enemy<FlyerAnimator>();
         prefab.targetMark = new GameObject("mark").transform;
         prefab.gameObject.AddComponent<SyncMove>();
-        Add<FlyerSyncMoveTrigger>(t => t.flyer = prefab.GetComponent<Obstacle>()).SendMessage("OnTriggerEnter", motor.controller);
+        Touch(Add<FlyerSyncMoveTrigger>(t => t.flyer = prefab.GetComponent<Obstacle>()));
         FlyerAnimator flyer = Object.FindObjectsOfType<FlyerAnimator>().Single(f => f.gameObject.activeInHierarchy);
         Assert.True(flyer.GetComponent<SyncMove>().syncMoveActive);
         flyer.SendMessage("StartSyncMove");
@@ -361,7 +361,7 @@ public class AreaEModesTests : GameTest
             wall.lane = Lane.Left;
             wall.targetPoints = new[] { Point(1f, 3f), Point(1f, 8f) };
             Engine.Step();
-            wall.SendMessage("OnTriggerStay", motor.controller);
+            Touch(wall, "OnTriggerStay");
             Assert.Equal(gate != WallRunModule.GateType.Large, motor.state.wallRunActive);
         }
     }
@@ -521,7 +521,7 @@ public class AreaEModesTests : GameTest
             SinkTrigger sink = Trigger<SinkTrigger>("sinkHole");
             sink.struggleMiniGame.failTime = 2f;
             sink.struggleMiniGame.disableJump = sink.struggleMiniGame.disableShooting = true;
-            sink.SendMessage("OnTriggerEnter", motor.controller);
+            Touch(sink);
             Assert.True(motor.state.sinking && !motor.state.jumpEnabled);
             for (int f = 0; f < 150 && motor.state.sinking; f++)
             {
@@ -569,7 +569,7 @@ public class AreaEModesTests : GameTest
         LightTunnelTrigger trigger = Add<LightTunnelTrigger>(t => { t.lightTunnel = prefab.gameObject; t.replacementItem = t.gameObject.AddComponent<WorldItem>(); });
         motor.state.running = true;
 
-        trigger.SendMessage("OnTriggerEnter", motor.controller);
+        Touch(trigger);
         Engine.Run(0.2f);
         Assert.True(motor.state.runningInPlace && motor.state.miniGameActive);
         Assert.Equal(start.position, motor.transform.position);
