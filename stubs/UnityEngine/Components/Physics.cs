@@ -218,13 +218,15 @@ namespace UnityEngine
         public float radius { get { return controllerRadius; } set { controllerRadius = value; } }
         public Vector3 velocity { get; private set; }
         private CollisionFlags collisionFlags;
+        // host: the controller stands on ground that physics does not simulate here (a test sets it).
+        public bool hostGrounded;
 
         // host: the height of the ground a level's track colliders would hold up (none by default: nothing blocks).
         public static float? GroundHeight;
 
         public bool isGrounded
         {
-            get { return (collisionFlags & CollisionFlags.Below) != 0; }
+            get { return hostGrounded || (collisionFlags & CollisionFlags.Below) != 0; }
         }
 
         public CollisionFlags Move(Vector3 motion)
@@ -241,6 +243,12 @@ namespace UnityEngine
             float dt = Time.deltaTime;
             velocity = dt > 0f ? (after - before) / dt : Vector3.zero;
             return collisionFlags;
+        }
+
+        // host: the controller ran into a collider while moving (physics is not simulated here; a test performs it).
+        public void HostHit(Collider other, Vector3 moveDirection)
+        {
+            SendMessage("OnControllerColliderHit", new ControllerColliderHit { collider = other, moveDirection = moveDirection });
         }
 
         internal override Bounds LocalBounds()
