@@ -119,7 +119,7 @@ INSERT INTO LevelObjectives (ObjectiveID, LevelID, Objective, Objective_zh_Hans,
   (1, 1, 'Collect 100 stars', '收集100颗星星', 0, 0), (2, 1, 'Run 500 m', '跑500米', 0, 0),
   (3, 2, 'Collect 200 stars', '收集200颗星星', 0, 0);
 INSERT INTO LevelObjectiveConditions (ObjectiveID, CompareFactor, CompareOperand, CompareValue, Icon) VALUES
-  (1, 'stars', '>=', 100, 'star'), (2, 'distance', '>=', 500, NULL), (3, 'stars', '>=', 200, 'star');
+  (1, 'stars', 'GE', 100, 'star'), (2, 'distance', 'GE', 500, NULL), (3, 'stars', 'GE', 200, 'star');
 INSERT INTO Stars (StarID, ConID, LevelID, RA, DEC, MAG, PlotStar, StarColor) VALUES
   (1, 'ARIES', 1, 1.0, 1.0, 2.0, 1, -1), (2, 'ARIES', NULL, 1.5, 1.2, 3.0, 1, -1), (3, 'ARIES', 2, 2.0, 1.5, 2.5, 1, -1),
   (4, 'TAURUS', 3, 4.0, 2.0, 2.0, 1, -1);
