@@ -352,9 +352,8 @@ public class UIObjectiveMeter : MonoBehaviour
 			} else {
 				statVal = GetStatValue (objectives [i]);
 			}
-			statVal = Mathf.Clamp(statVal, 0, objectives [i].theVal);
-
-			completedObjectiveCount += statVal;
+			// Only the counted progress is capped at the target; the status compares the stat itself.
+			completedObjectiveCount += Mathf.Clamp(statVal, 0, objectives [i].theVal);
 			totalObjectiveCount += objectives [i].theVal;
 
 			// The first objective that does not return 1 decides the status.

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -100,6 +101,139 @@ public class LevelEndAndRulesTests : GameTest
         Assert.Equal(score + 2000, PreviewLabs.PlayerPrefs.GetInt("score", 0));
         Assert.Equal(120, PreviewLabs.PlayerPrefs.GetInt("stars", 0));
         foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void EachReviveOfARunCostsTheNextTier()
+    {
+        Level.StartRunning();
+        GameState state = Level.State;
+        List<int> costs = new List<int>();
+        for (int i = 0; i < 5; i++)
+        {
+            Level.Motor.PlayerDead("test");
+            Engine.Run(1.5f);
+            costs.Add(state.GetRevivesNeeded());
+            NotificationCenter.DefaultCenter.PostNotification(null, "OnRespawn");
+            Engine.Run(0.5f);
+            Assert.False(Level.Motor.state.dead);
+        }
+        Assert.Equal(new[] { 1, 2, 5, 10, 15 }, costs);
+        Assert.Equal(5, (int)state.playStats.revives);
+        // A runner whose first revive is free is a tier behind: the sixth costs 15, not 20.
+        Level.Motor.skipsFirstRevive = true;
+        Assert.Equal(15, state.GetRevivesNeeded());
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    /// <summary>An objective meter as the in-game objectives show one: a condition on stars and its icons.</summary>
+    static UIObjectiveMeter Meter(string operand, int value)
+    {
+        GameObject go = new GameObject(operand);
+        go.SetActive(false);
+        UIObjectiveMeter meter = go.AddComponent<UIObjectiveMeter>();
+        meter.animateThreshold = false;
+        meter.emptyIcon = Level.UI("empty", go);
+        meter.fullIcon = Level.UI("full", go);
+        meter.completeIcon = Level.UI("complete", go);
+        meter.failedIcon = Level.UI("failed", go);
+        foreach (GameObject icon in new[] { meter.emptyIcon, meter.fullIcon, meter.completeIcon, meter.failedIcon }) icon.AddComponent<Image>();
+        meter.objectives.Add(new ObjectiveMeterStat { statName = "stars", operand = operand, theVal = value });
+        go.SetActive(true);
+        return meter;
+    }
+
+    static string Shown(UIObjectiveMeter meter)
+    {
+        return meter.completeIcon.activeSelf ? "complete" : meter.failedIcon.activeSelf ? "failed" : "open";
+    }
+
+    [Fact]
+    public void ObjectiveConditionsCompareTheRunsStatsByEachOperand()
+    {
+        string[] operands = { "GE", "GT", "EQ", "NE", "LE", "LT" };
+        UIObjectiveMeter[] meters = new UIObjectiveMeter[operands.Length];
+        Engine.SceneBuilders[Level.Scene] = () =>
+        {
+            Level.Build();
+            for (int i = 0; i < operands.Length; i++) meters[i] = Meter(operands[i], 5);
+        };
+        Level.StartRunning(); // "OnStartRunning" starts the meters
+        GameState state = Level.State;
+        state.AddStar(3);
+        Engine.Run(0.5f);
+        Assert.Equal(new[] { "open", "open", "open", "complete", "complete", "complete" }, System.Array.ConvertAll(meters, Shown));
+        state.AddStar(4); // 7 stars: past the target
+        Engine.Run(0.5f);
+        Assert.Equal(new[] { "complete", "complete", "failed", "complete", "complete", "complete" }, System.Array.ConvertAll(meters, Shown));
+
+        // The results window's check: each operand against 7 stars and a float stat (distance).
+        Assert.Equal(new[] { true, true, false, true, false, false }, System.Array.ConvertAll(operands, o => state.IsObjectiveNowComplete("stars", o, 5)));
+        Assert.True(state.IsObjectiveNowComplete("stars", "EQ", 7));
+        Assert.False(state.IsObjectiveNowComplete("stars", ">=", 5)); // an operand the code does not know is never met
+        state.playStats.distance = 499.9f;
+        Assert.False(state.IsObjectiveNowComplete("distance", "GE", 500));
+        Assert.True(state.IsObjectiveNowComplete("distance", "LT", 500));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void ModulesFollowTheObstacleRatioAndEndWithTheFinalModule()
+    {
+        List<string> loaded = new List<string>();
+        int every = 0;
+        Engine.SceneBuilders[Level.Scene] = () =>
+        {
+            Level.Build();
+            LevelBuilder builder = Object.FindObjectOfType<LevelBuilder>();
+            builder.obstacleRatio = 0f;
+            builder.totalModules = 6;
+            builder.forceObstacleEveryNth = every;
+            builder.OnModuleLoaded += m => loaded.Add(m.name.Replace("(Clone)", ""));
+        };
+        // Ratio 0: road only, then the final module; nothing loads after it.
+        Level.StartRunning();
+        Assert.True(Engine.RunUntil(() => Level.Builder.doneLoading, 30f), "the final module was not loaded");
+        Engine.Run(2f);
+        Assert.Equal(new[] { "road", "road", "road", "road", "road", "road", "final" }, loaded);
+        Assert.Equal(7 * 10f, Level.Builder.trackLength);
+
+        // Every third module forced to an obstacle, ratio 0 or not.
+        loaded.Clear();
+        every = 3;
+        Level.StartRunning();
+        Assert.True(Engine.RunUntil(() => Level.Builder.doneLoading, 30f), "the final module was not loaded");
+        Assert.Equal(new[] { "road", "road", "obstacle", "road", "road", "obstacle", "final" }, loaded);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    static void Swipe(float x)
+    {
+        Object.FindObjectOfType<GameInputHandler>().swipeGesture.PerformSwipe(new Vector2(x, 10), new Vector2(300, 300));
+        Engine.Run(0.5f);
+    }
+
+    [Fact]
+    public void SwipesPastTheOuterLanesLeaveTheRunnerInThem()
+    {
+        Level.StartRunning();
+        Engine.Run(1f);
+        CharacterMotor motor = Level.Motor;
+        Swipe(-200);
+        float left = motor.transform.position.x;
+        Swipe(-200);
+        Swipe(-200);
+        Assert.Equal(-1, motor.currentLane);
+        Assert.Equal(left, motor.transform.position.x, 2);
+        Swipe(200);
+        Assert.Equal(0, motor.currentLane);
+        Swipe(200);
+        Swipe(200);
+        Swipe(200);
+        Assert.Equal(1, motor.currentLane);
+        Assert.Equal(-left, motor.transform.position.x, 2);
+        Assert.True(left < -0.5f, "the runner did not move to the left lane");
         Assert.Empty(Engine.ExceptionsLogged);
     }
 }
