@@ -236,4 +236,37 @@ public class LevelEndAndRulesTests : GameTest
         Assert.True(left < -0.5f, "the runner did not move to the left lane");
         Assert.Empty(Engine.ExceptionsLogged);
     }
+
+    [Fact]
+    public void AStarStreakEndsAfterAMissAndOnlyTenOrMoreCountAsTheHighest()
+    {
+        PickupItemManager.streak = 0;
+        PickupItemManager.lastPickupTime = 0f; // as in a fresh game: the counters are static
+        Level.StartRunning();
+        GameState state = Level.State;
+        PickupItem star = Engine.BuildPrefab(() =>
+        {
+            GameObject g = new GameObject("star");
+            g.AddComponent<PickupItem>().items = new Transform[0];
+            return g;
+        }).GetComponent<PickupItem>();
+        System.Func<int, int> streak = n =>
+        {
+            for (int i = 0; i < n; i++) Object.Instantiate(star).SendMessage("OnTriggerEnter", Level.Motor.GetComponent<CharacterController>());
+            int count = PickupItemManager.streak;
+            Engine.Run(0.7f); // the next star missed: the streak ends
+            Assert.Equal(0, PickupItemManager.streak);
+            return count;
+        };
+        Assert.Equal(9, streak(9));
+        Assert.Equal(0, (int)state.playStats.highestStreak); // below the minimum: no bonus, not recorded
+        Assert.Equal(11, streak(11));
+        Assert.Equal(11, (int)state.playStats.highestStreak);
+        int score = state.playStats.score;
+        Assert.Equal(10, streak(10)); // the minimum scores its bonus but does not lower the highest
+        Assert.Equal(11, (int)state.playStats.highestStreak);
+        Assert.True(state.playStats.score >= score + 20, "no bonus for a streak of 10");
+        Assert.Equal(30, (int)state.playStats.stars);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
 }
