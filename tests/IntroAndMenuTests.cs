@@ -83,7 +83,7 @@ public class IntroAndMenuTests : GameTest
     }
 
     /// <summary>The Menu scene: the menu GameState, the level map with its templates, the menu manager and its windows.</summary>
-    void BuildMenu(Action more = null)
+    internal void BuildMenu(Action more = null)
     {
         Engine.SceneBuilders["Menu"] = () =>
         {
