@@ -536,6 +536,42 @@ public class AreaEModesTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
     [Fact]
+    public void AWindSlowsTheRunnerIntoAStruggleAndBlowsHisHairUntilHeLeavesIt()
+    {
+        DynamicBone hair = null;
+        Level(player =>
+        {
+            hair = player.AddComponent<DynamicBone>();
+            hair.m_UpdateRate = 30f;
+            WindReaction reaction = player.AddComponent<WindReaction>();
+            reaction.hairDynamicBone = hair;
+            reaction.minForce = reaction.maxForce = 2f;
+            reaction.axis = -Vector3.forward;
+        });
+        Obstacles();
+        gameState.playMusic = false;
+        Post("OnGameStart");
+        motor.state.running = true;
+        motor.controller.hostGrounded = true;
+        Wind wind = Add<Wind>(w => w.gameObject.AddComponent<Obstacle>());
+
+        Touch(wind, "OnTriggerStay");
+        Engine.Run(1.2f);
+        Assert.True(motor.state.strugglingWind);
+        Assert.Equal(0.1f, motor.speedMultiplier, 3);
+        Assert.True(wind.struggleMiniGame.failAmount > 0.2f);
+        Assert.Equal(60f, hair.m_UpdateRate);
+        Assert.Equal(new Vector3(0f, 0f, -2f), hair.m_Force);
+
+        Touch(wind, "OnTriggerExit");
+        Engine.Step();
+        Assert.False(motor.state.strugglingWind);
+        Assert.Equal(1f, motor.speedMultiplier);
+        Assert.Equal(30f, hair.m_UpdateRate);
+        Assert.Equal(Vector3.zero, hair.m_Force);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    [Fact]
     public void TheThemeAndTheBundledMusicFillThePlaylistsThatStartOnceTheLevelIsLoaded()
     {
         Level();
