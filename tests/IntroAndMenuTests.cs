@@ -52,7 +52,7 @@ public class IntroAndMenuTests : GameTest
         Resources.AddPrefab(DialogWindowManager.windowResource, win.gameObject);
     }
 
-    static void ClickDialog(string label)
+    internal static void ClickDialog(string label)
     {
         DialogWindow win = DialogWindowManager.windows[DialogWindowManager.windows.Count - 1];
         foreach (Button b in win.GetComponentsInChildren<Button>())
@@ -63,7 +63,7 @@ public class IntroAndMenuTests : GameTest
     }
 
     /// <summary>Writes game data as earlier play would have left it (the game rehashes after its writes).</summary>
-    void Exec(string sql, params object[] values)
+    internal void Exec(string sql, params object[] values)
     {
         GameParameters.InitDefault();
         SqlUtils.OpenDB();

@@ -334,6 +334,37 @@ public class ServicesTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
+    [Fact]
+    public void PushRateTheGameKeyOpensTheRatePromptOnTheMenuOrQueuesItOnceRated()
+    {
+        using (IntroAndMenuTests scene = new IntroAndMenuTests())
+        using (StaticServer server = new StaticServer(new Dictionary<string, string> { { "versionFile.txt", "1.0" } }))
+        {
+            scene.Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelID = @p1", 1, 1);
+            PlayerPrefs.SetInt("lastLevelUpPlayed", 9);
+            scene.BuildMenu(() => { DialogPrefab(); new GameObject("Push").AddComponent<PushNotificationManager>(); });
+            // The rate prompt's internet check reuses a check made in the last 3 s, here on a loopback server.
+            Engine.Run(3f);
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            bool? online = null;
+            Singlet<InternetAvailability>.Instance.OnCheckComplete = ok => online = ok;
+            Singlet<InternetAvailability>.Instance.CheckAvailability(true, server.Root + "versionFile.txt");
+            Assert.True(Engine.RunUntil(() => online.HasValue, 2f) && online.Value);
+            Dictionary<string, object> rate = new Dictionary<string, object> { { "rateTheGame", "1" } };
+
+            Assert.True(OneSignal.TestReceiveNotification("Rate us", rate));
+            Assert.True(DialogWindowManager.isDialogWindowOpen);
+            IntroAndMenuTests.ClickDialog(GameStrings.Get("RATENOW"));
+            Assert.True(PlayerPrefs.GetBool("ratedGame", false));
+            Assert.Contains(Engine.OpenedURLs, u => u.StartsWith("market://details?id="));
+
+            Assert.True(OneSignal.TestReceiveNotification("Rate us", rate));
+            Assert.False(DialogWindowManager.isDialogWindowOpen);
+            Assert.Equal(2, PlayerPrefs.GetInt("ratePopUpLevel", 0));
+            Assert.Empty(Engine.ExceptionsLogged);
+        }
+    }
+
     // ---- 40. content updates ----
 
     [Fact]
