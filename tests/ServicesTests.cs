@@ -309,6 +309,46 @@ public class ServicesTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
+    [Fact]
+    public void FacebookRankAndFriendProgressNeverLoggedInFallBackToTheLoginButtonAndFetchNothing()
+    {
+        Settings("{\"m_googleMenuFriendsActive\": true, \"m_googleShowFriendProgress\": true}");
+        PlayerPrefs.SetBool("useFacebook", true);
+        PlayerPrefs.SetBool("faceBookStarsGranted", true);
+        GameObject rankObject = new GameObject("Rank"), progressObject = new GameObject("FriendProgress");
+        rankObject.SetActive(false);
+        progressObject.SetActive(false);
+        FBRank rank = rankObject.AddComponent<FBRank>();
+        foreach (string f in new[] { "joinButton", "loginButton", "rankLabel", "rankValue", "trophy" })
+            typeof(FBRank).GetField(f).SetValue(rank, new GameObject(f));
+        FBFriendProgress progress = progressObject.AddComponent<FBFriendProgress>();
+        progress.friendGameObjectTemplate = new GameObject("bubble").transform;
+        bool? fetched = null;
+        progress.OnGetFriendProgressComplete = ok => fetched = ok;
+        progressObject.SetActive(true);
+        using (StaticServer server = new StaticServer(new Dictionary<string, string> { { "Android/versionFile.txt", "1.0" } }))
+        {
+            // The menu's internet check reuses a check just made, so the Facebook SDK initializes.
+            Engine.Step();
+            Singlet<InternetAvailability>.Instance.CheckAvailability(true, server.Root + "Android/versionFile.txt");
+            MenuGameState(true);
+            rankObject.SetActive(true);
+            Assert.True(rank.rankValue.activeSelf && !rank.loginButton.activeSelf);
+            Engine.Run(4f);
+        }
+
+        Assert.False(PlayerPrefs.GetBool("useFacebook"));   // the login the rank asks for is refused
+        rankObject.SetActive(false);
+        rankObject.SetActive(true);
+        Assert.True(rank.loginButton.activeSelf && rank.rankLabel.activeSelf);
+        Assert.False(rank.joinButton.activeSelf || rank.rankValue.activeSelf || rank.trophy.activeSelf);
+        GameServices.Instance.SavePlayerGameData();   // no save server: the progress fetch never starts
+        Engine.Step();
+        Assert.Null(fetched);
+        Assert.Empty(progress.friendInfo);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
     // ---- 39. push notifications ----
 
     [Fact]
