@@ -536,6 +536,42 @@ public class AreaEModesTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
     [Fact]
+    public void AWindSlowsTheRunnerIntoAStruggleAndBlowsHisHairUntilHeLeavesIt()
+    {
+        DynamicBone hair = null;
+        Level(player =>
+        {
+            hair = player.AddComponent<DynamicBone>();
+            hair.m_UpdateRate = 30f;
+            WindReaction reaction = player.AddComponent<WindReaction>();
+            reaction.hairDynamicBone = hair;
+            reaction.minForce = reaction.maxForce = 2f;
+            reaction.axis = -Vector3.forward;
+        });
+        Obstacles();
+        gameState.playMusic = false;
+        Post("OnGameStart");
+        motor.state.running = true;
+        motor.controller.hostGrounded = true;
+        Wind wind = Add<Wind>(w => w.gameObject.AddComponent<Obstacle>());
+
+        Touch(wind, "OnTriggerStay");
+        Engine.Run(1.2f);
+        Assert.True(motor.state.strugglingWind);
+        Assert.Equal(0.1f, motor.speedMultiplier, 3);
+        Assert.True(wind.struggleMiniGame.failAmount > 0.2f);
+        Assert.Equal(60f, hair.m_UpdateRate);
+        Assert.Equal(new Vector3(0f, 0f, -2f), hair.m_Force);
+
+        Touch(wind, "OnTriggerExit");
+        Engine.Step();
+        Assert.False(motor.state.strugglingWind);
+        Assert.Equal(1f, motor.speedMultiplier);
+        Assert.Equal(30f, hair.m_UpdateRate);
+        Assert.Equal(Vector3.zero, hair.m_Force);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+    [Fact]
     public void TheThemeAndTheBundledMusicFillThePlaylistsThatStartOnceTheLevelIsLoaded()
     {
         Level();
@@ -557,6 +593,34 @@ public class AreaEModesTests : GameTest
         Engine.Step();
         Assert.Equal(PlaylistController.PlaylistStates.Playing, music.PlaylistState);
         Assert.Equal("SGGP1IntroLoop", music.CurrentPlaylist.MusicSettings[0].alias);
+    }
+    [Fact]
+    public void TheMenuMusicStartsWithTheMenuMasksWipeAtTheTimeTheWayToTheMenuGives()
+    {
+        foreach (var way in new[] { new { from = 0, intro = false, at = 0f }, new { from = 0, intro = true, at = 18f },
+            new { from = (int)LoadMenuFrom.ExitLevel, intro = false, at = 18f }, new { from = (int)LoadMenuFrom.Level, intro = false, at = 52.753f } })
+            using (IntroAndMenuTests scene = new IntroAndMenuTests())
+            {
+                PreviewLabs.PlayerPrefs.SetInt("toMenuFrom", way.from);
+                PreviewLabs.PlayerPrefs.SetBool("introPlayed", way.intro);
+                PlaylistController music = null;
+                scene.BuildMenu(() =>
+                {
+                    UICameraMask mask = GameObject.Find("CameraMask").GetComponent<UICameraMask>();
+                    mask.triggerOnEnable = true;
+                    mask.delay = 2f;
+                    new GameObject("MasterAudio").AddComponent<MasterAudio>().musicPlaylists.Add(new MasterAudio.Playlist
+                        { playlistName = "menu", MusicSettings = { new MusicSetting { alias = "SGMainMenu", clip = Resources.Load<AudioClip>("Music/SGMainMenu") } } });
+                    music = new GameObject("PlaylistController").AddComponent<PlaylistController>();
+                    music.startPlaylistName = "menu";
+                    new GameObject("MenuMusic").AddComponent<MenuMusicManager>();
+                });
+                Assert.NotEqual(PlaylistController.PlaylistStates.Playing, music.PlaylistState);
+                Assert.True(Engine.RunUntil(() => music.PlaylistState == PlaylistController.PlaylistStates.Playing, 2f));
+                Assert.Equal("SGMainMenu", music.CurrentPlaylistClip.name);
+                Assert.Equal((int)(music.CurrentPlaylistClip.frequency * way.at), music.ActiveAudioSource.timeSamples);
+                Assert.Empty(Engine.ExceptionsLogged);
+            }
     }
     [Fact]
     public void ALightTunnelTriggerHoversThePlayerInTheTunnelUntilTheMiniGameEnds()
