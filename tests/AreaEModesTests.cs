@@ -594,33 +594,33 @@ public class AreaEModesTests : GameTest
         Assert.Equal(PlaylistController.PlaylistStates.Playing, music.PlaylistState);
         Assert.Equal("SGGP1IntroLoop", music.CurrentPlaylist.MusicSettings[0].alias);
     }
-    [Fact]
-    public void TheMenuMusicStartsWithTheMenuMasksWipeAtTheTimeTheWayToTheMenuGives()
+    [Theory]
+    [InlineData(0, false, 0f)]
+    [InlineData(0, true, 18f)]
+    [InlineData((int)LoadMenuFrom.ExitLevel, false, 18f)]
+    [InlineData((int)LoadMenuFrom.Level, false, 52.753f)]
+    public void TheMenuMusicStartsWithTheMenuMasksWipeAtTheTimeTheWayToTheMenuGives(int from, bool introPlayed, float at)
     {
-        foreach (var way in new[] { new { from = 0, intro = false, at = 0f }, new { from = 0, intro = true, at = 18f },
-            new { from = (int)LoadMenuFrom.ExitLevel, intro = false, at = 18f }, new { from = (int)LoadMenuFrom.Level, intro = false, at = 52.753f } })
-            using (IntroAndMenuTests scene = new IntroAndMenuTests())
-            {
-                PreviewLabs.PlayerPrefs.SetInt("toMenuFrom", way.from);
-                PreviewLabs.PlayerPrefs.SetBool("introPlayed", way.intro);
-                PlaylistController music = null;
-                scene.BuildMenu(() =>
-                {
-                    UICameraMask mask = GameObject.Find("CameraMask").GetComponent<UICameraMask>();
-                    mask.triggerOnEnable = true;
-                    mask.delay = 2f;
-                    new GameObject("MasterAudio").AddComponent<MasterAudio>().musicPlaylists.Add(new MasterAudio.Playlist
-                        { playlistName = "menu", MusicSettings = { new MusicSetting { alias = "SGMainMenu", clip = Resources.Load<AudioClip>("Music/SGMainMenu") } } });
-                    music = new GameObject("PlaylistController").AddComponent<PlaylistController>();
-                    music.startPlaylistName = "menu";
-                    new GameObject("MenuMusic").AddComponent<MenuMusicManager>();
-                });
-                Assert.NotEqual(PlaylistController.PlaylistStates.Playing, music.PlaylistState);
-                Assert.True(Engine.RunUntil(() => music.PlaylistState == PlaylistController.PlaylistStates.Playing, 2f));
-                Assert.Equal("SGMainMenu", music.CurrentPlaylistClip.name);
-                Assert.Equal((int)(music.CurrentPlaylistClip.frequency * way.at), music.ActiveAudioSource.timeSamples);
-                Assert.Empty(Engine.ExceptionsLogged);
-            }
+        MenuScene scene = new MenuScene();
+        PreviewLabs.PlayerPrefs.SetInt("toMenuFrom", from);
+        PreviewLabs.PlayerPrefs.SetBool("introPlayed", introPlayed);
+        PlaylistController music = null;
+        scene.Build(() =>
+        {
+            UICameraMask mask = GameObject.Find("CameraMask").GetComponent<UICameraMask>();
+            mask.triggerOnEnable = true;
+            mask.delay = 2f;
+            new GameObject("MasterAudio").AddComponent<MasterAudio>().musicPlaylists.Add(new MasterAudio.Playlist
+                { playlistName = "menu", MusicSettings = { new MusicSetting { alias = "SGMainMenu", clip = Resources.Load<AudioClip>("Music/SGMainMenu") } } });
+            music = new GameObject("PlaylistController").AddComponent<PlaylistController>();
+            music.startPlaylistName = "menu";
+            new GameObject("MenuMusic").AddComponent<MenuMusicManager>();
+        });
+        Assert.NotEqual(PlaylistController.PlaylistStates.Playing, music.PlaylistState);
+        Assert.True(Engine.RunUntil(() => music.PlaylistState == PlaylistController.PlaylistStates.Playing, 2f));
+        Assert.Equal("SGMainMenu", music.CurrentPlaylistClip.name);
+        Assert.Equal((int)(music.CurrentPlaylistClip.frequency * at), music.ActiveAudioSource.timeSamples);
+        Assert.Empty(Engine.ExceptionsLogged);
     }
     [Fact]
     public void ALightTunnelTriggerHoversThePlayerInTheTunnelUntilTheMiniGameEnds()

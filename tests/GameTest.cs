@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using Mono.Data.Sqlite;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -21,6 +23,32 @@ public abstract class GameTest : IDisposable
         dataPath = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Environment.SetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH", dataPath);
         Program.AddScenes();
+        // A fresh start has no settings loaded yet.
+        typeof(GameParameters).GetField("instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+        DialogWindowManager.windows.Clear();
+        DialogWindowManager.queuedWindows.Clear();
+        DialogWindowManager.otherCavasesHidden = false;
+    }
+
+    /// <summary>New SQL on the player's database as earlier play would have left it, values as parameters; the
+    /// kept hash follows the change, as the game rehashes after its own writes.</summary>
+    protected internal static void Exec(string sql, params object[] values)
+    {
+        if (!GameParameters.hasInstance) GameParameters.InitDefault();
+        SqlUtils.OpenDB();
+        SqlUtils.CloseDB();
+        string file = Path.Combine(Application.persistentDataPath, GameParameters.Instance.dbName);
+        using (SqliteConnection c = new SqliteConnection("URI=file:" + file))
+        {
+            c.Open();
+            using (SqliteCommand cmd = c.CreateCommand())
+            {
+                cmd.CommandText = sql;
+                for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
+                cmd.ExecuteNonQuery();
+            }
+        }
+        SQLite.SaveDBHash(file);
     }
 
     /// <summary>Starts the game as player/ does and runs it until it has loaded the Intro scene.</summary>

@@ -72,25 +72,6 @@ public class ServicesTests : GameTest
         throw new InvalidOperationException("no " + result + " button");
     }
 
-    // New SQL on the player's database, values as parameters; the kept hash follows the change.
-    void Exec(string sql, params object[] values)
-    {
-        SqlUtils.OpenDB();
-        SqlUtils.CloseDB();
-        string path = Path.Combine(dataPath, GameParameters.Instance.dbName);
-        using (var con = new Mono.Data.Sqlite.SqliteConnection("URI=file:" + path))
-        {
-            con.Open();
-            using (var cmd = con.CreateCommand())
-            {
-                cmd.CommandText = sql;
-                for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                cmd.ExecuteNonQuery();
-            }
-        }
-        SQLite.SaveDBHash(path);
-    }
-
     int Scalar(string sql) { return SqlUtils.OpenDB().ExecuteScalar(sql); }
 
     // A loopback static file server over a temp folder; its address is the update root (…/sc/).
@@ -138,13 +119,6 @@ public class ServicesTests : GameTest
             listener.Close();
             Directory.Delete(folder, true);
         }
-    }
-
-    public override void Dispose()
-    {
-        DialogWindowManager.windows.Clear();
-        DialogWindowManager.queuedWindows.Clear();
-        base.Dispose();
     }
 
     // ---- 35. game services ----
@@ -377,12 +351,12 @@ public class ServicesTests : GameTest
     [Fact]
     public void PushRateTheGameKeyOpensTheRatePromptOnTheMenuOrQueuesItOnceRated()
     {
-        using (IntroAndMenuTests scene = new IntroAndMenuTests())
+        MenuScene scene = new MenuScene();
         using (StaticServer server = new StaticServer(new Dictionary<string, string> { { "versionFile.txt", "1.0" } }))
         {
-            scene.Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelID = @p1", 1, 1);
+            Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelID = @p1", 1, 1);
             PlayerPrefs.SetInt("lastLevelUpPlayed", 9);
-            scene.BuildMenu(() => { DialogPrefab(); new GameObject("Push").AddComponent<PushNotificationManager>(); });
+            scene.Build(() => { DialogPrefab(); new GameObject("Push").AddComponent<PushNotificationManager>(); });
             // The rate prompt's internet check reuses a check made in the last 3 s, here on a loopback server.
             Engine.Run(3f);
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
@@ -394,7 +368,7 @@ public class ServicesTests : GameTest
 
             Assert.True(OneSignal.TestReceiveNotification("Rate us", rate));
             Assert.True(DialogWindowManager.isDialogWindowOpen);
-            IntroAndMenuTests.ClickDialog(GameStrings.Get("RATENOW"));
+            MenuScene.ClickDialog(GameStrings.Get("RATENOW"));
             Assert.True(PlayerPrefs.GetBool("ratedGame", false));
             Assert.Contains(Engine.OpenedURLs, u => u.StartsWith("market://details?id="));
 

@@ -16,9 +16,6 @@ public class StoreTests : GameTest
 
     public StoreTests()
     {
-        DialogWindowManager.windows.Clear();
-        DialogWindowManager.queuedWindows.Clear();
-        DialogWindowManager.otherCavasesHidden = false;
         StandardPurchasingModule.TestPaysNextPurchase = false;
     }
 
