@@ -459,6 +459,7 @@ public class RunTests : GameTest
         Assert.Equal(0, PickupItemManager.streak);
         Assert.Equal(12, (int)state.playStats.highestStreak);
         Assert.True(state.playStats.score >= score + 12, "no streak bonus");
+        Assert.Contains(Singlet<GameMessageManager>.Instance.messages, m => m.textMesh.text == "+12" && m.messageObject.activeSelf);
         Assert.Empty(Engine.ExceptionsLogged);
     }
     static T PowerUpPrefab<T>(ItemType type) where T : PowerUp
