@@ -65,7 +65,11 @@ public class LevelEndAndRulesTests : GameTest
 
         Enter(complete);
         Enter(elevate);
+        Assert.False(Level.Motor.state.running);
         Assert.True(Engine.RunUntil(() => results.gameObject.activeInHierarchy, 10f), "no results");
+        Assert.False(state.gameStarted);
+        Assert.Equal(1, (int)state.levelCompleted);
+        Assert.Equal((int)LoadMenuFrom.Level, PreviewLabs.PlayerPrefs.GetInt("toMenuFrom", 0));
         Engine.Run(2f);
 
         SQLite db = SqlUtils.OpenDB();
@@ -82,6 +86,7 @@ public class LevelEndAndRulesTests : GameTest
         // Saved: the database reopens as written (its hash kept), and the map's next playable level is level 2.
         SqlUtils.CloseDB();
         db = SqlUtils.OpenDB();
+        Assert.Equal(1, db.ExecuteScalar("SELECT LevelCompleted FROM Levels WHERE LevelID = 1"));
         Assert.Equal(1, db.ExecuteScalar("SELECT ObjectiveComplete FROM LevelObjectives WHERE ObjectiveID = 1"));
         Assert.Equal(2, db.ExecuteScalar("SELECT LevelID FROM Levels WHERE LevelActive = 1 AND LevelCompleted = 0 ORDER BY LevelID LIMIT 1"));
         Assert.Equal(1, state.GetHighestLevelCompletedID());

@@ -670,37 +670,6 @@ public class RunTests : GameTest
         foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
-    [Fact]
-    public void TheLastModulesTriggersEndTheLevelMarkItCompletedAndShowTheResults()
-    {
-        ElevatePlayerTrigger elevate = null;
-        CompleteLevelTrigger complete = null;
-        Engine.SceneBuilders[Level.Scene] = () =>
-        {
-            Level.Build();
-            complete = new GameObject("complete").AddComponent<CompleteLevelTrigger>();
-            elevate = new GameObject("elevate").AddComponent<ElevatePlayerTrigger>();
-            foreach (string fx in new[] { "elevateFX", "starSpreadFX", "booster" }) typeof(ElevatePlayerTrigger).GetField(fx).SetValue(elevate, Level.UI(fx, elevate.gameObject));
-            elevate.elevateLightFX = Level.UI("light", elevate.gameObject).AddComponent<ParticleSystem>();
-            elevate.starDustFX = Level.UI("dust", elevate.gameObject).AddComponent<ParticleSystem>();
-            elevate.finalDestination = Level.UI("top", elevate.gameObject).transform;
-            Level.Child(GameObject.FindGameObjectWithTag("MainCamera"), "sky").AddComponent<MeshRenderer>();
-        };
-        Level.StartRunning();
-        Engine.Run(1f);
-        complete.SendMessage("OnTriggerEnter", Level.Motor.GetComponent<CharacterController>());
-        elevate.SendMessage("OnTriggerEnter", Level.Motor.GetComponent<CharacterController>());
-        Assert.False(Level.Motor.state.running);
-        GameObject results = Object.FindObjectOfType<GameUIManager>().endMenu;
-        Assert.True(Engine.RunUntil(() => results.activeSelf, 10f), "no results");
-        Assert.False(Level.State.gameStarted);
-        Assert.Equal(1, (int)Level.State.levelCompleted);
-        Assert.Equal((int)LoadMenuFrom.Level, PreviewLabs.PlayerPrefs.GetInt("toMenuFrom", 0));
-        SQLite db = SqlUtils.OpenDB();
-        Assert.Equal(1, db.ExecuteScalar("SELECT LevelCompleted FROM Levels WHERE LevelID = 1"));
-        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
-        Assert.Empty(Engine.ExceptionsLogged);
-    }
 }
 
 /// <summary>Counts the notifications it observes.</summary>
