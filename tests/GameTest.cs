@@ -34,22 +34,33 @@ public abstract class GameTest : IDisposable
     /// kept hash follows the change, as the game rehashes after its own writes.</summary>
     protected internal static void Exec(string sql, params object[] values)
     {
+        Command(sql, values, cmd => { SqlUtils.CloseDB(); return cmd.ExecuteNonQuery(); });
+        SQLite.SaveDBHash(DbFile);
+    }
+
+    /// <summary>A number read from the player's database, values as parameters.</summary>
+    protected internal static int Scalar(string sql, params object[] values)
+    {
+        return Convert.ToInt32(Command(sql, values, cmd => cmd.ExecuteScalar()));
+    }
+
+    static T Command<T>(string sql, object[] values, Func<SqliteCommand, T> run)
+    {
         if (!GameParameters.hasInstance) GameParameters.InitDefault();
         SqlUtils.OpenDB();
-        SqlUtils.CloseDB();
-        string file = Path.Combine(Application.persistentDataPath, GameParameters.Instance.dbName);
-        using (SqliteConnection c = new SqliteConnection("URI=file:" + file))
+        using (SqliteConnection c = new SqliteConnection("URI=file:" + DbFile))
         {
             c.Open();
             using (SqliteCommand cmd = c.CreateCommand())
             {
                 cmd.CommandText = sql;
                 for (int i = 0; i < values.Length; i++) cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                cmd.ExecuteNonQuery();
+                return run(cmd);
             }
         }
-        SQLite.SaveDBHash(file);
     }
+
+    protected static string DbFile { get { return Path.Combine(Application.persistentDataPath, GameParameters.Instance.dbName); } }
 
     /// <summary>Starts the game as player/ does and runs it until it has loaded the Intro scene.</summary>
     protected void StartGame()

@@ -107,7 +107,7 @@ public class IntroAndMenuTests : GameTest
     public void ConstellationUnlocksOnlyWithEnoughObjectivesMet()
     {
         // Level 2 just completed (the last of Aries): Taurus needs the objectives Aries asks for (2 stars).
-        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelID IN (1, 2)", 1);
+        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelID IN (@p1, @p2)", 1, 1, 2);
         PreviewLabs.PlayerPrefs.SetInt("levelCompleted", 1);
         PreviewLabs.PlayerPrefs.SetInt("lastCompletedLevelID", 2);
         PreviewLabs.PlayerPrefs.SetInt("lastLevelUpPlayed", 9);
@@ -142,7 +142,7 @@ public class IntroAndMenuTests : GameTest
         List<string> labels = new List<string>();
         foreach (UIObjectiveItem item in objectives.GetComponentsInChildren<UIObjectiveItem>()) labels.Add(item.label.text);
         Assert.Equal(new[] { "Collect 100 stars", "Run 500 m" }, labels);
-        Assert.Equal(0, SqlUtils.OpenDB().ExecuteScalar("SELECT COUNT(*) FROM LevelObjectives WHERE ObjectiveComplete = 1"));
+        Assert.Equal(0, Scalar("SELECT COUNT(*) FROM LevelObjectives WHERE ObjectiveComplete = @p0", 1));
         Assert.Empty(Engine.ExceptionsLogged);
     }
 

@@ -72,9 +72,8 @@ public class LevelEndAndRulesTests : GameTest
         Assert.Equal((int)LoadMenuFrom.Level, PreviewLabs.PlayerPrefs.GetInt("toMenuFrom", 0));
         Engine.Run(2f);
 
-        SQLite db = SqlUtils.OpenDB();
-        Assert.Equal(1, db.ExecuteScalar("SELECT ObjectiveComplete FROM LevelObjectives WHERE ObjectiveID = 1"));
-        Assert.Equal(0, db.ExecuteScalar("SELECT ObjectiveComplete FROM LevelObjectives WHERE ObjectiveID = 2"));
+        Assert.Equal(1, Scalar("SELECT ObjectiveComplete FROM LevelObjectives WHERE ObjectiveID = @p0", 1));
+        Assert.Equal(0, Scalar("SELECT ObjectiveComplete FROM LevelObjectives WHERE ObjectiveID = @p0", 2));
         Assert.Equal(1, (int)state.playStats.objectivesCompleted);
         Assert.Equal(2000, (int)state.playStats.bonusScore);
         Assert.Equal(score + 2000, (int)state.playStats.score);
@@ -85,10 +84,10 @@ public class LevelEndAndRulesTests : GameTest
 
         // Saved: the database reopens as written (its hash kept), and the map's next playable level is level 2.
         SqlUtils.CloseDB();
-        db = SqlUtils.OpenDB();
-        Assert.Equal(1, db.ExecuteScalar("SELECT LevelCompleted FROM Levels WHERE LevelID = 1"));
-        Assert.Equal(1, db.ExecuteScalar("SELECT ObjectiveComplete FROM LevelObjectives WHERE ObjectiveID = 1"));
-        Assert.Equal(2, db.ExecuteScalar("SELECT LevelID FROM Levels WHERE LevelActive = 1 AND LevelCompleted = 0 ORDER BY LevelID LIMIT 1"));
+        SqlUtils.OpenDB();
+        Assert.Equal(1, Scalar("SELECT LevelCompleted FROM Levels WHERE LevelID = @p0", 1));
+        Assert.Equal(1, Scalar("SELECT ObjectiveComplete FROM LevelObjectives WHERE ObjectiveID = @p0", 1));
+        Assert.Equal(2, Scalar("SELECT LevelID FROM Levels WHERE LevelActive = @p0 AND LevelCompleted = @p1 ORDER BY LevelID LIMIT 1", 1, 0));
         Assert.Equal(1, state.GetHighestLevelCompletedID());
         Assert.Equal(1, PreviewLabs.PlayerPrefs.GetInt("lastCompletedLevelID", 0));
         Assert.Equal(1, PreviewLabs.PlayerPrefs.GetInt("levelCompleted", 0));

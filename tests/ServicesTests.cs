@@ -72,8 +72,6 @@ public class ServicesTests : GameTest
         throw new InvalidOperationException("no " + result + " button");
     }
 
-    int Scalar(string sql) { return SqlUtils.OpenDB().ExecuteScalar(sql); }
-
     // A loopback static file server over a temp folder; its address is the update root (…/sc/).
     sealed class StaticServer : IDisposable
     {
@@ -198,7 +196,7 @@ public class ServicesTests : GameTest
     {
         Settings(null);
         Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelOrder = @p1", 2, 1);
-        int level = Scalar("SELECT LevelID FROM Levels WHERE LevelOrder = 1");
+        int level = Scalar("SELECT LevelID FROM Levels WHERE LevelOrder = @p0", 1);
         PlayerPrefs.SetInt("stars", 1200);
         PlayerPrefs.SetInt("Shield", 3);
         GameState state = MenuGameState();
@@ -211,7 +209,7 @@ public class ServicesTests : GameTest
         PlayerPrefs.SetInt("Shield", 0);
         data.Restore();
 
-        Assert.Equal(2, Scalar("SELECT LevelCompleted FROM Levels WHERE LevelOrder = 1"));
+        Assert.Equal(2, Scalar("SELECT LevelCompleted FROM Levels WHERE LevelOrder = @p0", 1));
         Assert.Equal(1200, PlayerPrefs.GetInt("stars"));
         Assert.Equal(3, PlayerPrefs.GetInt("Shield"));
         Assert.True(PlayerPrefs.GetBool("introPlayed"));
@@ -419,7 +417,7 @@ public class ServicesTests : GameTest
 
         updater.UpdateDB("// levels\nVERSION:1\nUPDATE Levels SET LevelCompleted = 9;\nVERSION:2\nBEGIN;\nUPDATE Levels SET LevelCompleted = {0} WHERE LevelOrder = {1};~5~1\nCOMMIT;\n");
         Assert.Equal(2, Scalar("PRAGMA user_version"));
-        Assert.Equal(5, Scalar("SELECT LevelCompleted FROM Levels WHERE LevelOrder = 1"));
+        Assert.Equal(5, Scalar("SELECT LevelCompleted FROM Levels WHERE LevelOrder = @p0", 1));
         Assert.Equal(5, Scalar("SELECT MAX(LevelCompleted) FROM Levels"));
         updater.UpdateDB("VERSION:2\nUPDATE Levels SET LevelCompleted = 7;\n");   // already applied
         Assert.Equal(5, Scalar("SELECT MAX(LevelCompleted) FROM Levels"));

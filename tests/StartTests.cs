@@ -5,7 +5,6 @@ using Xunit;
 /// <summary>Job 1: the start, from IntroLoader to the Intro scene, and the database and strings it rests on.</summary>
 public class StartTests : GameTest
 {
-    string DbFile { get { return Path.Combine(dataPath, GameParameters.Instance.dbName); } }
 
     [Fact]
     public void StartGoesOfflineLoadsFontsAndTheIntro()
@@ -44,11 +43,11 @@ public class StartTests : GameTest
         SqlUtils.CloseDB();
         File.AppendAllText(DbFile, "tampered");
 
-        SQLite sql = SqlUtils.OpenDB();
+        SqlUtils.OpenDB();
 
         Assert.True(File.Exists(DbFile + ".bak"));
         Assert.Equal(File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "data.dat")), File.ReadAllBytes(DbFile));
-        Assert.Equal(1, sql.ExecuteScalar("SELECT COUNT(*) FROM Languages WHERE Code = 'en'"));
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM Languages WHERE Code = @p0", "en"));
     }
 
     [Fact]

@@ -130,11 +130,6 @@ public class StoreTests : GameTest
 
     static string DialogText { get { return DialogWindowManager.windows.Last().text.text; } }
 
-    static int Query(string sql, params object[] args)
-    {
-        return SqlUtils.OpenDB().ExecuteScalar(string.Format(sql, args));
-    }
-
     // The shield power-up as the player prefab holds it (its scripts not running).
     static float ShieldDuration()
     {
@@ -223,7 +218,7 @@ public class StoreTests : GameTest
         Engine.Run(1f);
 
         Assert.False(Prefs.GetBool("showAds", true));
-        Assert.Equal(1, Query("SELECT CharacterActive FROM Characters WHERE Character = 'player01'"));
+        Assert.Equal(1, Scalar("SELECT CharacterActive FROM Characters WHERE Character = @p0", "player01"));
         Assert.Equal(3, Prefs.GetInt("Shield"));
         Assert.True(Singlet<StaminaManager>.Instance.isStaminaFull);
         Assert.Equal(3, (int)state.playerRevives);
@@ -244,7 +239,7 @@ public class StoreTests : GameTest
         Click(item);
         Answer("Yes");
 
-        Assert.Equal(1, Query("SELECT Upgraded FROM Upgrades WHERE UpgradeID = 1"));
+        Assert.Equal(1, Scalar("SELECT Upgraded FROM Upgrades WHERE UpgradeID = @p0", 1));
         Assert.Equal(100, Prefs.GetInt("stars"));
         Assert.Equal(8f, ShieldDuration());
         // listed anew, the line shows its maxed end: no price, no button
@@ -289,7 +284,7 @@ public class StoreTests : GameTest
         buy.onClick.Invoke();
         Answer("Yes");
 
-        Assert.Equal(1, Query("SELECT CharacterActive FROM Characters WHERE CharacterID = 2"));
+        Assert.Equal(1, Scalar("SELECT CharacterActive FROM Characters WHERE CharacterID = @p0", 2));
         Assert.Equal(500, Prefs.GetInt("stars"));
         characters.OnSpawn();
         Assert.False(info.buyCharacterButton.activeSelf);
@@ -306,13 +301,13 @@ public class StoreTests : GameTest
 
         Click(Listed<UIBuyItem>("stars_1000"));
         Assert.Equal(0, (int)state.gameStats.stars);
-        Assert.Equal(0, Query("SELECT COUNT(*) FROM Transactions"));
+        Assert.Equal(0, Scalar("SELECT COUNT(*) FROM Transactions"));
 
         StandardPurchasingModule.TestPaysNextPurchase = true;
         Click(Listed<UIBuyItem>("stars_1000"));
 
         Assert.Equal(1000, Prefs.GetInt("stars"));
-        Assert.Equal(1, Query("SELECT COUNT(*) FROM Transactions WHERE ItemTypeID = 1 AND ItemID = 1 AND PaymentTypeID = 2 AND Receipt = 'test-transaction-1'"));
+        Assert.Equal(1, Scalar("SELECT COUNT(*) FROM Transactions WHERE ItemTypeID = @p0 AND ItemID = @p1 AND PaymentTypeID = @p2 AND Receipt = @p3", 1, 1, 2, "test-transaction-1"));
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
