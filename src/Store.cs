@@ -505,7 +505,7 @@ public class Store : Singlet<Store>, IStoreListener
             }
 			else if (productToBuy.productID.StartsWith("stamina", System.StringComparison.CurrentCultureIgnoreCase))
 			{
-				Invoke("RechargeStamina", 0.5f);
+				RechargeStamina();
 
 				NotificationCenter.DefaultCenter.PostNotification(this, "OnRechargeStaminaPurchaseComplete");
 			}

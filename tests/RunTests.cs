@@ -281,7 +281,6 @@ public class RunTests : GameTest
         Engine.Run(1f);
         Assert.True(Level.Motor.transform.position.z > start.z + 5f, "the character did not run forward");
         Assert.True(Level.State.playStats.distance > 5f);
-        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
@@ -334,7 +333,6 @@ public class RunTests : GameTest
         Assert.False(Level.Motor.state.dead);
         Assert.Equal(1, (int)Level.State.playStats.revives);
         Assert.Equal(2, Level.State.GetRevivesNeeded());
-        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
     static T Item<T>(string name, ItemType type = default(ItemType)) where T : WorldItem
@@ -408,7 +406,6 @@ public class RunTests : GameTest
         Engine.Run(4f);
 
         LevelBuilder builder = Level.Builder;
-        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.True(builder.modulesLoaded > 7, "modules were not loaded ahead: " + builder.modulesLoaded);
         Assert.Equal(16, builder.totalModules);
         Assert.Equal(speed + 2, Level.Motor.originalSpeed);
@@ -421,7 +418,6 @@ public class RunTests : GameTest
             // Items of modules already passed were taken back with their module.
             Assert.All(manager.itemParents, p => Assert.True(p.gameObject.activeSelf, manager.name + " kept an item of an unloaded module"));
         }
-        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
     static void Touch(Component item)
@@ -513,7 +509,6 @@ public class RunTests : GameTest
         Engine.Run(5.5f);
         Assert.False(multiplier.isActive);
         Assert.Equal(1, (int)Level.State.starMultiplier);
-        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
     static Button ButtonOn(GameObject parent, string name, UnityEngine.Events.UnityAction click)
@@ -598,10 +593,9 @@ public class RunTests : GameTest
         Assert.True(Engine.RunUntil(() => replay.activeSelf, 5f), "the expired meter did not show the replay menu");
         Assert.False(window.activeSelf);
         Assert.Equal(0f, Time.timeScale);
-        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
-    static T GestureButton<T>(GameObject menu, string name) where T : UIButton
+    internal static T GestureButton<T>(GameObject menu, string name) where T : UIButton
     {
         GameObject b = Level.UI(name, menu);
         b.AddComponent<BoxCollider>();
@@ -611,7 +605,7 @@ public class RunTests : GameTest
         return b.AddComponent<T>();
     }
 
-    static void Press(UIButton button)
+    internal static void Press(UIButton button)
     {
         button.GetComponent<TouchScript.Gestures.PressGesture>().PerformPress(new Vector2(10, 10));
         button.GetComponent<TouchScript.Gestures.ReleaseGesture>().PerformRelease(new Vector2(10, 10));
@@ -667,7 +661,6 @@ public class RunTests : GameTest
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 5f), "the menu was not loaded");
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal((int)LoadMenuFrom.ExitLevel, PreviewLabs.PlayerPrefs.GetInt("toMenuFrom", 0));
-        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 }

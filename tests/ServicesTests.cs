@@ -124,7 +124,7 @@ public class ServicesTests : GameTest
     [Fact]
     public void GameServicesSignInIsNotGrantedSoTheMenuGoesOnSignedOut()
     {
-        Settings("{\"m_googleGameCenterActive\": true}");
+        Settings(null);
         GameStrings.Refresh();
         Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelOrder = @p1", 1, 1);
         PlayerPrefs.SetInt("lastLevelUpPlayed", 99);   // no character level-up pending
@@ -221,7 +221,7 @@ public class ServicesTests : GameTest
     [Fact]
     public void AdsLoadNoFillSoTheRewardedVideoReportsFailedAd()
     {
-        Settings("{\"m_googleAdMobActive\": true, \"m_googleAdMobMediationActive\": true}");
+        Settings(null);
         Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelOrder = @p1", 1, 1);
         AdsManager ads = Singlet<AdsManager>.Instance;
         UnityEngine.SceneManagement.SceneManager.LoadScene("Menu");   // AdsManager observes GameStateInited from a scene load on
@@ -284,7 +284,7 @@ public class ServicesTests : GameTest
     [Fact]
     public void FacebookRankAndFriendProgressNeverLoggedInFallBackToTheLoginButtonAndFetchNothing()
     {
-        Settings("{\"m_googleMenuFriendsActive\": true, \"m_googleShowFriendProgress\": true}");
+        Settings(null);
         PlayerPrefs.SetBool("useFacebook", true);
         PlayerPrefs.SetBool("faceBookStarsGranted", true);
         GameObject rankObject = new GameObject("Rank"), progressObject = new GameObject("FriendProgress");

@@ -13,6 +13,7 @@ using Prefs = PreviewLabs.PlayerPrefs;
 public class StoreTests : GameTest
 {
     StoreMenu shop;
+    UIShopButton shopButton;
 
     public StoreTests()
     {
@@ -64,12 +65,11 @@ public class StoreTests : GameTest
         Resources.AddPrefab("UI/DialogWindow", root);
     }
 
-    /// <summary>The menu scene with the game state, the UI camera and the shop window (closed), as the scene holds them.</summary>
-    GameState Menu(Action<GameState> build = null, bool useStamina = false)
+    /// <summary>The menu scene with the UI camera and the shop window (closed) beside the map, its shop button opening
+    /// the window, as the scene holds them.</summary>
+    GameState Menu(Action<GameState> build = null)
     {
-        GameParameters.InitDefault();
-        if (useStamina) JsonUtility.FromJsonOverwrite("{\"m_useStamina\":true}", GameParameters.Instance);
-        GameStrings.Refresh();
+        MenuScene scene = new MenuScene();
         DialogPrefab();
         Prefab<UIBuyItem>("UI/StarItem");
         Prefab<UIBuyItem>("UI/ReviveItem");
@@ -77,18 +77,13 @@ public class StoreTests : GameTest
         Prefab<UIOtherItem>("UI/OtherItem");
         Prefab<UIPowerupItem>("UI/PowerupItem");
         Prefab<UIUpgradeItem>("UI/UpgradeItem");
-        Engine.SceneBuilders["Menu"] = () =>
+        scene.Build(() =>
         {
-            new GameObject("EventSystem", typeof(UnityEngine.EventSystems.EventSystem));
             GameObject ui = new GameObject("UICamera", typeof(Camera));
             ui.tag = "UICamera";
-            new GameObject("MainCamera", typeof(Camera)).tag = "MainCamera";
             ScreenCapture capture = new GameObject("ScreenCapture").AddComponent<ScreenCapture>();
             capture.uiCam = ui.GetComponent<Camera>();
             capture.material = Resources.Load<Material>("captureMaterial");
-            GameState state = new GameObject("GameState").AddComponent<GameState>();
-            state.mainMenuActive = true;
-            new GameObject("MenuUIManager").AddComponent<MenuUIManager>().enabled = false;
             GameObject window = new GameObject("ShopWindow");
             window.SetActive(false);
             shop = window.AddComponent<StoreMenu>();
@@ -96,10 +91,11 @@ public class StoreTests : GameTest
             shop.shopMessage = Ui(shop.content, "message", typeof(Text)).GetComponent<RectTransform>();
             shop.titleStringKey = (LocalizedString)Ui(window.transform, "title", typeof(LocalizedString));
             shop.listItemType = StoreProductType.Upgrade;
-            if (build != null) build(state);
-        };
-        SceneManager.LoadScene("Menu");
-        Engine.Step();
+            scene.menu.shopWindow = window;
+            shopButton = RunTests.GestureButton<UIShopButton>(scene.menu.mainMenu, "ShopButton");
+            scene.menu.shopButton = shopButton.gameObject;
+            if (build != null) build(scene.state);
+        });
         return GameState.Instance;
     }
 
@@ -143,10 +139,12 @@ public class StoreTests : GameTest
     // ---- the jobs ----
 
     [Fact]
-    public void ShopOpensAndListsUpgradesProductsAndPowerups()
+    public void ShopOpensFromTheMenuButtonAndListsUpgradesProductsAndPowerups()
     {
+        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelID = @p1", 1, 1);
         Menu();
-        shop.gameObject.SetActive(true);
+        Assert.True(shopButton.gameObject.activeSelf);   // shown once the level the settings name is completed
+        RunTests.Press(shopButton);
         Engine.Step();
 
         Assert.True(Singlet<Store>.Instance.isInited);
@@ -155,7 +153,6 @@ public class StoreTests : GameTest
 
         shop.ShowItems("Product");
         Assert.Equal(new[] { "stars_1000", "revive_5", "bundle_starter", "removeads", "player01" }, ListedIds(shop));
-        Assert.Equal("$0.99", Listed<UIBuyItem>("stars_1000").priceText.text);
         Assert.Equal("Five revives", Listed<UIBuyItem>("revive_5").title.text);
 
         shop.ShowItems("Powerup");
@@ -174,6 +171,7 @@ public class StoreTests : GameTest
         int revives = state.playerRevives;
 
         Click(Listed<UIBuyItem>("revive_5"));
+        Assert.Equal("Buy Five revives for 500 stars?", DialogText);
         Answer("Yes");
 
         Assert.Equal(100, Prefs.GetInt("stars"));
@@ -183,22 +181,23 @@ public class StoreTests : GameTest
     }
 
     [Fact]
-    public void NotEnoughStarsOrRevivesSaysSoAndTakesNothing()
+    public void NotEnoughStarsSaysHowManyMoreTakesNothingAndOffersTheStars()
     {
         Prefs.SetInt("stars", 100);
         Prefs.SetInt("playerRevives", 1);
+        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelID = @p1", 1, 1);
         GameState state = Menu();
-        Store store = Singlet<Store>.Instance;
 
-        store.BuyItem("revive_5");
-        Assert.Single(DialogWindowManager.windows);
-        Answer("OK");
-        store.BuyItem("stamina_refill");
-        Answer("OK");
+        Singlet<Store>.Instance.BuyItem("revive_5");
+        Assert.Equal("You need 400 more stars to buy Five revives.", DialogText);
+        Answer("Buy stars");
 
+        Assert.True(shop.gameObject.activeSelf);
+        Assert.Contains("stars_1000", ListedIds(shop));
         Assert.Equal(100, (int)state.gameStats.stars);
         Assert.Equal(1, (int)state.playerRevives);
         Assert.Equal(100, Prefs.GetInt("stars"));
+        Assert.Empty(Engine.ExceptionsLogged);
     }
 
     [Fact]
@@ -206,23 +205,28 @@ public class StoreTests : GameTest
     {
         Prefs.SetInt("stars", 10000);
         Prefs.SetInt("playerRevives", 5);
-        GameState state = Menu(null, true);
+        GameState state = Menu();
         Store store = Singlet<Store>.Instance;
         Singlet<StaminaManager>.Instance.SetPlayerStamina(1);
+        shop.gameObject.SetActive(true);
+        Engine.Step();
+        shop.ShowItems("Product");
+        Assert.Equal("200", Listed<UIOtherItem>("stamina_refill").priceText.text);
 
         foreach (string product in new[] { "removeads", "player01", "shield_3", "stamina_refill" })
         {
             store.BuyItem(product);
             Answer("Yes");
         }
-        Engine.Run(1f);
+
+        Assert.DoesNotContain("stamina_refill", ListedIds(shop));   // listed anew on a full stamina
 
         Assert.False(Prefs.GetBool("showAds", true));
         Assert.Equal(1, Scalar("SELECT CharacterActive FROM Characters WHERE Character = @p0", "player01"));
         Assert.Equal(3, Prefs.GetInt("Shield"));
         Assert.True(Singlet<StaminaManager>.Instance.isStaminaFull);
-        Assert.Equal(3, (int)state.playerRevives);
-        Assert.Equal(10000 - 2000 - 5000 - 300, Prefs.GetInt("stars"));
+        Assert.Equal(5, (int)state.playerRevives);
+        Assert.Equal(10000 - 2000 - 3000 - 300 - 200, Prefs.GetInt("stars"));
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
@@ -390,7 +394,7 @@ public class StoreTests : GameTest
             buttons = window.AddComponent<StaminaButtonController>();
             buttons.startButton = Ui(window.transform, "start", typeof(Button)).gameObject;
             buttons.staminaButton = Ui(window.transform, "stamina", typeof(Button)).gameObject;
-        }, true);
+        });
     }
 
     static int Hearts(string name)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Purchasing (Unity IAP): a store holding the products the builder added; purchases answer unpaid unless a test sets them to pay (not Unity's code).
+// Stand-in for UnityEngine.Purchasing (Unity IAP): a store holding the products the builder added, with no price (no real store answers); purchases answer unpaid unless a test sets them to pay (not Unity's code).
 using System.Collections;
 using System.Collections.Generic;
 
@@ -244,17 +244,12 @@ namespace UnityEngine.Purchasing
 
     public static class UnityPurchasing
     {
-        // Prices shown for every product: the stand-in has no store to ask.
-        private const decimal DefaultPrice = 0.99m;
-        private const string DefaultCurrency = "USD";
-        private const string DefaultPriceString = "$0.99";
-
         public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
         {
             List<Product> products = new List<Product>();
             foreach (ProductDefinition d in builder.products)
             {
-                products.Add(new Product(d, new ProductMetadata(DefaultPriceString, d.id, string.Empty, DefaultCurrency, DefaultPrice)));
+                products.Add(new Product(d, new ProductMetadata(string.Empty, d.id, string.Empty, string.Empty, 0m)));
             }
             StoreController controller = new StoreController(listener, new ProductCollection(products.ToArray()));
             listener.OnInitialized(controller, new ExtensionProvider());
