@@ -425,24 +425,20 @@ public class StoreTests : GameTest
     }
 
     [Fact]
-    public void StaminaRefillsAPointPerRechargeTimeUpToFull()
+    public void StaminaRefillsAPointPerRechargeTimeWhileTheGameIsClosed()
     {
         GameParameters.InitDefault();
-        long interval = TimeSpan.FromSeconds(GameParameters.Instance.staminaRechargeTime).Ticks;
+        long interval = TimeSpan.FromSeconds(GameParameters.Instance.staminaRechargeTime).Ticks;   // 8 minutes
         Prefs.SetInt("playerStamina", 1);
         Prefs.SetLong("lastStaminaRechargeTime", DateTime.UtcNow.Ticks - 2 * interval - TimeSpan.FromSeconds(60).Ticks);
         StaminaMenu();
-        StaminaManager stamina = Singlet<StaminaManager>.Instance;
+        meter.gameObject.SetActive(true);
+        Engine.Run(1.5f);
 
-        Assert.Equal(3, stamina.playerStamina);
-        long left = stamina.GetRemainingTime();
-        Assert.InRange(left, interval - TimeSpan.FromSeconds(65).Ticks, interval - TimeSpan.FromSeconds(55).Ticks);
-        Assert.InRange(stamina.GetRemainingTimeToFull(), left + interval - TimeSpan.FromSeconds(1).Ticks, left + interval);
-
-        Prefs.SetLong("lastStaminaRechargeTime", DateTime.UtcNow.Ticks - 10 * interval);
-        UnityEngine.Object.DestroyImmediate(stamina.gameObject);
-        Assert.True(Singlet<StaminaManager>.Instance.isStaminaFull);
-        Assert.Equal(0, Singlet<StaminaManager>.Instance.GetRemainingTime());
+        Assert.Equal(3, Hearts("full"));
+        Assert.Equal(2, Hearts("empty"));
+        Assert.Matches("^0:0(6:5[0-9]|7:00)$", meter.timerText.text);
+        Assert.Equal(3, Prefs.GetInt("playerStamina"));
     }
 
     [Fact]

@@ -20,8 +20,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         public static implicit operator ObscuredByte(byte value) { return new ObscuredByte(value); }
         public static implicit operator byte(ObscuredByte value) { return value.hiddenValue; }
-        public static ObscuredByte operator ++(ObscuredByte value) { return new ObscuredByte((byte)(value.hiddenValue + 1)); }
-        public static ObscuredByte operator --(ObscuredByte value) { return new ObscuredByte((byte)(value.hiddenValue - 1)); }
 
         public override bool Equals(object obj) { return obj is ObscuredByte && ((ObscuredByte)obj).hiddenValue == hiddenValue; }
         public override int GetHashCode() { return hiddenValue.GetHashCode(); }
@@ -45,8 +43,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         public static implicit operator ObscuredShort(short value) { return new ObscuredShort(value); }
         public static implicit operator short(ObscuredShort value) { return value.hiddenValue; }
-        public static ObscuredShort operator ++(ObscuredShort value) { return new ObscuredShort((short)(value.hiddenValue + 1)); }
-        public static ObscuredShort operator --(ObscuredShort value) { return new ObscuredShort((short)(value.hiddenValue - 1)); }
 
         public override bool Equals(object obj) { return obj is ObscuredShort && ((ObscuredShort)obj).hiddenValue == hiddenValue; }
         public override int GetHashCode() { return hiddenValue.GetHashCode(); }
@@ -70,8 +66,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         public static implicit operator ObscuredUShort(ushort value) { return new ObscuredUShort(value); }
         public static implicit operator ushort(ObscuredUShort value) { return value.hiddenValue; }
-        public static ObscuredUShort operator ++(ObscuredUShort value) { return new ObscuredUShort((ushort)(value.hiddenValue + 1)); }
-        public static ObscuredUShort operator --(ObscuredUShort value) { return new ObscuredUShort((ushort)(value.hiddenValue - 1)); }
 
         public override bool Equals(object obj) { return obj is ObscuredUShort && ((ObscuredUShort)obj).hiddenValue == hiddenValue; }
         public override int GetHashCode() { return hiddenValue.GetHashCode(); }
@@ -95,8 +89,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         public static implicit operator ObscuredInt(int value) { return new ObscuredInt(value); }
         public static implicit operator int(ObscuredInt value) { return value.hiddenValue; }
-        public static ObscuredInt operator ++(ObscuredInt value) { return new ObscuredInt((int)(value.hiddenValue + 1)); }
-        public static ObscuredInt operator --(ObscuredInt value) { return new ObscuredInt((int)(value.hiddenValue - 1)); }
 
         public override bool Equals(object obj) { return obj is ObscuredInt && ((ObscuredInt)obj).hiddenValue == hiddenValue; }
         public override int GetHashCode() { return hiddenValue.GetHashCode(); }
@@ -120,8 +112,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         public static implicit operator ObscuredUInt(uint value) { return new ObscuredUInt(value); }
         public static implicit operator uint(ObscuredUInt value) { return value.hiddenValue; }
-        public static ObscuredUInt operator ++(ObscuredUInt value) { return new ObscuredUInt((uint)(value.hiddenValue + 1)); }
-        public static ObscuredUInt operator --(ObscuredUInt value) { return new ObscuredUInt((uint)(value.hiddenValue - 1)); }
 
         public override bool Equals(object obj) { return obj is ObscuredUInt && ((ObscuredUInt)obj).hiddenValue == hiddenValue; }
         public override int GetHashCode() { return hiddenValue.GetHashCode(); }
@@ -145,8 +135,6 @@ namespace CodeStage.AntiCheat.ObscuredTypes
 
         public static implicit operator ObscuredFloat(float value) { return new ObscuredFloat(value); }
         public static implicit operator float(ObscuredFloat value) { return value.hiddenValue; }
-        public static ObscuredFloat operator ++(ObscuredFloat value) { return new ObscuredFloat((float)(value.hiddenValue + 1)); }
-        public static ObscuredFloat operator --(ObscuredFloat value) { return new ObscuredFloat((float)(value.hiddenValue - 1)); }
 
         public override bool Equals(object obj) { return obj is ObscuredFloat && ((ObscuredFloat)obj).hiddenValue == hiddenValue; }
         public override int GetHashCode() { return hiddenValue.GetHashCode(); }

@@ -1,6 +1,4 @@
-// Stand-in for KochavaUnity (Kochava analytics): events are recorded, nothing is sent (not Kochava's code).
-using System.Collections.Generic;
-
+// Stand-in for KochavaUnity (Kochava analytics): events are dropped, nothing is sent (not Kochava's code).
 namespace KochavaUnity
 {
     public enum KochavaEventType
@@ -13,10 +11,8 @@ namespace KochavaUnity
     {
         public KochavaEvent(KochavaEventType eventType)
         {
-            this.eventType = eventType;
         }
 
-        public KochavaEventType eventType;
         public string name;
         public string currency;
         public double price;
@@ -27,12 +23,8 @@ namespace KochavaUnity
 
     public static class Tracker
     {
-        // host: the events the game sent, in order.
-        public static readonly List<KochavaEvent> SentEvents = new List<KochavaEvent>();
-
         public static void SendEvent(KochavaEvent kochavaEvent)
         {
-            SentEvents.Add(kochavaEvent);
         }
     }
 }

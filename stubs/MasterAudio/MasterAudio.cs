@@ -27,12 +27,6 @@ namespace DarkTonic.MasterAudio
         private static MasterAudio instance;
         private static readonly HashSet<string> mutedBuses = new HashSet<string>();
 
-        // host: the names of the sounds asked for, in order (nothing is heard).
-        public static readonly List<string> PlayedSounds = new List<string>();
-
-        // host: true between PauseEverything and UnpauseMixer.
-        public static bool MixerPaused { get; private set; }
-
         public static MasterAudio Instance
         {
             get
@@ -76,7 +70,6 @@ namespace DarkTonic.MasterAudio
 
         private static PlaySoundResult Play(string soundGroupName)
         {
-            PlayedSounds.Add(soundGroupName);
             return new PlaySoundResult(soundGroupName);
         }
 
@@ -141,12 +134,10 @@ namespace DarkTonic.MasterAudio
 
         public static void UnpauseMixer()
         {
-            MixerPaused = false;
         }
 
         public static void PauseEverything()
         {
-            MixerPaused = true;
             foreach (var controller in PlaylistController.Instances)
             {
                 controller.PausePlaylist();

@@ -85,9 +85,6 @@ public static class OneSignal
     // A local id for this device: no server hands one out here.
     private static readonly string playerId = Guid.NewGuid().ToString("N");
 
-    // host: every notification the game asked to post (none is sent).
-    public static readonly List<Dictionary<string, object>> PostedNotifications = new List<Dictionary<string, object>>();
-
     public static void SetLogLevel(LOG_LEVEL logLevel, LOG_LEVEL visualLevel)
     {
     }
@@ -107,10 +104,9 @@ public static class OneSignal
         callback(playerId, null);
     }
 
-    // Kept in PostedNotifications and answered as failed: there is no network.
+    // Answered as failed: there is no network.
     public static void PostNotification(Dictionary<string, object> data, OnPostNotificationSuccess onSuccess, OnPostNotificationFailure onFailure)
     {
-        PostedNotifications.Add(data);
         if (onFailure != null)
         {
             onFailure(new Dictionary<string, object> { { "error", "no network: the notification was not sent" } });

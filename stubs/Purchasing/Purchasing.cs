@@ -145,18 +145,16 @@ namespace UnityEngine.Purchasing
 
     public class ProductMetadata
     {
-        public ProductMetadata(string priceString, string title, string description, string currencyCode, decimal localizedPrice)
+        public ProductMetadata(string priceString, string title, string currencyCode, decimal localizedPrice)
         {
             localizedPriceString = priceString;
             localizedTitle = title;
-            localizedDescription = description;
             isoCurrencyCode = currencyCode;
             this.localizedPrice = localizedPrice;
         }
 
         public string localizedPriceString { get; private set; }
         public string localizedTitle { get; private set; }
-        public string localizedDescription { get; private set; }
         public string isoCurrencyCode { get; private set; }
         public decimal localizedPrice { get; private set; }
     }
@@ -249,7 +247,7 @@ namespace UnityEngine.Purchasing
             List<Product> products = new List<Product>();
             foreach (ProductDefinition d in builder.products)
             {
-                products.Add(new Product(d, new ProductMetadata(string.Empty, d.id, string.Empty, string.Empty, 0m)));
+                products.Add(new Product(d, new ProductMetadata(string.Empty, d.id, string.Empty, 0m)));
             }
             StoreController controller = new StoreController(listener, new ProductCollection(products.ToArray()));
             listener.OnInitialized(controller, new ExtensionProvider());

@@ -42,9 +42,6 @@ namespace TouchScript
         // host: what a screen point hits (a test sets it; by default nothing is hit, as raycasts find nothing).
         public Func<Vector2, Transform> HitTest;
 
-        // host: the ids CancelTouch was called with.
-        public readonly List<int> CancelledTouches = new List<int>();
-
         private TouchManager()
         {
         }
@@ -71,7 +68,6 @@ namespace TouchScript
 
         public void CancelTouch(int id)
         {
-            CancelledTouches.Add(id);
         }
 
         // host: a touch begins at this screen point; returns its id.

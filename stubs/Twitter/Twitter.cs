@@ -3,7 +3,6 @@
 // callbacks that carry them (RequestTokenCallback, AccessTokenCallback) are taken here as a plain Delegate.
 using System;
 using System.Collections;
-using UnityEngine;
 
 namespace Twitter
 {
@@ -25,9 +24,9 @@ namespace Twitter
             yield break;
         }
 
+        // No request token is ever granted, so there is no page to open.
         public static void OpenAuthorizationPage(string requestToken)
         {
-            Application.OpenURL("https://api.twitter.com/oauth/authorize?oauth_token=" + requestToken);
         }
 
         // Calls back false when the coroutine starts: nothing is posted.

@@ -33,11 +33,6 @@ namespace UnityEngine
         {
             owner.SendMessage(methodName, value, options);
         }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            owner.BroadcastMessage(methodName, parameter, options);
-        }
     }
 
     public partial class Behaviour : Component

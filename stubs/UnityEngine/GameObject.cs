@@ -267,34 +267,5 @@ namespace UnityEngine
             if (!received && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = false;
-            for (Transform t = transformComponent; (object)t != null; t = t.parentTransform)
-            {
-                if (t.gameObject.activeInHierarchy && Engine.SendMessageTo(t.gameObject, methodName, value)) received = true;
-            }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
-        }
-
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            bool received = Broadcast(this, methodName, parameter);
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("BroadcastMessage " + methodName + " has no receiver!");
-        }
-
-        static bool Broadcast(GameObject go, string methodName, object parameter)
-        {
-            if (!go.activeInHierarchy) return false;
-            bool received = Engine.SendMessageTo(go, methodName, parameter);
-            foreach (Transform child in go.transformComponent.childList.ToArray())
-            {
-                if (Broadcast(child.gameObject, methodName, parameter)) received = true;
-            }
-            return received;
-        }
     }
 }

@@ -232,15 +232,6 @@ namespace UnityEngine
             return t;
         }
 
-        public bool IsChildOf(Transform parent)
-        {
-            for (Transform t = this; (object)t != null; t = t.parentTransform)
-            {
-                if ((object)t == parent) return true;
-            }
-            return false;
-        }
-
         List<Transform> Siblings()
         {
             return (object)parentTransform != null ? parentTransform.childList : null;

@@ -17,7 +17,7 @@ namespace UnityEngine
         public static readonly List<string> OpenedURLs = new List<string>();
         public static bool QuitRequested;
 
-        internal static double time, unscaledTime, fixedTime, levelLoadTime;
+        internal static double time, unscaledTime, fixedTime;
         internal static float deltaTime, unscaledDeltaTime, timeScale = 1f, fixedDeltaTime = 0.02f, maximumDeltaTime = 1f / 3f;
         internal static int frameCount;
         internal static bool inFixedStep;
@@ -43,7 +43,6 @@ namespace UnityEngine
             public MonoBehaviour target;
             public string method;
             public double due;
-            public float rate;
             public long seq;
             public bool cancelled;
         }
@@ -155,7 +154,7 @@ namespace UnityEngine
             activeScene = null;
             loadedScenes.Clear();
             DontDestroyScene = new SceneData("DontDestroyOnLoad", -1);
-            time = unscaledTime = fixedTime = levelLoadTime = 0;
+            time = unscaledTime = fixedTime = 0;
             deltaTime = unscaledDeltaTime = 0f;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
@@ -557,7 +556,7 @@ namespace UnityEngine
 
         // ---- Invoke ----
 
-        internal static void AddInvoke(MonoBehaviour mb, string method, float delay, float rate)
+        internal static void AddInvoke(MonoBehaviour mb, string method, float delay)
         {
             if (FindMethod(mb.GetType(), method, 0) == null)
             {
@@ -568,7 +567,6 @@ namespace UnityEngine
             e.target = mb;
             e.method = method;
             e.due = CurrentTime() + delay;
-            e.rate = rate;
             e.seq = invokeSeq++;
             invokes.Add(e);
         }
@@ -602,8 +600,7 @@ namespace UnityEngine
                     e.cancelled = true;
                     continue;
                 }
-                if (e.rate < 0f) e.cancelled = true;
-                else e.due = e.rate > 0f ? e.due + e.rate : time + 1e-9;
+                e.cancelled = true;
                 Call(e.target, e.method);
             }
         }
@@ -778,7 +775,6 @@ namespace UnityEngine
             loadedScenes.Add(scene);
             SceneData previous = activeScene;
             activeScene = scene;
-            levelLoadTime = time;
             LoadedScenes.Add(load.name);
             Action builder;
             if (SceneBuilders.TryGetValue(load.name, out builder) && builder != null)

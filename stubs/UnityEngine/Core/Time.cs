@@ -8,7 +8,6 @@ namespace UnityEngine
         public static float unscaledTime { get { return (float)Engine.unscaledTime; } }
         public static float unscaledDeltaTime { get { return Engine.unscaledDeltaTime; } }
         public static float realtimeSinceStartup { get { return (float)Engine.unscaledTime; } }
-        public static float timeSinceLevelLoad { get { return (float)(Engine.CurrentTime() - Engine.levelLoadTime); } }
         public static int frameCount { get { return Engine.frameCount; } }
 
         public static float timeScale

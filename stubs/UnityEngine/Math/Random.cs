@@ -5,12 +5,6 @@ namespace UnityEngine
     {
         static System.Random s_rng = new System.Random();
 
-        // host: a test seeds the generator for a repeatable run.
-        public static void InitState(int seed)
-        {
-            s_rng = new System.Random(seed);
-        }
-
         // min inclusive, max exclusive; max <= min gives min.
         public static int Range(int min, int max)
         {

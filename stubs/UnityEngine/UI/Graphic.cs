@@ -11,7 +11,6 @@ namespace UnityEngine.UI
 
         private Color m_Color = Color.white;
         private Material m_Material;
-        private bool m_RaycastTarget = true;
 
         public virtual Color color
         {
@@ -40,12 +39,6 @@ namespace UnityEngine.UI
                 m_Material = value;
                 PassMaterialToRenderer();
             }
-        }
-
-        public virtual bool raycastTarget
-        {
-            get { return m_RaycastTarget; }
-            set { m_RaycastTarget = value; }
         }
 
         public RectTransform rectTransform
