@@ -280,6 +280,7 @@ public class SQLite
 				Debug.LogError("Could not execute SQL string: " + sqlQuery);
 				Debug.LogError("SQL error: " + e.ToString() );
 			}
+			result = -1;
 		}
 		finally
 		{

@@ -1269,6 +1269,7 @@ public class UpdateManager : Singlet<UpdateManager>
 			}
 	
 			File.Copy(dbPath + ".bak", dbPath, true);
+			SQLite.SaveDBHash(dbPath);
 		}
 		else
 		{

@@ -380,29 +380,29 @@ public class ServicesTests : GameTest
     // ---- 40. content updates ----
 
     [Fact]
-    public void UpdateFindsANewerAppPromptsAndCachesTheListedBundles()
+    public void UpdateFindsANewerAppPromptsAndAppliesTheListedSettingsAndDatabaseBundles()
     {
-        Settings(null);
-        GameStrings.Refresh();
-        DialogPrefab();
         PlayerPrefs.SetString("lastAppVersion", "1.0");
         using (StaticServer server = new StaticServer(new Dictionary<string, string> {
             { "Android/versionFile.txt", "1.1" },
-            { "Android/updateList.txt", "VERSION >= 1.0\n{root}Android/v1.0/themes 3 0 10 false\n\nVERSION < 1.0\n{root}Android/v0.9/themes 9 0\n" },
+            { "Android/updateList.txt", "VERSION >= 1.0\n{root}Android/v1.0/gameparameters 2 0\n{root}Android/v1.0/dbupdates 2 0\n{root}Android/v1.0/themes 3 0 10 false\n\nVERSION < 1.0\n{root}Android/v0.9/themes 9 0\n" },
+            { "Android/v1.0/gameparameters", "--- GameParameters.json\n{ \"m_updateListUrlRoot\": \"{root}\", \"m_staminaRechargeTime\": 60 }\n" },
+            { "Android/v1.0/dbupdates", "--- dbUpdates.txt\nVERSION:2\nUPDATE Levels SET LevelCompleted = 5 WHERE LevelOrder = 1;\n" },
             { "Android/v1.0/themes", "bundle" } }))
         {
             PlayerPrefs.SetString("updateListUrl", server.Root + "Android/");
-            UpdateManager updater = Singlet<UpdateManager>.Instance;
-            bool complete = false;
-            updater.OnComplete += () => complete = true;
-            updater.StartUpdate();
-
+            UnityEngine.SceneManagement.SceneManager.LoadScene(0);
+            Engine.Step();
+            DialogPrefab();   // built after the first scene loads, which clears what was built before it
             Assert.True(Engine.RunUntil(() => DialogWindowManager.windows.Count == 1, 5f), "no update prompt");
             Assert.Equal(GameStrings.Get("DOWNLOADUPDATE"), DialogWindowManager.windows[0].text.text);
             Click(DialogWindowManager.windows[0], DialogWindowResult.NO);
-            Assert.True(Engine.RunUntil(() => complete, 5f), "the update did not complete");
+            Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Intro", 10f), "the game did not reach the Intro scene");
+            Assert.True(Engine.RunUntil(() => UpdateManager.GetAssetBundleVersion("themes") == 3, 5f), "the themes bundle was not cached");
         }
-        Assert.Equal(3, UpdateManager.GetAssetBundleVersion("themes"));
+        Assert.Equal(60f, GameParameters.Instance.staminaRechargeTime);
+        Assert.Equal(2, Scalar("PRAGMA user_version"));
+        Assert.Equal(5, Scalar("SELECT LevelCompleted FROM Levels WHERE LevelOrder = @p0", 1));
         Assert.Empty(Engine.OpenedURLs);
         Assert.Empty(Engine.ExceptionsLogged);
     }
@@ -420,6 +420,9 @@ public class ServicesTests : GameTest
         Assert.Equal(5, Scalar("SELECT LevelCompleted FROM Levels WHERE LevelOrder = @p0", 1));
         Assert.Equal(5, Scalar("SELECT MAX(LevelCompleted) FROM Levels"));
         updater.UpdateDB("VERSION:2\nUPDATE Levels SET LevelCompleted = 7;\n");   // already applied
+        Assert.Equal(5, Scalar("SELECT MAX(LevelCompleted) FROM Levels"));
+        updater.UpdateDB("VERSION:3\nUPDATE Levels SET LevelCompleted = 8;\nUPDATE NoSuchTable SET x = 1;\n");   // a failed statement restores the backup
+        Assert.Equal(2, Scalar("PRAGMA user_version"));
         Assert.Equal(5, Scalar("SELECT MAX(LevelCompleted) FROM Levels"));
 
         Assert.Equal(1, BundleVersionInfo.CompareTo("1.0.1"));

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's CullingGroup, Gizmos, RenderSettings, Caching, AssetBundle, TextAsset and TouchScreenKeyboard: keep settings; draw, cache and show nothing; bundles are empty (not Unity's code).
+// Stand-in for UnityEngine's CullingGroup, Gizmos, RenderSettings, Caching, TextAsset and TouchScreenKeyboard: keep settings; draw, cache and show nothing (not Unity's code).
 using System;
 
 namespace UnityEngine
@@ -70,29 +70,6 @@ namespace UnityEngine
         public static bool IsVersionCached(string url, int version)
         {
             return false;
-        }
-    }
-
-    // The game's bundles are not shipped: a bundle here is empty.
-    public sealed class AssetBundle : Object
-    {
-        public bool Contains(string name)
-        {
-            return false;
-        }
-
-        public Object[] LoadAllAssets()
-        {
-            return new Object[0];
-        }
-
-        public T LoadAsset<T>(string name) where T : Object
-        {
-            return null;
-        }
-
-        public void Unload(bool unloadAllLoadedObjects)
-        {
         }
     }
 

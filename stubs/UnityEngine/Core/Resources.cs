@@ -53,19 +53,13 @@ namespace UnityEngine
             if (typeof(ScriptableObject).IsAssignableFrom(systemTypeInstance))
             {
                 if (systemTypeInstance.IsAbstract || !File.Exists(basePath + ".json")) return null;
-                ScriptableObject so = ScriptableObject.CreateInstance(systemTypeInstance);
-                JsonUtility.FromJsonOverwrite(File.ReadAllText(basePath + ".json"), so);
-                so.name = Path.GetFileName(path);
-                return so;
+                return FromText(Path.GetFileName(path), File.ReadAllText(basePath + ".json"), systemTypeInstance);
             }
             if (systemTypeInstance == typeof(Object) || systemTypeInstance == typeof(TextAsset))
             {
                 foreach (string ext in TextExtensions)
                 {
-                    if (!File.Exists(basePath + ext)) continue;
-                    TextAsset asset = new TextAsset(File.ReadAllText(basePath + ext));
-                    asset.name = Path.GetFileName(path);
-                    return asset;
+                    if (File.Exists(basePath + ext)) return FromText(Path.GetFileName(path), File.ReadAllText(basePath + ext), typeof(TextAsset));
                 }
                 return null;
             }
@@ -85,6 +79,23 @@ namespace UnityEngine
             }
             placeholder.name = Path.GetFileName(path);
             return placeholder;
+        }
+
+        // An asset from its file's text (here or in a bundle): a settings object of that type read from its JSON, else a TextAsset.
+        internal static Object FromText(string name, string text, Type type)
+        {
+            Object asset;
+            if (typeof(ScriptableObject).IsAssignableFrom(type))
+            {
+                asset = ScriptableObject.CreateInstance(type);
+                JsonUtility.FromJsonOverwrite(text, asset);
+            }
+            else
+            {
+                asset = new TextAsset(text);
+            }
+            asset.name = name;
+            return asset;
         }
 
         public static T[] LoadAll<T>(string path) where T : Object

@@ -132,13 +132,13 @@ namespace UnityEngine
             }
         }
 
-        // A downloaded file is not a Unity asset bundle here, so none loads from it.
+        // A downloaded file is read as a bundle in the AssetBundle stand-in's text layout.
         public AssetBundle assetBundle
         {
             get
             {
                 Wait();
-                return null;
+                return failure == null ? new AssetBundle(text) : null;
             }
         }
 
