@@ -206,7 +206,6 @@ public class GameState : Singlet<GameState>
 				playerRevives = 20;
 			}
 
-			playStats = new PlayStatsSecure();
 			PreviewLabs.PlayerPrefs.SetInt("levelReplayCount", 0);
 			if (PreviewLabs.PlayerPrefs.GetInt("toMenuFrom") == 0)
 			{
@@ -1361,6 +1360,7 @@ public class GameState : Singlet<GameState>
 		CancelInvoke ();
 		
 		playStats = new PlayStatsSecure();
+		playStats.levelID = activeLevelID;
 		gamePaused = false;
 		levelEnded = false;
 		gameStarted = false;

@@ -63,7 +63,6 @@ internal class MenuScene
             cam.gameObject.AddComponent<UISwipe>();
             state = Make<GameState>("GameState");
             state.mainMenuActive = true;
-            state.playStats = new PlayStatsSecure();
 
             map = Make<LevelMap>("LevelMap");
             map.constellations = new[] {

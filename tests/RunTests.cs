@@ -321,19 +321,23 @@ public class RunTests : GameTest
     public void DeathOffersARevivePaidInRevivesThatRespawns()
     {
         Level.StartRunning();
-        Engine.Run(1f);
-        int revives = Level.State.playerRevives;
+        GameObject rock = new GameObject("rock");
+        rock.tag = "DeathCollider";
+        Collider obstacle = rock.AddComponent<BoxCollider>();
 
-        Level.Motor.PlayerDead("test");
-        Engine.Run(1.5f);
-        Assert.True(Level.Motor.state.dead);
-        Assert.Equal(1, Level.State.GetRevivesNeeded());
+        for (int i = 1; i <= 2; i++)
+        {
+            // After the start or a revive the runner is invulnerable a while; once back on the ground, a head-on hit kills.
+            Assert.True(Engine.RunUntil(() => Level.Motor.state.running && !Level.Motor.state.invulnerable, 5f), "the runner stayed invulnerable");
+            Level.Motor.GetComponent<CharacterController>().HostHit(obstacle, Level.Motor.transform.forward);
+            Engine.Run(1.5f);
+            Assert.True(Level.Motor.state.dead);
+            Assert.Equal(i, Level.State.GetRevivesNeeded());
 
-        NotificationCenter.DefaultCenter.PostNotification(null, "OnRespawn");
-        Engine.Run(0.5f);
-        Assert.False(Level.Motor.state.dead);
-        Assert.Equal(1, (int)Level.State.playStats.revives);
-        Assert.Equal(2, Level.State.GetRevivesNeeded());
+            NotificationCenter.DefaultCenter.PostNotification(null, "OnRespawn");
+            Level.StartRunning(false);
+            Assert.Equal(i, (int)Level.State.playStats.revives);
+        }
         foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
@@ -667,6 +671,9 @@ public class RunTests : GameTest
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 5f), "the menu was not loaded");
         Assert.Equal(1f, Time.timeScale);
         Assert.Equal((int)LoadMenuFrom.ExitLevel, PreviewLabs.PlayerPrefs.GetInt("toMenuFrom", 0));
+        // The replayed run's stats are saved as level 1's.
+        Assert.Equal(1, PlayerPrefsSerializer.Load<PlayStats>("bestPlayStats").levelID);
+        Assert.Equal(1, PlayerPrefsSerializer.Load<PlayerStats>("lifePlayStats").lastLevelPlayed);
         foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }

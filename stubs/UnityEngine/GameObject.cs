@@ -127,6 +127,7 @@ namespace UnityEngine
                 }
             }
             Component c = (Component)Activator.CreateInstance(componentType, true);
+            Cloner.CreateSerializedObjects(c);
             if (c is Transform)
             {
                 transformComponent.ReplaceWith((Transform)c);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's physics (Physics, colliders, Rigidbody, CharacterController and hit records): keeps state; casts and overlaps find nothing; CharacterController.Move moves the transform (not Unity's code).
+// Stand-in for UnityEngine's physics (Physics, colliders, Rigidbody, CharacterController and hit records): keeps state; casts and overlaps find nothing; CharacterController.Move moves the transform and reports the host's ground it lands on (not Unity's code).
 using System;
 
 namespace UnityEngine
@@ -223,6 +223,8 @@ namespace UnityEngine
 
         // host: the height of the ground a level's track colliders would hold up (none by default: nothing blocks).
         public static float? GroundHeight;
+        // That ground's collider (a track's ground is tagged GroundCollider), in no scene.
+        static Collider ground;
 
         public bool isGrounded
         {
@@ -242,6 +244,16 @@ namespace UnityEngine
             transform.position = after;
             float dt = Time.deltaTime;
             velocity = dt > 0f ? (after - before) / dt : Vector3.zero;
+            if (collisionFlags == CollisionFlags.Below)
+            {
+                if (ground == null)
+                {
+                    GameObject g = new GameObject("Ground", true, false);
+                    g.tag = "GroundCollider";
+                    ground = g.AddComponent<BoxCollider>();
+                }
+                SendMessage("OnControllerColliderHit", new ControllerColliderHit { collider = ground, moveDirection = motion.normalized }, SendMessageOptions.DontRequireReceiver);
+            }
             return collisionFlags;
         }
 

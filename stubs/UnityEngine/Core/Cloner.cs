@@ -98,6 +98,24 @@ namespace UnityEngine
             if (from is Transform) ((Transform)to).CopyPose((Transform)from);
             if (from is Behaviour) ((Behaviour)to).SetEnabledSilently(((Behaviour)from).enabled);
             CopyFields(from, to, map);
+            CreateSerializedObjects(to);
+        }
+
+        // The serializer never leaves a script's field of a plain [Serializable] class null: it makes one.
+        internal static void CreateSerializedObjects(Component c)
+        {
+            for (Type t = c.GetType(); t.Assembly != StubAssembly; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.DeclaredOnly | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    Type ft = f.FieldType;
+                    if (f.GetValue(c) == null && Copied(f) && ft.IsClass && !ft.IsArray && !ft.IsGenericType && ft != typeof(string) && !typeof(Object).IsAssignableFrom(ft)
+                        && ft.IsSerializable && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                    {
+                        f.SetValue(c, Activator.CreateInstance(ft, true));
+                    }
+                }
+            }
         }
 
         // Engine-side state lives in these classes and is handled above; fields below them are copied.
