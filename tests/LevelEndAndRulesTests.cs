@@ -104,7 +104,6 @@ public class LevelEndAndRulesTests : GameTest
         Assert.Equal(score + 2000, life.score);
         Assert.Equal(score + 2000, PreviewLabs.PlayerPrefs.GetInt("score", 0));
         Assert.Equal(120, PreviewLabs.PlayerPrefs.GetInt("stars", 0));
-        foreach (var e in Engine.ExceptionsLogged) System.Console.WriteLine(e);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
