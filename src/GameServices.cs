@@ -2,13 +2,11 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// The game-services layer: sign-in, achievements, leaderboards and the player's saved game.
-/// This build has no game-services platform, so it answers as a platform with no signed-in player
-/// does: a sign-in is not granted, isAuthenticated stays false, the achievements and leaderboard
-/// screens are not shown, and saves go to SavedGameManager, which saves only when connected.
-/// OnFinish is raised when a sign-in attempt is over, so GameState can resume the preloader it
-/// paused. OnCheckForPastSaves and OnRestoreGame are one-shot: GameState only adds to them, so
-/// they are cleared before they are raised.
+/// The game-services layer: sign-in, achievements, leaderboards and the player's saved game, over
+/// Unity's social platform (Social and its local user) and SavedGameManager. OnFinish is raised when
+/// a sign-in attempt is over, so GameState can resume the preloader it paused. OnCheckForPastSaves
+/// and OnRestoreGame are one-shot: GameState only adds to them, so they are cleared before they are
+/// raised.
 /// </summary>
 public class GameServices : Singlet<GameServices>
 {
@@ -28,31 +26,39 @@ public class GameServices : Singlet<GameServices>
 
 	public void Initialize()
 	{
-		isAuthenticated = false;
-
-		if (Debug.isDebugBuild)
-			Debug.Log("GameServices: no game-services platform in this build; sign-in will not be granted.");
+		isAuthenticated = Social.localUser.authenticated;
 	}
 
 	/// <summary>
 	/// silent is true for the automatic sign-in at start (GameState) and false when the player
-	/// asks for it (HelpUI). Neither is granted here. Achievements are loaded only for a
-	/// signed-in player, so OnAchievementsLoaded is not raised.
+	/// asks for it (HelpUI). Once signed in, the achievements are loaded when the settings ask to
+	/// check them.
 	/// </summary>
 	public void SignIn(bool silent)
 	{
-		isAuthenticated = false;
+		Social.localUser.Authenticate(success => {
+			isAuthenticated = success;
 
-		if (Debug.isDebugBuild)
-			Debug.Log("GameServices: sign-in " + (silent ? "(silent) " : "") + "not granted.");
+			if (Debug.isDebugBuild)
+				Debug.Log("GameServices: sign-in " + (silent ? "(silent) " : "") + (success ? "granted." : "not granted."));
 
-		if (OnAuthenticate != null)
-			OnAuthenticate(false);
+			if (OnAuthenticate != null)
+				OnAuthenticate(success);
 
-		if (OnFinish != null)
-			OnFinish();
+			if (success && GameParameters.Instance.checkAchievements)
+				Social.LoadAchievements(achievements => {
+					if (OnAchievementsLoaded != null)
+						OnAchievementsLoaded(achievements != null);
+				});
+
+			if (OnFinish != null)
+				OnFinish();
+		});
 	}
 
+	/// <summary>
+	/// The social platform has no sign-out, so only this layer's state is dropped.
+	/// </summary>
 	public void SignOut()
 	{
 		isAuthenticated = false;
@@ -63,16 +69,23 @@ public class GameServices : Singlet<GameServices>
 
 	public void ShowAchievements()
 	{
-		if (!isAuthenticated && Debug.isDebugBuild)
+		if (isAuthenticated)
+			Social.ShowAchievementsUI();
+		else if (Debug.isDebugBuild)
 			Debug.Log("GameServices: not signed in; achievements not shown.");
 	}
 
 	public void ShowLeaderboard()
 	{
-		if (!isAuthenticated && Debug.isDebugBuild)
+		if (isAuthenticated)
+			Social.ShowLeaderboardUI();
+		else if (Debug.isDebugBuild)
 			Debug.Log("GameServices: not signed in; leaderboard not shown.");
 	}
 
+	/// <summary>
+	/// The game names no achievement, so there is none to report.
+	/// </summary>
 	public void CheckAchievements()
 	{
 		if (!isAuthenticated && Debug.isDebugBuild)
@@ -88,34 +101,38 @@ public class GameServices : Singlet<GameServices>
 	}
 
 	/// <summary>
-	/// Reports whether the platform holds an older save with a higher score. There is no platform
-	/// save here, so the answer is false.
+	/// Reports whether the player's saved game has a higher score than the local one.
 	/// </summary>
 	public void CheckForPastSaves()
 	{
 		Action<bool> handler = OnCheckForPastSaves;
 		OnCheckForPastSaves = null;
-
-		if (Debug.isDebugBuild)
-			Debug.Log("GameServices: no past saves on the platform.");
-
-		if (handler != null)
-			handler(false);
+		SavedGameManager saves = Singlet<SavedGameManager>.Instance;
+		Action<bool> loaded = null;
+		loaded = success => {
+			saves.OnGetInfoComplete -= loaded;
+			if (handler != null)
+				handler(success && saves.dataExistsOnServer && saves.info.score > Singlet<GameState>.Instance.gameStats.score);
+		};
+		saves.OnGetInfoComplete += loaded;
+		saves.GetSavedGameInfo();
 	}
 
 	/// <summary>
-	/// Restores the platform save found by CheckForPastSaves. There is none to restore, so the
-	/// restore reports failure.
+	/// Restores the saved game found by CheckForPastSaves.
 	/// </summary>
 	public void ConfirmFirstRestore()
 	{
 		Action<bool> handler = OnRestoreGame;
 		OnRestoreGame = null;
-
-		if (Debug.isDebugBuild)
-			Debug.Log("GameServices: no platform save to restore.");
-
-		if (handler != null)
-			handler(false);
+		SavedGameManager saves = Singlet<SavedGameManager>.Instance;
+		Action<bool> restored = null;
+		restored = success => {
+			saves.OnRestoreComplete -= restored;
+			if (handler != null)
+				handler(success);
+		};
+		saves.OnRestoreComplete += restored;
+		saves.RestoreGameData();
 	}
 }

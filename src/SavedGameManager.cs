@@ -1,13 +1,13 @@
 using System;
 using UnityEngine;
+using UnityEngine.SocialPlatforms;
 
 /// <summary>
-/// Cloud save and restore of the player's data (PlayerData) on the game's server, keyed to the
-/// signed-in player. This build has no save server and no player is signed in (GameServices does
-/// not grant a sign-in), so IsConnected() is false and every operation reports failure through
-/// its event at once: GameState then resumes its preloader, HelpUI.RestoreGame takes the prefs
-/// backup instead, and FBFriendProgress waits for data that never comes. dataExistsOnServer stays
-/// false and info stays null.
+/// Cloud save and restore of the player's data: a PlayerData snapshot (SimpleSerializer) with its
+/// SavedGameInfo (score, level, time), kept for the signed-in player by the platform's saved-game
+/// store. Not connected (GameServices not signed in), every operation reports failure through its
+/// event at once: GameState then resumes its preloader, HelpUI.RestoreGame takes the prefs backup
+/// instead, and FBFriendProgress waits.
 /// </summary>
 public class SavedGameManager : Singlet<SavedGameManager>
 {
@@ -25,35 +25,51 @@ public class SavedGameManager : Singlet<SavedGameManager>
 
 	public void GetSavedGameInfo()
 	{
-		dataExistsOnServer = false;
-		LogNoServer("saved-game info not fetched");
+		bool connected = IsConnected();
+		dataExistsOnServer = connected && Load() != null;
 
 		if (OnGetInfoComplete != null)
-			OnGetInfoComplete(false);
+			OnGetInfoComplete(connected);
 	}
 
 	public void RestoreGameData()
 	{
-		LogNoServer("game not restored");
+		SavedGame game = IsConnected() ? Load() : null;
+		if (game != null)
+			SimpleSerializer.DeserializeFromBytes<PlayerData>(game.data).Restore();
 
 		if (OnRestoreComplete != null)
-			OnRestoreComplete(false);
+			OnRestoreComplete(game != null);
 	}
 
 	/// <summary>
-	/// firstSave is true when GameState saves the player's data to the server for the first time.
+	/// firstSave is true when GameState saves the player's data to the server for the first time;
+	/// the saved game is then checked.
 	/// </summary>
 	public void SaveGameData(bool firstSave = false)
 	{
-		LogNoServer(firstSave ? "first save not made" : "game not saved");
+		bool saved = false;
+		if (IsConnected())
+		{
+			PlayerData data = new PlayerData();
+			saved = SavedGames.Save(new SavedGame { data = SimpleSerializer.SerializeToBytes(data), score = data.score, levelId = Singlet<GameState>.Instance.highestCompletedLevelID });
+			dataExistsOnServer = Load() != null;
+			if (saved && firstSave)
+				PreviewLabs.PlayerPrefs.SetBool("hasCheckedSavedGame", true);
+		}
 
 		if (OnSaveComplete != null)
-			OnSaveComplete(false);
+			OnSaveComplete(saved);
 	}
 
-	void LogNoServer(string what)
+	/// <summary>
+	/// The signed-in player's saved game; its info is kept in info.
+	/// </summary>
+	SavedGame Load()
 	{
-		if (Debug.isDebugBuild)
-			Debug.Log("SavedGameManager: " + (IsConnected() ? "no save server" : "not connected") + "; " + what + ".");
+		SavedGame game = SavedGames.Load();
+		if (game != null)
+			info = new SavedGameInfo { gameServicesId = Social.localUser.id, score = game.score, levelId = game.levelId, lastModified = game.lastModified };
+		return game;
 	}
 }

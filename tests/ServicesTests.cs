@@ -122,15 +122,14 @@ public class ServicesTests : GameTest
     // ---- 35. game services ----
 
     [Fact]
-    public void GameServicesSignInIsNotGrantedSoTheMenuGoesOnSignedOut()
+    public void SignInIsRefusedSoThePreloaderResumesTheSecondAskSaysSoAndRestoreTakesThePrefsBackup()
     {
         Settings("{\"m_googleGameCenterActive\": true}");
         GameStrings.Refresh();
+        DialogPrefab();
         Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelOrder = @p1", 1, 1);
         PlayerPrefs.SetInt("lastLevelUpPlayed", 99);   // no character level-up pending
-        bool? saved = null, signedIn = null;
-        Singlet<GameServices>.Instance.OnAuthenticate += ok => signedIn = ok;
-        Singlet<SavedGameManager>.Instance.OnSaveComplete += ok => saved = ok;
+        PreloaderObserver preloader = new GameObject("Preloader").AddComponent<PreloaderObserver>();
         using (StaticServer server = new StaticServer(new Dictionary<string, string> { { "Android/versionFile.txt", "1.0" } }))
         {
             // The update check has just found the content server, so the menu's internet check reuses that answer.
@@ -139,31 +138,20 @@ public class ServicesTests : GameTest
             MenuGameState(true);
             Engine.Run(4f);   // GameState signs in (silently) 3 s after the internet check
         }
+        Assert.Equal(new[] { "PausePreloader", "UnpausePreloader" }, preloader.heard);
 
-        Assert.False(signedIn);
-        Assert.False(Singlet<GameServices>.Instance.isAuthenticated);
-        Assert.False(PlayerPrefs.GetBool("hasCheckedSavedGame"));
-        GameServices.Instance.SavePlayerGameData();
-        Assert.False(saved);
-        Assert.Empty(Engine.ExceptionsLogged);
-    }
-
-    // ---- 36. cloud save and restore ----
-
-    [Fact]
-    public void RestoreWithoutAConnectionTakesThePrefsBackupElseAsksToSignIn()
-    {
-        Settings(null);
-        GameStrings.Refresh();
-        DialogPrefab();
         HelpUI help = HelpWindow();
-        Button restore = NewButton("Recover", help.RestoreGame);
-
-        restore.onClick.Invoke();   // no backup: the player is asked to sign in
-        Assert.Single(DialogWindowManager.windows);
-        Assert.Equal(string.Format(GameStrings.Get("MUSTBELOGGEDIN"), GameStrings.Get("GOOGLEPLAY")), DialogWindowManager.windows[0].text.text);
+        Button login = NewButton("Login", help.ToggleSignIntoGameServices);
+        login.onClick.Invoke();   // refused: no dialog
+        Assert.Empty(DialogWindowManager.windows);
+        login.onClick.Invoke();
+        Assert.Equal("Could not sign in.", DialogWindowManager.windows[0].text.text);
         Click(DialogWindowManager.windows[0], DialogWindowResult.OK);
 
+        Button restore = NewButton("Recover", help.RestoreGame);
+        restore.onClick.Invoke();   // no backup: the player is asked to sign in
+        Assert.Equal(string.Format(GameStrings.Get("MUSTBELOGGEDIN"), GameStrings.Get("GOOGLEPLAY")), DialogWindowManager.windows[0].text.text);
+        Click(DialogWindowManager.windows[0], DialogWindowResult.OK);
         PlayerPrefs.SetInt("stars", 750);
         PlayerPrefs.Flush();
         File.Copy(PlayerPrefs.FilePath, PlayerPrefs.BackupFilePath);
@@ -174,6 +162,18 @@ public class ServicesTests : GameTest
         Assert.False(PlayerPrefs.IsBackupAvailable());
         Assert.Empty(DialogWindowManager.windows);
         Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    public class PreloaderObserver : MonoBehaviour
+    {
+        public readonly List<string> heard = new List<string>();
+        void Awake()
+        {
+            NotificationCenter.DefaultCenter.AddObserver(this, "PausePreloader");
+            NotificationCenter.DefaultCenter.AddObserver(this, "UnpausePreloader");
+        }
+        void PausePreloader() { heard.Add("PausePreloader"); }
+        void UnpausePreloader() { heard.Add("UnpausePreloader"); }
     }
 
     static HelpUI HelpWindow()
@@ -191,28 +191,46 @@ public class ServicesTests : GameTest
         return help;
     }
 
+    // ---- 36. cloud save and restore ----
+
     [Fact]
-    public void PlayerDataRefreshAndRestoreRoundTripTheProgress()
+    public void SignedInAPurchaseIsSavedAWipeIsRestoredAndAHigherPastSaveIsOfferedAndRestored()
     {
-        Settings(null);
-        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelOrder = @p1", 2, 1);
-        int level = Scalar("SELECT LevelID FROM Levels WHERE LevelOrder = @p0", 1);
-        PlayerPrefs.SetInt("stars", 1200);
-        PlayerPrefs.SetInt("Shield", 3);
-        GameState state = MenuGameState();
+        MenuScene scene = new MenuScene();
+        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelOrder <= @p1", 1, 2);   // past level 1 the menu opens the store
+        PlayerPrefs.SetInt("lastLevelUpPlayed", 99);
+        PlayerPrefs.SetInt("score", 300);
+        Social.TestSignsInNextAuthenticate = true;
+        using (StaticServer server = new StaticServer(new Dictionary<string, string> { { "Android/versionFile.txt", "1.0" } }))
+        {
+            Action start = () =>
+            {
+                Singlet<InternetAvailability>.Instance.CheckAvailability(true, server.Root + "Android/versionFile.txt");
+                scene.Build(() => { DialogPrefab(); JsonUtility.FromJsonOverwrite("{\"m_googleGameCenterActive\": true}", GameParameters.Instance); });
+                Engine.Run(3f);   // GameState signs in (silently) 3 s after the internet check
+            };
+            Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+            Engine.Step();   // a check is reused only once the clock is past 0
+            start();
+            Assert.True(Singlet<GameServices>.Instance.isAuthenticated);
 
-        PlayerData data = new PlayerData();
-        Assert.Contains(data.completedLevels, l => l.level == level && l.timesCompleted == 2);
+            UnityEngine.Purchasing.StandardPurchasingModule.TestPaysNextPurchase = true;
+            Singlet<Store>.Instance.BuyItem("stars_1000");   // the purchase saves the game
+            Assert.Equal(300, Singlet<SavedGameManager>.Instance.info.score);
 
-        Exec("UPDATE Levels SET LevelCompleted = @p0", 0);
-        PlayerPrefs.SetInt("stars", 0);
-        PlayerPrefs.SetInt("Shield", 0);
-        data.Restore();
+            PlayerPrefs.SetInt("stars", 0);
+            Exec("UPDATE Levels SET LevelCompleted = @p0", 0);
+            NewButton("Recover", HelpWindow().RestoreGame).onClick.Invoke();
+            Click(DialogWindowManager.windows[0], DialogWindowResult.YES);
+            Assert.Equal(1000, PlayerPrefs.GetInt("stars"));
+            Assert.Equal(2, Scalar("SELECT COUNT(*) FROM Levels WHERE LevelCompleted = @p0", 1));
 
-        Assert.Equal(2, Scalar("SELECT LevelCompleted FROM Levels WHERE LevelOrder = @p0", 1));
-        Assert.Equal(1200, PlayerPrefs.GetInt("stars"));
-        Assert.Equal(3, PlayerPrefs.GetInt("Shield"));
-        Assert.True(PlayerPrefs.GetBool("introPlayed"));
+            PlayerPrefs.SetInt("score", 0);
+            start();   // the next start offers the save with the higher score
+            Assert.Equal(GameStrings.Get("CONFIRMFIRSTRESTORE"), DialogWindowManager.windows[0].text.text);
+            Click(DialogWindowManager.windows[0], DialogWindowResult.YES);
+        }
+        Assert.Equal(300, PlayerPrefs.GetInt("score"));
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
@@ -314,7 +332,7 @@ public class ServicesTests : GameTest
         rankObject.SetActive(true);
         Assert.True(rank.loginButton.activeSelf && rank.rankLabel.activeSelf);
         Assert.False(rank.joinButton.activeSelf || rank.rankValue.activeSelf || rank.trophy.activeSelf);
-        GameServices.Instance.SavePlayerGameData();   // no save server: the progress fetch never starts
+        GameServices.Instance.SavePlayerGameData();   // not signed in: the progress fetch never starts
         Engine.Step();
         Assert.Null(fetched);
         Assert.Empty(progress.friendInfo);

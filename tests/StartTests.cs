@@ -12,7 +12,6 @@ public class StartTests : GameTest
         StartGame();
 
         Assert.False(Singlet<UpdateManager>.Instance.isConnectedToInternet);
-        Assert.False(Singlet<GameServices>.Instance.isAuthenticated);
         LanguageFont font = Singlet<GameFonts>.Instance.Get("screen");
         Assert.NotNull(font);
         Assert.Equal("en", font.language);

@@ -171,6 +171,7 @@ namespace UnityEngine
             Input.ResetState();
             Screen.ResetState();
             Application.ResetState();
+            Social.ResetState();
             Resources.ResetState();
             SceneManager.ClearHandlers();
             CharacterController.GroundHeight = null;
