@@ -199,6 +199,7 @@ public class ServicesTests : GameTest
         MenuScene scene = new MenuScene();
         Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelOrder <= @p1", 1, 2);   // past level 1 the menu opens the store
         PlayerPrefs.SetInt("lastLevelUpPlayed", 99);
+        PlayerPrefs.SetInt("suggestUpgradeSkipsLeft", 9);   // upgrades were suggested lately
         PlayerPrefs.SetInt("score", 300);
         Social.TestSignsInNextAuthenticate = true;
         using (StaticServer server = new StaticServer(new Dictionary<string, string> { { "Android/versionFile.txt", "1.0" } }))
@@ -206,7 +207,7 @@ public class ServicesTests : GameTest
             Action start = () =>
             {
                 Singlet<InternetAvailability>.Instance.CheckAvailability(true, server.Root + "Android/versionFile.txt");
-                scene.Build(() => { DialogPrefab(); JsonUtility.FromJsonOverwrite("{\"m_googleGameCenterActive\": true}", GameParameters.Instance); });
+                scene.Build(DialogPrefab);
                 Engine.Run(3f);   // GameState signs in (silently) 3 s after the internet check
             };
             Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
