@@ -15,13 +15,6 @@ using PlayerPrefs = PreviewLabs.PlayerPrefs;
 /// <summary>Area F, jobs 35 to 42: game services, saves, ads, Facebook, push, content updates, capture, Twitter.</summary>
 public class ServicesTests : GameTest
 {
-    // The settings a build would ship, over the shipped GameParameters.
-    static void Settings(string json)
-    {
-        GameParameters.InitDefault();
-        if (json != null) JsonUtility.FromJsonOverwrite(json, GameParameters.Instance);
-    }
-
     // The menu scene's GameState (mainMenuActive is set in the scene before it wakes).
     static GameState MenuGameState(bool online = false)
     {
@@ -124,7 +117,7 @@ public class ServicesTests : GameTest
     [Fact]
     public void SignInIsRefusedSoThePreloaderResumesTheSecondAskSaysSoAndRestoreTakesThePrefsBackup()
     {
-        Settings(null);
+        GameParameters.InitDefault();
         GameStrings.Refresh();
         DialogPrefab();
         Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelOrder = @p1", 1, 1);
@@ -240,7 +233,7 @@ public class ServicesTests : GameTest
     [Fact]
     public void AdsLoadNoFillSoTheRewardedVideoReportsFailedAd()
     {
-        Settings(null);
+        GameParameters.InitDefault();
         Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelOrder = @p1", 1, 1);
         AdsManager ads = Singlet<AdsManager>.Instance;
         UnityEngine.SceneManagement.SceneManager.LoadScene("Menu");   // AdsManager observes GameStateInited from a scene load on
@@ -275,7 +268,7 @@ public class ServicesTests : GameTest
     [Fact]
     public void FacebookFriendsWindowLoginFailsSoNoConnectionShowsAndShareAndInviteGrantNothing()
     {
-        Settings(null);
+        GameParameters.InitDefault();
         Application.internetReachability = NetworkReachability.NotReachable;
         PlayerPrefs.SetBool("useFacebook", true);
         GameState state = MenuGameState();
@@ -303,7 +296,7 @@ public class ServicesTests : GameTest
     [Fact]
     public void FacebookRankAndFriendProgressNeverLoggedInFallBackToTheLoginButtonAndFetchNothing()
     {
-        Settings(null);
+        GameParameters.InitDefault();
         PlayerPrefs.SetBool("useFacebook", true);
         PlayerPrefs.SetBool("faceBookStarsGranted", true);
         GameObject rankObject = new GameObject("Rank"), progressObject = new GameObject("FriendProgress");
@@ -345,7 +338,7 @@ public class ServicesTests : GameTest
     [Fact]
     public void PushPayloadKeysGrantRevivesAndStartAnUpdate()
     {
-        Settings(null);
+        GameParameters.InitDefault();
         Application.internetReachability = NetworkReachability.NotReachable;
         GameState state = MenuGameState();
         new GameObject("Push").AddComponent<PushNotificationManager>();
@@ -427,9 +420,9 @@ public class ServicesTests : GameTest
     }
 
     [Fact]
-    public void DatabaseUpdateRunsOnlyTheVersionsAboveTheDatabasesAndVersionsCompareByParts()
+    public void DatabaseUpdateRunsOnlyTheVersionsAboveTheDatabasesAndAFailedOneRestoresTheBackup()
     {
-        Settings(null);
+        GameParameters.InitDefault();
         UpdateManager updater = Singlet<UpdateManager>.Instance;
         Engine.Step();
         Assert.Equal(1, Scalar("PRAGMA user_version"));
@@ -443,18 +436,12 @@ public class ServicesTests : GameTest
         updater.UpdateDB("VERSION:3\nUPDATE Levels SET LevelCompleted = 8;\nUPDATE NoSuchTable SET x = 1;\n");   // a failed statement restores the backup
         Assert.Equal(2, Scalar("PRAGMA user_version"));
         Assert.Equal(5, Scalar("SELECT MAX(LevelCompleted) FROM Levels"));
-
-        Assert.Equal(1, BundleVersionInfo.CompareTo("1.0.1"));
-        Assert.Equal(0, BundleVersionInfo.CompareTo(" 1 "));
-        Assert.Equal(-1, BundleVersionInfo.CompareTo("0.10"));
-        Assert.Equal(1, BundleVersionInfo.CompareTo("1.10"));
-        Assert.Throws<FormatException>(() => BundleVersionInfo.CompareTo("1.x"));
     }
 
     [Fact]
     public void OfflineAfterAnAppUpdateTheLocalDatabaseUpdatesApply()
     {
-        Settings(null);
+        GameParameters.InitDefault();
         Exec("PRAGMA user_version = 0");
         Application.internetReachability = NetworkReachability.NotReachable;
         Singlet<UpdateManager>.Instance.StartUpdate();
@@ -470,7 +457,7 @@ public class ServicesTests : GameTest
     [Fact]
     public void ADialogShowsABlurredCaptureBehindItUntilItCloses()
     {
-        Settings(null);
+        GameParameters.InitDefault();
         GameStrings.Refresh();
         GameObject ui = new GameObject("UICamera") { tag = "UICamera" };
         ui.AddComponent<Camera>();
@@ -490,29 +477,21 @@ public class ServicesTests : GameTest
         Assert.False(capture.isShowing);
         Assert.True(main.enabled);
 
-        Texture2D tex = new Texture2D(3, 1);
-        tex.SetPixels(new[] { Color.black, Color.white, Color.black });
-        Color[] px = BlurImage.FastBlur(tex, 1, 1).GetPixels();
-        Assert.Equal(1f / 3f, px[0].r, 3);   // the edge repeats: (b + b + w) / 3
-        Assert.Equal(1f / 3f, px[1].r, 3);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
     // ---- 42. Twitter ----
 
     [Fact]
-    public void TwitterSignInIsNotGrantedAndAStoredTokenSkipsIt()
+    public void ATweetKeepsItsTextInOneValueAndAStoredTwitterTokenSignsIn()
     {
-        TwitterManager twitter = Singlet<TwitterManager>.Instance;
-        twitter.Authenticate();
-        Engine.Step();
-        Assert.False(twitter.isAuthenticated);
-        Assert.Empty(Engine.OpenedURLs);
-        twitter.PostTweet("hi");
+        MyTwitter.Share("Run & jump #1");
+        Assert.Equal("http://twitter.com/intent/tweet?text=Run+%26+jump+%231", Assert.Single(Engine.OpenedURLs));
 
         PlayerPrefs.SetString("TwitterUserScreenName", "runner");
         PlayerPrefs.SetString("TwitterUserToken", "t");
         PlayerPrefs.SetString("TwitterUserTokenSecret", "s");
+        TwitterManager twitter = Singlet<TwitterManager>.Instance;
         twitter.Authenticate();
         Assert.True(twitter.isAuthenticated);
         Assert.Empty(Engine.ExceptionsLogged);

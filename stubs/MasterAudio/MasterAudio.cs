@@ -299,7 +299,7 @@ namespace DarkTonic.MasterAudio
         public PlaySoundResult(string soundGroupName)
         {
             SoundPlayed = true;
-            ActingVariation = new SoundGroupVariation(soundGroupName);
+            ActingVariation = new SoundGroupVariation();
         }
 
         public bool SoundPlayed { get; private set; }
@@ -309,13 +309,11 @@ namespace DarkTonic.MasterAudio
     // The variation that "plays" a sound: it is playing until stopped.
     public class SoundGroupVariation
     {
-        public SoundGroupVariation(string soundGroupName)
+        public SoundGroupVariation()
         {
-            SoundGroupName = soundGroupName;
             IsPlaying = true;
         }
 
-        public string SoundGroupName { get; private set; }
         public bool IsPlaying { get; private set; }
 
         public void Stop()
