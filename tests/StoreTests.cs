@@ -205,9 +205,9 @@ public class StoreTests : GameTest
     {
         Prefs.SetInt("stars", 10000);
         Prefs.SetInt("playerRevives", 5);
+        Prefs.SetInt("playerStamina", 1);
         GameState state = Menu();
         Store store = Singlet<Store>.Instance;
-        Singlet<StaminaManager>.Instance.SetPlayerStamina(1);
         shop.gameObject.SetActive(true);
         Engine.Step();
         shop.ShowItems("Product");
@@ -224,7 +224,7 @@ public class StoreTests : GameTest
         Assert.False(Prefs.GetBool("showAds", true));
         Assert.Equal(1, Scalar("SELECT CharacterActive FROM Characters WHERE Character = @p0", "player01"));
         Assert.Equal(3, Prefs.GetInt("Shield"));
-        Assert.True(Singlet<StaminaManager>.Instance.isStaminaFull);
+        Assert.Equal(5, Prefs.GetInt("playerStamina"));
         Assert.Equal(5, (int)state.playerRevives);
         Assert.Equal(10000 - 2000 - 3000 - 300 - 200, Prefs.GetInt("stars"));
         Assert.Empty(Engine.ExceptionsLogged);
