@@ -415,9 +415,11 @@ public class StoreMenu : Singlet<StoreMenu>
                         if (upgradeReader.Read ()) {
                             recentlyUpgradedItem = (UIUpgradeItem)item;
                             recentlyUpgradedItem.Init (upgradeReader.GetInt32 (0));
-                            // The effect is delayed 0.6 s, and a row with no further tier keeps
-                            // its old data.
+                            // The effect is delayed 0.6 s; a row with no further tier is shown
+                            // as the rebuilt list shows it.
                             Invoke ("PlayUpgradeFX", 0.6f);
+                        } else {
+                            Populate (true);
                         }
                         upgradeReader.Close ();
                         upgradeReader = null;

@@ -246,9 +246,7 @@ public class StoreTests : GameTest
         Assert.Equal(1, Scalar("SELECT Upgraded FROM Upgrades WHERE UpgradeID = @p0", 1));
         Assert.Equal(100, Prefs.GetInt("stars"));
         Assert.Equal(8f, ShieldDuration());
-        // listed anew, the line shows its maxed end: no price, no button
-        shop.ShowItems("Product");
-        shop.ShowItems("Upgrade");
+        // the row shows its maxed end at once: no price, no button, no second charge
         item = Listed<UIUpgradeItem>();
         Assert.Equal(2, item.itemId);
         Assert.Equal("MAX", item.priceText.text);
