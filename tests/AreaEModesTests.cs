@@ -144,8 +144,7 @@ public class AreaEModesTests : GameTest
         motor.state.running = true;
         motor.controller.hostGrounded = true;
         VaultTrigger vault = Trigger<VaultTrigger>("vaultTrigger");
-        Transform target = new GameObject("vaultTarget").transform;
-        target.position = motor.transform.position + new Vector3(0f, 1f, 4f);
+        Transform target = Point(1f, 4f);
         vault.targetPoint = new[] { target };
 
         Touch(vault, "OnTriggerStay");
