@@ -106,14 +106,13 @@ public class AutoGridLayout : LayoutGroup
 
             cellSizes[i] = this.cellSize;
 
-            // A new line starts every cellsPerMainAxis cells; the last cell also flushes so the
-            // final line gets sized.
+            // A new line starts every cellsPerMainAxis cells; the final line is sized after the
+            // loop.
             pass = i % cellsPerMainAxis == 0;
 
-            if (pass || i == cellCount - 1) {
+            if (pass) {
 
-                // Cells before i get the line maximum; cell i itself starts the next line, so on
-                // the last index it keeps cellSize unless the last line has one cell.
+                // Cells before i get the line maximum; cell i itself starts the next line.
                 if (i > 0) {
                     // Set the previous elements
                     for (int j = lastCellSize; j < i; j++) {
@@ -140,6 +139,10 @@ public class AutoGridLayout : LayoutGroup
                 if (preferredHeight > currentCellSize.y)
                     currentCellSize.y = preferredHeight;
             }
+        }
+
+        for (int j = lastCellSize; j < cellCount; j++) {
+            cellSizes[j] = currentCellSize;
         }
     }
 
@@ -200,8 +203,7 @@ public class AutoGridLayout : LayoutGroup
         }
 
         // calculate actual cell size
-        if (dynamicWidth || dynamicHeight)
-            CalculateCellSizes ();
+        CalculateCellSizes ();
 
         Vector2 requiredSpace = Vector2.zero;
         if (dynamicWidth)
@@ -218,16 +220,20 @@ public class AutoGridLayout : LayoutGroup
     }
 
     /// <summary>
-    /// Sums the widths of the first line's cells plus gaps; it relies on CalculateCellSizes having
-    /// run.
+    /// Sums the cell widths across a row, using the widest row, plus gaps; it relies on
+    /// CalculateCellSizes having run.
     /// </summary>
     private float GetRowWidth () {
         int index = 0;
         float rowWidth = 0;
+        float widestCell = 0;
+        foreach (Vector2 size in cellSizes)
+            widestCell = Mathf.Max (widestCell, size.x);
         for (int i = 0; i < actualCellCountX; i++) {
-            // For vertical start, column i begins at index i * actualCellCountY.
+            // For vertical start, column i begins at index i * actualCellCountY; for horizontal
+            // start, every column takes the widest row's cell width.
             index = startAxis == Axis.Horizontal ? i : i * actualCellCountY;
-            rowWidth += cellSizes [index].x;
+            rowWidth += startAxis == Axis.Horizontal ? widestCell : cellSizes [index].x;
         }
         rowWidth += (actualCellCountX - 1) * spacing.x;
 
@@ -364,12 +370,11 @@ public class AutoGridLayout : LayoutGroup
             Vector2 curPos = startOffset;
             if (startAxis == Axis.Horizontal) {
                 for (int j = 0; j < positionX; j++) {
-                    curPos.x += cellSizes [j].x + spacing.x;
+                    curPos.x += cellSizes [i].x + spacing.x;
                 }
                 for (int j = 0; j < positionY; j++) {
-                    // Sums heights of cells directly above in the same column by stepping back one
-                    // full line at a time.
-                    curPos.y += cellSizes [i - (j + 1) * cellsPerMainAxis].y + spacing.y;
+                    // Sums heights of the rows above, taking each row's height from its first cell.
+                    curPos.y += cellSizes [(cornerY == 1 ? actualCellCountY - 1 - j : j) * cellsPerMainAxis].y + spacing.y;
                 }
 
             } else {
@@ -377,9 +382,9 @@ public class AutoGridLayout : LayoutGroup
                     curPos.y += cellSizes [j].y + spacing.y;
                 }
                 for (int j = 0; j < positionX; j++) {
-                    // Sums widths of earlier cells in the same row by stepping back one column of
-                    // cellsPerMainAxis cells.
-                    curPos.x += cellSizes [i - (j + 1) * cellsPerMainAxis].x + spacing.x;
+                    // Sums widths of the columns to the left, taking each column's width from its
+                    // first cell.
+                    curPos.x += cellSizes [(cornerX == 1 ? actualCellCountX - 1 - j : j) * cellsPerMainAxis].x + spacing.x;
                 }
             }
 
