@@ -27,17 +27,17 @@ public class Billboard : MonoBehaviour
 		Vector3 euler = transform.localEulerAngles;
 		if (upTarget != null)
 		{
-			transform.LookAt(upTarget.position + upVector);
+			transform.LookAt(target.position, upTarget.TransformDirection(upVector));
 		}
 		else
 		{
-			// LookAt treats upVector as a world position here.
-			transform.LookAt(upVector);
+			// LookAt treats upVector as a world up direction here.
+			transform.LookAt(target.position, upVector);
 		}
 				
-		if (x == false) euler.x = transform.localEulerAngles.x;
-		if (y == false) euler.y = transform.localEulerAngles.y;
-		if (z == false) euler.z = transform.localEulerAngles.z;
+		if (x) euler.x = transform.localEulerAngles.x;
+		if (y) euler.y = transform.localEulerAngles.y;
+		if (z) euler.z = transform.localEulerAngles.z;
 			
 		if (x == false || y == false || z == false) transform.localEulerAngles = euler;
 	}
