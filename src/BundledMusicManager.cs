@@ -96,7 +96,7 @@ public class BundledMusicManager : MonoBehaviour {
 				cached = false;
 			
 				//are any the default clips?
-				for (int j = 0; j < thePlaylist.Count; ++j)
+				for (int j = 0; j < thePlaylist.Count && j < defaultClips.Length; ++j)
 				{
 					if (Debug.isDebugBuild) Debug.Log ("new audio Clip: " + audioClips[i].clipName + " checked against: " + thePlaylist[j].clip.name);
 					
