@@ -28,9 +28,8 @@ public class CharacterLevelDisplay : MonoBehaviour
             {
                 if (fx[i] != null)
                 {
-                    // The slot is overwritten with the spawned instance, so later level-ups clone
-                    // that instance rather than the original prefab.
-                    fx[i] = (GameObject)Instantiate(fx[i], transform.position, Quaternion.identity);
+                    // Each level-up spawns a new instance from the original prefab.
+                    Instantiate(fx[i], transform.position, Quaternion.identity);
                 }
             }
             MasterAudio.PlaySoundAndForget("fanFare", 1);
