@@ -175,6 +175,7 @@ public class CharacterMotor : MonoBehaviour
     {
         transform = gameObject.transform;
         gameState = Singlet<GameState>.Instance;
+        levelBuilder = Singlet<LevelBuilder>.Instance;
 
         //Initialize required components
         if (controller == null) controller = GetComponent<CharacterController>();
@@ -2481,7 +2482,7 @@ public class CharacterMotor : MonoBehaviour
             if (tweenManager.IsTweenReady("wallJump"))
             {
                 tweenManager.Remove("wallJump");
-                tweenManager.Remove("wallrun");
+                tweenManager.Remove("wallRun");
             }
 
             EaseType easeType = EaseType.Out;
