@@ -37,7 +37,7 @@ public class CoolDownController : MonoBehaviour
             if (settingIndex < 0)
                 return lastUseTime;
 
-            if (isCooling)
+            if (isCooling && settingIndex < settings.Length - 1)
             {
                switch (betweenSettings)
                {
@@ -46,8 +46,8 @@ public class CoolDownController : MonoBehaviour
                    case BetweenSettingsMode.Max:
                        return lastUseTime + settings[settingIndex].coolTime;
                    case BetweenSettingsMode.Average:
-                       // Average and WeightedAverage read settingIndex + 1, so the chosen index
-                       // must not be the last entry.
+                       // Average and WeightedAverage read settingIndex + 1, so they apply only when
+                       // the chosen index is not the last entry.
                        return lastUseTime + (settings[settingIndex].coolTime + settings[settingIndex+1].coolTime) / 2;
                    case BetweenSettingsMode.WeightedAverage:
                        // Example: settings at uses 2 (4 s) and 6 (8 s), timesUsed 3: range 4,
