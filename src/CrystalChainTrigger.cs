@@ -141,7 +141,7 @@ public class CrystalChainTrigger : ObstacleTrigger
 	public void Deactivate() {
 		if (currentLane == 0 && canActivate) OnActivate -= Deactivate;
 		StopAllCoroutines();
-		instancesOnScreen--;
+		if (onScreen) instancesOnScreen--;
 		onScreen = false;
 	}
 }
