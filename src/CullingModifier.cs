@@ -62,6 +62,7 @@ public class CullingModifier : MonoBehaviour
         {
             SetFrustumObliqueness(0f, 0f);
             this.cam.fieldOfView = fov;
+            this.cam.ResetProjectionMatrix();
         }
     }
 }

@@ -96,6 +96,12 @@ namespace UnityEngine
             set { customProjection = value; }
         }
 
+        // Back to the projection made from the field of view or orthographic size.
+        public void ResetProjectionMatrix()
+        {
+            customProjection = null;
+        }
+
         // Half the view's height at a distance along the view direction.
         private float HalfHeight(float distance)
         {
