@@ -29,10 +29,17 @@ public class DialogWindow : MonoBehaviour
     /// </summary>
     private bool escapeKeyWasDownAtStart = false;
 
+    /// <summary>
+    /// Open boxes in the order they appeared; only the last one reacts to Escape.
+    /// </summary>
+    private static List<DialogWindow> openWindows = new List<DialogWindow>();
+    private static int escapeHandledFrame = -1;
+
     void Awake()
     {
         GameObject canvasCam = GameObject.FindGameObjectWithTag("UICamera");
         _canvas = GetComponent<Canvas>();
+        openWindows.Add(this);
 
         if (canvasCam != null)
         {
@@ -50,6 +57,10 @@ public class DialogWindow : MonoBehaviour
     {
         if (Input.GetKeyUp(KeyCode.Escape))
         {
+            if (openWindows.Count == 0 || openWindows[openWindows.Count - 1] != this || escapeHandledFrame == Time.frameCount)
+                return;
+            escapeHandledFrame = Time.frameCount;
+
             // Swallows exactly one Escape release, then later releases cancel normally.
             if (escapeKeyWasDownAtStart)
             {
@@ -152,6 +163,12 @@ public class DialogWindow : MonoBehaviour
 
         if (OnDialogClose != null) OnDialogClose(result);
         if(Debug.isDebugBuild) Debug.Log("Dialogbox closed");
+        openWindows.Remove(this);
         DialogWindowManager.Close(this);
+    }
+
+    void OnDestroy()
+    {
+        openWindows.Remove(this);
     }
 }
