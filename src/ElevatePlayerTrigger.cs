@@ -17,6 +17,8 @@ public class ElevatePlayerTrigger : MonoBehaviour
 
 	ParticleSystem.EmissionModule elevateLightFXEmitter;
 	ParticleSystem.EmissionModule starDustFXEmitter;
+	float elevateLightFXRate;
+	float starDustFXRate;
 
 	Transform cameraTarget;
 	
@@ -26,6 +28,8 @@ public class ElevatePlayerTrigger : MonoBehaviour
 		this.camController = Camera.main.transform.root.GetComponent<CameraController>();
 		this.elevateLightFXEmitter = this.elevateLightFX.emission;
 		this.starDustFXEmitter = this.starDustFX.emission;
+		this.elevateLightFXRate = this.elevateLightFXEmitter.rateOverTimeMultiplier;
+		this.starDustFXRate = this.starDustFXEmitter.rateOverTimeMultiplier;
 	}
 	
 	void OnEnable()
@@ -37,10 +41,10 @@ public class ElevatePlayerTrigger : MonoBehaviour
 
 	void OnDisable()
 	{
-		// Restores each emitter to its rate-over-time constant, undoing the zeroing done on entry,
+		// Restores each emitter to the rate recorded at start, undoing the zeroing done on entry,
 		// so a reused trigger starts with normal emission.
-		this.elevateLightFXEmitter.rateOverTimeMultiplier = 1.0f * this.elevateLightFXEmitter.rateOverTime.constant;
-		this.starDustFXEmitter.rateOverTimeMultiplier = 1.0f * this.starDustFXEmitter.rateOverTime.constant;
+		this.elevateLightFXEmitter.rateOverTimeMultiplier = this.elevateLightFXRate;
+		this.starDustFXEmitter.rateOverTimeMultiplier = this.starDustFXRate;
 		// Drops pending ElevatePlayer and CompleteLevel calls so a disabled trigger cannot
 		// complete the level later.
 		CancelInvoke();
