@@ -139,9 +139,9 @@ public class FBManager : Singlet<FBManager>
 		}
 
 		accessToken = AccessToken.CurrentAccessToken;
-		// A cached token skips the login dialog and jumps straight to LoginCallback, with result
+		// A cached token skips the read login dialog and jumps straight to LoginCallback, with result
 		// left null.
-		if(accessToken != null || (FB.IsLoggedIn && ((publish && HasPublishPermissions()) || (!publish && HasReadPermissions()))))
+		if((accessToken != null && !publish) || (FB.IsLoggedIn && ((publish && HasPublishPermissions()) || (!publish && HasReadPermissions()))))
  		{
 			// If we did have cached permissions but got to this function
 			// then the app must be re-initializing.  Call login completed
@@ -347,8 +347,8 @@ public class FBManager : Singlet<FBManager>
 
 	public int GetScoreByUserId(string userid)
 	{
-		FBUser user;
-		users.TryGetValue(userid, out user);
+		FBUser user = null;
+		if(userid != null) users.TryGetValue(userid, out user);
 
 		if(user != null)
 			return user.userScore;
