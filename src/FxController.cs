@@ -5,6 +5,7 @@ public class FxController : MonoBehaviour {
 
 	public ParticleSystem[] particleSystems;
 	private ParticleSystem.EmissionModule[] em;
+	private float[] rateConstants;
 	/// <summary>
 	/// Starts true, so the first PlayFX call does nothing until StopFX has run once.
 	/// </summary>
@@ -12,9 +13,11 @@ public class FxController : MonoBehaviour {
 	
 	void Awake () {
 		em = new ParticleSystem.EmissionModule[particleSystems.Length];
+		rateConstants = new float[particleSystems.Length];
 		
 		for (int i = 0; i < particleSystems.Length; i++) {
 			em[i] = particleSystems[i].emission;
+			rateConstants[i] = em[i].rateOverTime.constant;
 		}
 		
 	}
@@ -29,9 +32,9 @@ public class FxController : MonoBehaviour {
 		if (!playing) {
 			StopAllCoroutines ();
 			for (int i = 0; i < particleSystems.Length; i++) {
-				// The multiplier is reset to the rate's constant value, so curve-based emission
-				// rates come back as their constant.
-				em [i].rateOverTimeMultiplier = 1f * em [i].rateOverTime.constant;
+				// The multiplier is reset to the constant rate recorded in Awake, since StoppingFX
+				// zeroed it.
+				em [i].rateOverTimeMultiplier = 1f * rateConstants [i];
 				if(autoDeactivate)
 					Invoke ("StopFX", particleSystems [0].main.duration);
 			}
