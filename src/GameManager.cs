@@ -799,9 +799,8 @@ public class GameManager: MonoBehaviour
 
     private void SetObstacleToRoadRatio (GameEvent pe)
     {
-        int value = StringToInt (pe.inputValue);
-        // The ratio is parsed as an integer here, so a value such as "0.5" becomes 0, while
-        // IncreaseObstacleToRoadRatio adds it as a float.
+        float value = StringToFloat (pe.inputValue);
+        // The ratio is parsed as a float here, as IncreaseObstacleToRoadRatio also does.
         levelBuilder.SetObstacleRatio (value, levelBuilder.modulesLoaded, 0);
         pe.triggered = true;
 
