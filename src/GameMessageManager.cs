@@ -92,6 +92,8 @@ public class GameMessageManager : Singlet<GameMessageManager> {
 		}
 		else {
 			message = new GameMessage(false);
+			message.SetObjectLayer(layer);
+			message.SetSpriteCamera(uiCamera);
 		}
 		
 		return message;
@@ -152,6 +154,7 @@ public class GameMessageManager : Singlet<GameMessageManager> {
 			message.animator.runtimeAnimatorController = message.animatorController;
 			// With an animator the lifetime comes from the length of layer 0's current state,
 			// replacing any duration the caller set.
+			message.animator.Update(0f);
 			message.duration = message.animator.GetCurrentAnimatorStateInfo(0).length;
 		}
 		else {
@@ -180,6 +183,8 @@ public class GameMessageManager : Singlet<GameMessageManager> {
 	}
 	
 	public void RemoveMessage(int index) {
+		messages[index].spriteRenderer.enabled = false;
+		messages[index].textMeshRenderer.enabled = false;
 		if(messages[index].reusable) {
 			pool.Push(messages[index]);
 		}

@@ -183,6 +183,11 @@ namespace UnityEngine
             }
         }
 
+        // States do not advance here: no clip is shipped.
+        public void Update(float deltaTime)
+        {
+        }
+
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
             return current;
