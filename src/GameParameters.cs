@@ -12,6 +12,7 @@ public class GameParameters : ScriptableObject {
 		get { return instance; }
 		set {
 			instance = value;
+			if(instance == null) return;
 			// These two values are written out so code that runs before this asset loads can read
 			// them from preferences.
 			PreviewLabs.PlayerPrefs.SetString("internetCheckHost", instance.internetCheckHost);
