@@ -63,6 +63,8 @@ public class GameParametersHelper : Singlet<GameParametersHelper> {
 		}
 		else {
 			GetDefaultParameters();
+			if(OnComplete != null)
+				OnComplete(gameParameters);
 		}
 	}
 
