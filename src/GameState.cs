@@ -206,14 +206,17 @@ public class GameState : Singlet<GameState>
 				playerRevives = 20;
 			}
 
-			PreviewLabs.PlayerPrefs.SetInt("levelReplayCount", 0);
 			if (PreviewLabs.PlayerPrefs.GetInt("toMenuFrom") == 0)
 			{
 				// Clear out the saved game flag if this is a new save.
 				PreviewLabs.PlayerPrefs.SetBool("hasCheckedSavedGame", false);
 			}
 			else
+			{
+				playStats = new PlayStatsSecure();
 				playStats.replays = Convert.ToUInt16(PreviewLabs.PlayerPrefs.GetInt("levelReplayCount", 0));
+			}
+			PreviewLabs.PlayerPrefs.SetInt("levelReplayCount", 0);
 		}
 	}
 
@@ -2139,6 +2142,13 @@ public class GameState : Singlet<GameState>
 	/// <param name="paused">If set to <c>true</c> paused.</param>
 	private void OnApplicationPause(bool paused)
 	{
+		if (gamePaused && paused)
+		{
+			//close the DB to prevent corruption
+			SqlUtils.CloseDB(false);
+			PreviewLabs.PlayerPrefs.Flush();
+		}
+
 		if (!gamePaused)
 		{
 			if (!paused)
@@ -2154,7 +2164,7 @@ public class GameState : Singlet<GameState>
 				
 				if (parameters.useStamina && parameters.notifyWhenStaminaFull && !staminaM.hasStamina)
 				{
-					PushNotificationManager.ScheduleLocalNotification("STAMINAFULL" + UnityEngine.Random.Range(1,5), new DateTime(staminaM.GetRemainingTimeToFull()).Second + 10, new int[] { 1, 2, 3 });
+					PushNotificationManager.ScheduleLocalNotification("STAMINAFULL" + UnityEngine.Random.Range(1,5), (int) TimeSpan.FromTicks(staminaM.GetRemainingTimeToFull()).TotalSeconds + 10, new int[] { 1, 2, 3 });
 				}
 				
 				if(mainMenuActive)
