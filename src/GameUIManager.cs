@@ -285,6 +285,10 @@ public class GameUIManager : MonoBehaviour {
 		showObjectivesOnStart = false;
 		// After a replay, the next level start runs the countdown again.
 		countdownOnStart = true;
+		for (int i = 0; i < disabledColliders.Count; i++) {
+			disabledColliders[i].enabled = true;
+		}
+		disabledColliders.Clear();
 		Singlet<ScreenCapture>.Instance.HideCapture(true);
 		gameState.ResetTimeScale(true);
 	
@@ -323,6 +327,7 @@ public class GameUIManager : MonoBehaviour {
 	void OnReviveExpire()
 	{
 		reviveMenu.SetActive(false);
+		freeReviveMenu.SetActive(false);
 		gameMenu.SetActive(false);
 		MasterAudio.StopPlaylist("MusicPlaylistController");
 		MasterAudio.StopMixer();
