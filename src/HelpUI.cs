@@ -321,8 +321,8 @@ public class HelpUI : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only the first tap per object lifetime goes through. From the second tap on, a dialog is
-	/// shown and the busy flag is cleared instead.
+	/// Only the first tap goes through until a sign-in succeeds or a sign-out completes. Further
+	/// taps, also after a refused sign-in, show a dialog and clear the busy flag instead.
 	/// </summary>
 	public void ToggleSignIntoGameServices()
 	{
@@ -413,6 +413,7 @@ public class HelpUI : MonoBehaviour
 		{
 			loginLabel.text = GameStrings.Get("LOGOUT");
 			DialogWindowManager.Open(GameStrings.Get("LOGGEDINTOPLAYSERVICES"));
+			signinAttempts = 0;
 		}
 		loginBusy = false;
 	}
@@ -423,5 +424,6 @@ public class HelpUI : MonoBehaviour
 		loginLabel.text = GameStrings.Get("LOGIN");
 		DialogWindowManager.Open(GameStrings.Get("LOGGEDOUTOFPLAYSERVICES"));
 		loginBusy = false;
+		signinAttempts = 0;
 	}
 }
