@@ -142,6 +142,9 @@ public class IntroController : MonoBehaviour {
 					MasterAudio.FadeAllPlaylistsToVolume(0f, cameraTransition.duration);
 					cameraTransition.OnEnd += OnTransitionEnd;
 					cameraTransition.PlayTransition();
+				} else {
+					startMenuCoroutine = StartMenu();
+					StartCoroutine(startMenuCoroutine);
 				}
 				
 				yield break;
