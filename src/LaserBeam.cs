@@ -163,8 +163,10 @@ public class LaserBeam : MonoBehaviour
 			                                         Mathf.Clamp(distToMoveDown * 8, 2, 10), 
 			                                         startReflectionScale.z);
 
-			ExtensionMethods.SetAlpha(floorReflection.GetComponent<SpriteRenderer>().color, 
-			                                   Mathf.Lerp(1, 0, distToMoveDown));
+			SpriteRenderer reflectionRenderer = floorReflection.GetComponent<SpriteRenderer>();
+			Color reflectionColor = reflectionRenderer.color;
+			reflectionColor.a = Mathf.Lerp(1, 0, distToMoveDown);
+			reflectionRenderer.color = reflectionColor;
 		}
 	}
 }
