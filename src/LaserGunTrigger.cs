@@ -98,13 +98,15 @@ public class LaserGunTrigger : ObstacleTrigger
             AllowActivate();
         }
 
+        // A respawn clears onScreen, so the handler is removed whether or not the gun is on screen.
+        ObstacleTrigger.OnActivate -= Deactivate;
+
         if (onScreen)
         {
             // Only a gun activated from lane 0 takes part in the shared canActivate / OnActivate
             // handshake, so only it undoes that here.
             if (currentLane == 0)
             {
-                ObstacleTrigger.OnActivate -= Deactivate;
                 ObstacleTrigger.canActivate = true;
             }
 
@@ -263,7 +265,8 @@ public class LaserGunTrigger : ObstacleTrigger
         raycaster.enabled = false;
         animator.SetBool(HashIDs.appear, false);
 		MasterAudio.PlaySoundAndForget("laserGunExit");
-        instancesOnScreen--;
+        if (onScreen)
+            instancesOnScreen--;
         onScreen = false;
     }
 
@@ -285,6 +288,7 @@ public class LaserGunTrigger : ObstacleTrigger
         this.laserGlow.SetActive(false);
         // A respawn clears the shared count for every gun, not just this one.
         instancesOnScreen = 0;
+        onScreen = false;
         animator.SetBool(HashIDs.appear, false);
 		MasterAudio.StopAllOfSound("laserGun");
     }
