@@ -722,6 +722,11 @@ public class LevelBuilder : Singlet<LevelBuilder>
 				return GetRandomRoadModule();
 			}
 			
+			if (newModule.maxNumberOnScreen > 0 && ModuleCount(newModule.GetPrefabID()) >= newModule.maxNumberOnScreen)
+			{
+				return GetRandomRoadModule();
+			}
+			
 			// check to see if this module type has a module following rule (i.e. if this is true, we need to check then)
 			int modulesLoaded = activeModules.Count;
 			// Looks back over the last minTileGap active pieces and picks a plain piece if any of
@@ -894,6 +899,7 @@ public class LevelBuilder : Singlet<LevelBuilder>
 			// oops there was nothing in the activeModules!!!  now load this module
 			LoadModule();
 			newModule = lastLoadedModule;
+			return;
 		}
 		
 		activeModules.Insert(0, newModule);
