@@ -285,6 +285,7 @@ public class LevelMap : Singlet<LevelMap> {
 							if( moveToNextLevel == true || switchConstellations == true ) {
 								for ( int o = 0; o < levelObjectives; o++ ) {
 									lastLevelMapPoint.objectives[o] = Instantiate( animatedStar, new Vector3( objectivesPos.x + ( o * starSpacing.x ), objectivesPos.y, objectivesPos.z - 2f ), Quaternion.identity ) as Transform;
+									lastLevelMapPoint.objectives[o].localScale *= starScale;
 									lastLevelMapPoint.objectives[o].SetParent( transform, true );
 									lastLevelMapPoint.objectives[o].gameObject.SetActive( false );
 								}
