@@ -45,6 +45,7 @@ public class LightTunnel : MonoBehaviour {
 		playerMotor = gameState.playerMotor;
 		// If the player is already dead, the tunnel removes itself before any state is taken over.
 		if (playerMotor.state.dead) {
+			sequenceEnded = true;
 			Destroy(gameObject);
 			return;
 		}
@@ -55,6 +56,7 @@ public class LightTunnel : MonoBehaviour {
 	}
 
 	public void Init() {
+		if (sequenceEnded) return;
 		mainCamController.enabled = false;
 		mainCam.enabled = false;
 		playerMotor.StopCoroutine("CheckForEndOfModule");
