@@ -52,6 +52,7 @@ public class LightningTrigger : ObstacleTrigger
         if(onScreen)
         {
             instancesOnScreen--;
+            onScreen = false;
         }
     }
 
@@ -94,7 +95,10 @@ public class LightningTrigger : ObstacleTrigger
     {
         lightningGroup.SetActive(false);
         MasterAudio.StopAllSoundsOfTransform(lightningGroupTrans);
-        instancesOnScreen--;
+        if(onScreen)
+        {
+            instancesOnScreen--;
+        }
         onScreen = false;
     }
 }
