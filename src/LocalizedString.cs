@@ -63,6 +63,7 @@ public class LocalizedString : MonoBehaviour
 
 	public void RefreshFont(string language = "en")
 	{
+		exclude = false;
 		if (excludeLanguages != null) {
 			for(int i = 0; i < excludeLanguages.Length; ++i) {
 				if (excludeLanguages[i] == language) {
