@@ -27,6 +27,8 @@ public class LookBackGameManager : MonoBehaviour {
 	private float offsetModuleFrequency;
 
 	private int lastGameplayIndex = -1;
+	private bool lightningStateSaved;
+	private bool levelBuilderStateSaved;
 
 	public int startBuffer = 1;
 	public int endBuffer = 1;
@@ -140,6 +142,7 @@ public class LookBackGameManager : MonoBehaviour {
 					levelBuilder.forceObstacleEveryNth = 0;
 					offsetModuleFrequency = levelBuilder.offsetModuleFrequency;
 					levelBuilder.offsetModuleFrequency = 0;
+					levelBuilderStateSaved = true;
 					// Only one stretch is handled per loaded module.
 					break;
 				}
@@ -149,6 +152,7 @@ public class LookBackGameManager : MonoBehaviour {
 					if(lightningAnimator != null) {
 						lightningAnimatorStrikesObjects = lightningAnimator.strikeObjects;
 						lightningAnimator.strikeObjects = false;
+						lightningStateSaved = true;
 					}
 					break;
 				}
@@ -253,11 +257,15 @@ public class LookBackGameManager : MonoBehaviour {
 			rareItemManager.StartPopulating();
 		}
 		obstacleManager.StartPopulating();
-		if(lightningAnimator != null) {
+		if(lightningAnimator != null && lightningStateSaved) {
 			lightningAnimator.strikeObjects = lightningAnimatorStrikesObjects;
+			lightningStateSaved = false;
 		}
-		levelBuilder.forceObstacleEveryNth = forceObstacleEveryNth;
-		levelBuilder.offsetModuleFrequency = offsetModuleFrequency;
+		if(levelBuilderStateSaved) {
+			levelBuilder.forceObstacleEveryNth = forceObstacleEveryNth;
+			levelBuilder.offsetModuleFrequency = offsetModuleFrequency;
+			levelBuilderStateSaved = false;
+		}
 		lastGameplayIndex = -1;
 	}
 
@@ -403,8 +411,8 @@ public class LookBackGameManager : MonoBehaviour {
 		// Stop a running stretch at once, with no tween.
 		if(lastGameplayIndex >= 0 && lookBackGameplays[lastGameplayIndex].isStarted) {
 			StopLookback(lastGameplayIndex, 0f);
-			levelBuilder.OnModuleLoaded -= CheckForEndOfLookback;
 		}
+		levelBuilder.OnModuleLoaded -= CheckForEndOfLookback;
 		RestoreManagerStates();
 		for(int i=0; i<lookBackGameplays.Length; i++) {
 			lookBackGameplays[i].isPreping = false;
