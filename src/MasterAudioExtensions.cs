@@ -50,8 +50,9 @@ public static class MasterAudioExtensions {
 			    || (settings[i].clip != null && settings[i].clip.name == clipName )
 			    || settings[i].resourceFileName == clipName ) {
 				
+				bool wasPlaying = controller.ActiveAudioSource != null && controller.ActiveAudioSource.isPlaying;
 				MasterAudio.QueuePlaylistClip( playlistControllerName, clipName );
-				if( settings[i].clip != null ) {
+				if( !wasPlaying && settings[i].clip != null ) {
 					controller.ActiveAudioSource.timeSamples = (int)(settings[i].clip.frequency * startTime);
 				}
 				break;
@@ -68,8 +69,9 @@ public static class MasterAudioExtensions {
 				|| (settings[i].clip != null && settings[i].clip.name == clipName )
 				|| settings[i].resourceFileName == clipName ) {
 				
+				bool wasPlaying = controller.ActiveAudioSource != null && controller.ActiveAudioSource.isPlaying;
 				MasterAudio.QueuePlaylistClip( clipName );
-				if( settings[i].clip != null ) {
+				if( !wasPlaying && settings[i].clip != null ) {
 					controller.ActiveAudioSource.timeSamples = (int)(settings[i].clip.frequency * startTime);
 				}
 				break;
