@@ -119,6 +119,15 @@ public class MenuTouchControls : MonoBehaviour {
 		}
 	}
 	
+	void OnDestroy() {
+		if (panRecognizer != null)
+			TouchKit.removeGestureRecognizer( panRecognizer );
+		if (charPanRecognizer != null)
+			TouchKit.removeGestureRecognizer( charPanRecognizer );
+		if (buttonRecognizer != null)
+			TouchKit.removeGestureRecognizer( buttonRecognizer );
+	}
+	
 	void OnPan( TKPanRecognizer panRecognizer )
 	{
 		cameraSwipe.Move(new Vector3(panRecognizer.deltaTranslation.x, panRecognizer.deltaTranslation.y) / mapScreenToWorldRatio);

@@ -130,6 +130,14 @@ public class TouchKit : MonoBehaviour
         Instance.recognizers.Add(recognizer);
     }
 
+    public static void removeGestureRecognizer(TKAbstractGestureRecognizer recognizer)
+    {
+        if (instance != null)
+        {
+            instance.recognizers.Remove(recognizer);
+        }
+    }
+
     // host: a pan from one screen point to another, given to each pan recognizer whose frame holds the start.
     public static void PerformPan(Vector2 from, Vector2 to, int steps = 1)
     {
