@@ -25,6 +25,7 @@ public class MeshFlipbook : MonoBehaviour
 		// Wraps the frame: with 8 meshes, 10 gives 2. meshes must not be empty, since int % 0
 		// throws.
 		index %= meshes.Length;
+		if (index < 0) index += meshes.Length;
         // Skips the assignment when the frame is unchanged.
         if (index != currentIndex)
         {
@@ -95,7 +96,7 @@ public class MeshFlipbook : MonoBehaviour
 	{
 		// With flip the target is mirrored through this position, so the object turns the other
 		// way.
-		Vector3 offset = flip ? trans.position - (position - trans.position) : position;
+		Vector3 offset = flip ? trans.position - position : position - trans.position;
 		trans.forward = ( Quaternion.LookRotation(offset, Vector3.up) * Vector3.up);
 	}
 }
