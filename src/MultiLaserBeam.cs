@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using System.Collections.Generic;
 
 /// <summary>
 /// Builds laserCount beams in a row with optional fillers between them, shows a random contiguous
@@ -27,6 +28,7 @@ public class MultiLaserBeam : MonoBehaviour {
 	private int startIndex;
 	private int endIndex;
 	private int onScreenCount;
+	private Dictionary<Transform, Vector3> fadingScales = new Dictionary<Transform, Vector3>();
 
 	void Awake () {
 		transform = gameObject.transform;
@@ -95,6 +97,11 @@ public class MultiLaserBeam : MonoBehaviour {
 	
 	void OnDisable (){
 		StopAllCoroutines();
+		foreach(KeyValuePair<Transform, Vector3> pair in fadingScales){
+			pair.Key.localScale = pair.Value;
+			pair.Key.GetComponent<Collider>().enabled = true;
+		}
+		fadingScales.Clear();
 	}
 	
 	private IEnumerator Alternate () {
@@ -136,6 +143,7 @@ public class MultiLaserBeam : MonoBehaviour {
 		theLaserBeam.GetComponent<Collider>().enabled = false;
 		float elapsedTime = 0;
 		Vector3 scale = theLaserBeam.localScale;
+		fadingScales[theLaserBeam] = scale;
 		while(elapsedTime < fadeInDuration){
 			theLaserBeam.localScale = new Vector3(scale.x, fadeInAnimCuve.Evaluate(elapsedTime), scale.z);
 			elapsedTime += Time.deltaTime;
@@ -144,5 +152,6 @@ public class MultiLaserBeam : MonoBehaviour {
 		theLaserBeam.localScale = scale;
 		yield return Yielders.Get(0.1f);
 		theLaserBeam.GetComponent<Collider>().enabled = true;
+		fadingScales.Remove(theLaserBeam);
 	}
 }
