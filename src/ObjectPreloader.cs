@@ -148,7 +148,7 @@ public class ObjectPreloader : MonoBehaviour {
 			if(Debug.isDebugBuild) Debug.Log("LOADING ADDITIONAL MATERIALS - paused: " + paused);
 			foreach(Material mat in additionalMaterials){
 				if(Debug.isDebugBuild) Debug.Log("Assigning Mat: " + mat.name);
-				materialModel.materials[0] = mat;
+				materialModel.sharedMaterial = mat;
 				yield return null;
 			}
 			if(Debug.isDebugBuild) Debug.Log("DONE LOADING ADDITIONAL MATERIALS - paused: " + paused);
