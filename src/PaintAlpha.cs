@@ -32,7 +32,7 @@ public class PaintAlpha : MonoBehaviour
 		}
 
 		Renderer r = hitMin.collider.GetComponent<Renderer> ();
-		MeshCollider meshCollider = (MeshCollider)hitMin.collider;
+		MeshCollider meshCollider = hitMin.collider as MeshCollider;
 		//we need to check a few things to avoid crash for null reference and UV issues
 		if(r == null || r.sharedMaterial == null || r.sharedMaterial.mainTexture == null || meshCollider == null) 
 		{
@@ -61,6 +61,9 @@ public class PaintAlpha : MonoBehaviour
 
 		Vector2 startingUV = new Vector2(pixelMinUV.x - largestDifference, pixelMinUV.y - largestDifference);
 		largestDifference *= 2;
+		largestDifference = Mathf.Min(largestDifference, texture.width, texture.height);
+		startingUV.x = Mathf.Clamp(startingUV.x, 0, texture.width - largestDifference);
+		startingUV.y = Mathf.Clamp(startingUV.y, 0, texture.height - largestDifference);
 
 		if (Debug.isDebugBuild) 
 		{
