@@ -31,7 +31,7 @@ public class ParticleMeshFlipbook : MonoBehaviour
 	void LateUpdate()
 	{
 		int liveCount = ps.GetParticles(particles);
-		if (liveCount == 0) return;
+		if (liveCount == 0 && flipbooks.Count == 0) return;
 
 		// Flipbooks are only ever added, never destroyed, so the list grows to the peak live
 		// count.
