@@ -71,6 +71,7 @@ public class ParticleSnapshot : MonoBehaviour
 				particleArray[counter1].position = new Vector3(particlePosFloats[counter2], particlePosFloats[counter2 + 1], particlePosFloats[counter2 + 2]);
 				particleArray[counter1].rotation = particlePosFloats[counter2 + 3];
 				particleArray[counter1].startSize = particlePosFloats[counter2 + 4];
+				particleArray[counter1].remainingLifetime = Mathf.Infinity;
 				counter1++;
 				counter2 += 5;
 			}
