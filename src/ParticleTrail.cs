@@ -47,6 +47,13 @@ public class ParticleTrail : MonoBehaviour
 				trailObjs[i].position = particles[i].position;
 			else
 				trailObjs[i].localPosition = particles[i].position;
+			if (!trailObjs[i].gameObject.activeSelf)
+				trailObjs[i].gameObject.SetActive(true);
+		}
+
+		for (int i = liveCount; i < trailObjs.Length; i++) {
+			if (trailObjs[i] != null && trailObjs[i].gameObject.activeSelf)
+				trailObjs[i].gameObject.SetActive(false);
 		}
 	}
 }
