@@ -19,6 +19,7 @@ public class PickupItem : MonoBehaviour
   private Renderer[] itemRenderers;
   private bool[] initialRenderStates;
   private ParticleSystem.EmissionModule trailVfxEmmiter;
+  private float trailVfxRate;
   private string animName;
   
   public event EventHandler PickedUp;
@@ -48,7 +49,10 @@ public class PickupItem : MonoBehaviour
         anim = GetComponent<Animation>();
     
     if (trailVfx != null)
+    {
         trailVfxEmmiter = trailVfx.emission;
+        trailVfxRate = trailVfxEmmiter.rateOverTimeMultiplier;
+    }
     
     if (moveToCharacter == null)
         moveToCharacter = GetComponentInChildren<MoveToCharacter>();
@@ -141,10 +145,10 @@ public class PickupItem : MonoBehaviour
     if (audio != null)
       audio.pitch = 1f;
     
-    // The multiplier is set back to the emission's own constant rate, undoing the zero set on
+    // The multiplier is set back to the emission rate saved in Awake, undoing the zero set on
     // pickup.
     if (trailVfx != null)
-      trailVfxEmmiter.rateOverTimeMultiplier = 1f * trailVfxEmmiter.rateOverTime.constant;
+      trailVfxEmmiter.rateOverTimeMultiplier = trailVfxRate;
     
     if (anim != null)
     {
