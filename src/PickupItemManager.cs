@@ -228,6 +228,8 @@ public class PickupItemManager : WorldItemManager
           // placing anything; if no lane is left the whole section is skipped.
           if (itemsInRow >= maxItemsInARow && lastLoadedLevelModule.obstacle)
           {
+            pointIndex = 0;
+            
             if (!SwitchLanes())
               continue;
           }
