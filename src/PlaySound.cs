@@ -96,8 +96,10 @@ public class PlaySound : MonoBehaviour {
 	public virtual void PlaySequence(string groupName, bool playInReverse = false, float volume = 1f){
 		foreach (AudioClipGroup audioClipGroup in audioClips) {
 			if(audioClipGroup.groupName == groupName){	
-				// playIndex is shared by all groups, so switching groups can index past a shorter
-				// group's end.
+				// playIndex is shared by all groups, so switching to a shorter group restarts it
+				// from the first clip.
+				if (playIndex >= audioClipGroup.clips.Count)
+					playIndex = 0;
 				Play(audioClipGroup.clips[playIndex], volume);
 
 				if(playInReverse){
