@@ -69,7 +69,7 @@ public class PowerUpManager : WorldItemManager {
 	        if (itemPrefabs.Count == 0) continue;
 
 			//Only place power up items if the last one was a minimum distance away
-			if (lastItemDistance + minDistanceApart > (float)Singlet<GameState>.Instance.playStats.distance) break;
+			if (lastItemDistance + minDistanceApart > (float)Singlet<GameState>.Instance.playStats.distance) continue;
 
 			//Stop populating modules once the level is out of modules
 			if (!Singlet<LevelBuilder>.Instance.IsEndless && Singlet<LevelBuilder>.Instance.totalModules-2 <= Singlet<LevelBuilder>.Instance.modulesLoaded) break;
@@ -201,9 +201,8 @@ public class PowerUpManager : WorldItemManager {
 		
 
 		Transform milestoneObj = module.transform;
-		// The item is placed at the requested index's transform even when a different free point
-		// was found; only the flags are written on the found point.
-		lastItemAdded = Add(milestoneObj, item, point.position + itemOffset, milestoneObj.rotation, createInstance);
+		// The item is placed at the free point that was found, and the flags are written on that point.
+		lastItemAdded = Add(milestoneObj, item, ourPoint.transform.position + itemOffset, milestoneObj.rotation, createInstance);
 		lastItemAdded.Init(theLane, thePointIndex);
 		lastItemDistance = (int)Singlet<GameState>.Instance.playStats.distance;
 		ourPoint.currentWorldItem = lastItemAdded;
