@@ -118,8 +118,8 @@ public class Projectile : Instancable {
 	}
 
 	public bool IsActive() {
-		// Both flags are never true at once, so this always returns false.
-		return itemAtParent && movingToTarget;
+		// True while the projectile rides its parent or is in flight.
+		return itemAtParent || movingToTarget;
 	}
 
 	public ShootingManager manager {
