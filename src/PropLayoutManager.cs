@@ -183,13 +183,14 @@ public class PropLayoutManager : WorldItemManager {
 						// Slot size comes from the child's local scale, so a child scaled 2 by 1
 						// must match W2_H1; scales without an enum name make Enum.Parse throw.
 						PropLayoutItemSize size = (PropLayoutItemSize)Enum.Parse(typeof(PropLayoutItemSize), "W"+item.localScale.x.ToString()+"_H"+item.localScale.y.ToString());
-						if (lastSize != size) {
+						if (lastSize != size || availableIndexes.Count == 0) {
 							// Candidates are removed once used, so a layout never repeats a prop
 							// among consecutive children of one size; when more slots share a size
-							// than props exist, indexing the empty list throws.
+							// than props exist, the candidates are refilled.
 							availableIndexes = GetPropIndexes(size);
 							lastSize = size;
 						}
+						if (availableIndexes.Count == 0) continue;
 						randomIndex = UnityEngine.Random.Range(0, availableIndexes.Count);
 						randomProp = itemPrefabs[availableIndexes[randomIndex]];
 						availableIndexes.RemoveAt(randomIndex);
