@@ -77,7 +77,7 @@ public class PropManager : WorldItemManager
             if (moduleSinceLastItem < everyNthModule)
             {
                 moduleSinceLastItem++;
-                break;
+                continue;
             }
 
             // Converts the queue position into the overall load index. For example, 10 loaded with
@@ -174,8 +174,8 @@ public class PropManager : WorldItemManager
                             }
 
                             // If no prefab qualified, item is the last one checked. The lane is
-                            // abandoned only when that one is road-only.
-                            if (item.roadModulesOnly)
+                            // abandoned when that one does not qualify either.
+                            if ((isObstacle && item.roadModulesOnly) || !IsItemAllowedOnLevelSet(item, levelSet))
                             {
                                 break;
                             }
