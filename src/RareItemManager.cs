@@ -72,10 +72,10 @@ public class RareItemManager : WorldItemManager
                 continue;
             }
 
-            // An obstacle module stops population of the rest of the queue for this call.
+            // An obstacle module gets no rare items.
             if (m.obstacle)
             {
-                break;
+                continue;
             }
 
             Point point;
