@@ -134,6 +134,7 @@ public class RollTrigger : PushOutTrigger
 	{
 		playerMotor.state.rollActive = false;
 		playerMotor.SetAnimBool(HashIDs.roll, false);
+		playerMotor.powerUpper.GetPowerUp(ItemType.Shield).OnStartToDeactivate -= OnShieldDeactivate;
 	}
 
 	public void LieDown()
@@ -153,6 +154,7 @@ public class RollTrigger : PushOutTrigger
 		// Unsubscribing when nothing is subscribed has no effect, so this is allowed when no roll
 		// started.
 		playerMotor.powerUpper.GetPowerUp(ItemType.Shield).OnStartToDeactivate -= OnShieldDeactivate;
+		playerMotor.OnLand -= LieDown;
 		playerMotor.tweenManager.Remove("pushOut");
 	}
 }
