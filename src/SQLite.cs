@@ -138,15 +138,14 @@ public class SQLite
 					// download the file
 					var dispatcher = new WWW(src);
 					// Busy-waits up to 5 real seconds on the main thread. If the download is
-					// unfinished by then, error may still be empty and whatever bytes are there
-					// are written.
+					// unfinished by then, it counts as failed and nothing is written.
 					float stopWaiting = Time.realtimeSinceStartup + 5.0f;
 					while (Time.realtimeSinceStartup < stopWaiting)
 					{
 						if (dispatcher.isDone)
 							break;
 					}
-					if (string.IsNullOrEmpty(dispatcher.error))
+					if (dispatcher.isDone && string.IsNullOrEmpty(dispatcher.error))
 					{
 						// it found the db
 						File.WriteAllBytes(dbPath, dispatcher.bytes);
@@ -182,8 +181,9 @@ public class SQLite
 					dbExists = false;
 			}
 			
-			// Runs even when no file was obtained, in which case hashing a missing path fails.
-			SaveDBHash();	// save the hash so that we know the state of the database matches the state persisted through the download process
+			// Runs only when a file was obtained.
+			if (dbExists)
+				SaveDBHash();	// save the hash so that we know the state of the database matches the state persisted through the download process
 		}
 		else
 		{
