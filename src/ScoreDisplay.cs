@@ -103,10 +103,14 @@ public class ScoreDisplay : MonoBehaviour
                 int numLength = Utils.GetIntLength(newScore) - 1;
                 for (int i = 0; i <= numLength; i++)
                 {
-                    // Only the digit positions are overwritten, so leftover characters from a
-                    // longer earlier score stay past the new ones.
+                    // The digit positions are overwritten and the rest are cleared below, so no
+                    // leftover characters from a longer earlier score stay past the new ones.
                     sb[numLength - i] = Utils.numberChars[newScore % 10];
                     newScore /= 10;
+                }
+                for (int i = numLength + 1; i < percision; i++)
+                {
+                    sb[i] = ' ';
                 }
                 oldScore = (int)gameState.playStats.score;
                 UpdateUIText();
@@ -123,6 +127,10 @@ public class ScoreDisplay : MonoBehaviour
                 {
                     sb[numLength - i] = Utils.numberChars[newScore % 10];
                     newScore /= 10;
+                }
+                for (int i = numLength + 1; i < percision; i++)
+                {
+                    sb[i] = ' ';
                 }
                 oldScore = (int)gameState.gameStats.score;
                 UpdateUIText();
