@@ -73,6 +73,7 @@ public class ScreenCapture : Singlet<ScreenCapture>
         else
         {
             imagePlane.SetActive(true);
+            imagePlaneTrans = imagePlane.transform;
         }
         // Halfway to the far clip plane, so the quad lies inside the UI camera's view; callers may
         // move it with SetZPlane.
@@ -222,7 +223,7 @@ public class ScreenCapture : Singlet<ScreenCapture>
         }
         mat.color = new Color(col.r, col.g, col.b, 1);
 
-        if (disableOtherCams)
+        if (disableOtherCams && isShowing)
         {
             foreach (Camera cam in cams)
             {
