@@ -37,6 +37,9 @@ public class ShooterAnimator : BreakableObstacle {
 		
 		//randomize the animation playhead a little
 		float t = Random.Range(0f, 0.7f);
+		if(animator == null){
+			animator = GetComponent<Animator>();
+		}
 		animator.Play(HashIDs.navGuard, 0, t);
 		
 		//since we changed the playhead, also change the position, as if it had played the animation normally to this point
