@@ -113,6 +113,7 @@ public class StaminaMeter : MonoBehaviour {
 		if (!manager.isStaminaFull) {
 			timerText.enabled = true;
 			updateDisplay = true;
+			val = long.MaxValue;
 		}
 		else {
 			timerText.enabled = false;
