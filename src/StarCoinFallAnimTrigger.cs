@@ -9,14 +9,19 @@ public class StarCoinFallAnimTrigger : MonoBehaviour
 	public PickupItem pickupItem;
 	public ParticleSystem dustFX;
 	ParticleSystem.EmissionModule dustFXEmmiter;
+	float dustFXRate;
 
 	void Awake()
 	{
 		if (anim == null)
 			anim = (Animation) GetComponent<Animation>();
 
-		// Emission is read from dustFX before its null check, so dustFX must be assigned.
-		dustFXEmmiter = dustFX.emission;
+		// Emission is read only when a dust effect is assigned.
+		if (dustFX != null)
+		{
+			dustFXEmmiter = dustFX.emission;
+			dustFXRate = dustFXEmmiter.rateOverTimeMultiplier;
+		}
 
 		if (playerDistanceTrigger == null)
 		{
@@ -59,8 +64,9 @@ public class StarCoinFallAnimTrigger : MonoBehaviour
 		// A small random start offset keeps coins that trigger together from falling in sync.
 		anim["starCoinFalling"].normalizedTime = Random.Range(0, 0.1f);
 
-		// Restores emission to the full constant rate after a pickup set it to zero.
-		dustFXEmmiter.rateOverTimeMultiplier = 1f * dustFXEmmiter.rateOverTime.constant;
+		// Restores emission to the rate recorded in Awake after a pickup set it to zero.
+		if (dustFX != null)
+			dustFXEmmiter.rateOverTimeMultiplier = dustFXRate;
 	}
 
 	void OnLevelEnd()
