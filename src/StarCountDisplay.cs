@@ -112,11 +112,14 @@ public class StarCountDisplay : MonoBehaviour {
 
 			oldStarCount = num;
 
-			// Fills digits right to left; leftover slots keep the filler character set on reset.
+			// Fills digits right to left; leftover slots are set to the filler character.
 			for (int i = 1; i <= intLength; i++) {
 				sb [intLength - i] = Utils.numberChars [num % 10];
 				num = num / 10;
 			}
+
+			for (int i = intLength; i < sb.Length; i++)
+				sb [i] = Utils.numberChars [10];
 			
 			UpdateUIText ();
 		}
@@ -133,8 +136,10 @@ public class StarCountDisplay : MonoBehaviour {
 	}
 
 	void OnStartRunning () {
-		if (optimized)
+		if (optimized) {
 			ResetStringBuilder (1);
+			oldStarCount = -1;
+		}
 	}
 	
 	void ResetStringBuilder (int digitCount) {
