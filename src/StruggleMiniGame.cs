@@ -97,9 +97,9 @@ public class StruggleMiniGame : MonoBehaviour
 		// Player is under the effect of a power up
 		if (playerMotor.powerUpper.IsSpeedActive() == true)
 		{
-			// A struggle cannot start while speed is active; StopStruggle still runs to clear the
-			// struggling flag set above.
-			StopStruggle();
+			// A struggle cannot start while speed is active; the struggling flag set above is
+			// cleared here.
+			struggling = false;
 			yield break;
 		}
 		
