@@ -84,6 +84,8 @@ public class SyncMove : MonoBehaviour
 
     public bool StartSyncMove(int animHashID)
     {
+        Init();
+
         // Rejected while the player is dead or within syncIntervals seconds of the last finished
         // move; lastSyncTime is 0 after OnDisable, so the first call after re-enabling is only
         // limited by elapsed game time.
@@ -196,16 +198,16 @@ public class SyncMove : MonoBehaviour
                     obstacle.breakableObstacle.BreakObject();
                 }
 
-                // Recording the end time starts the syncIntervals cooldown checked in
-                // StartSyncMove.
-                lastSyncTime = Singlet<GameState>.Instance.GetGameElapsedTime();
-
                 if (OnEnd != null)
                 {
                     OnEnd();
                 }
 
                 enabled = false;
+
+                // Recording the end time starts the syncIntervals cooldown checked in
+                // StartSyncMove.
+                lastSyncTime = Singlet<GameState>.Instance.GetGameElapsedTime();
 
                 if (deactivateObjectWhenDone)
                 {
@@ -225,5 +227,6 @@ public class SyncMove : MonoBehaviour
     void OnReplayStart()
     {
         replayScene = true;
+        lastSyncTime = 0;
     }
 }
