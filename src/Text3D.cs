@@ -354,7 +354,7 @@ public class Text3D : MonoBehaviour
 
                         // The holder is centered on its slot. For example, pen 1.0 and width 0.3
                         // place it at x 1.15.
-                        parentTransform.localPosition = new Vector3(stringWidth + (glyphWidth * 0.5f), 0, 0);
+                        parentTransform.localPosition = new Vector3(stringWidth + (glyphWidth * 0.5f), localCharacterPosition.y, 0);
                         parentTransform.Rotate(characterRotate);
                         this.glyphs[j].instances[this.glyphs[j].instanceIndex].SetActive(true);
 
@@ -429,7 +429,7 @@ public class Text3D : MonoBehaviour
 
 
     /// <summary>
-    /// Hides every holder and empties the lists, so the next layout starts again at index 0.
+    /// Hides and destroys every holder and empties the lists, so the next layout starts again at index 0.
     /// </summary>
     private void Reset()
     {
@@ -441,6 +441,7 @@ public class Text3D : MonoBehaviour
                 {
 
                     this.glyphs[j].instances[i].SetActive(false);
+                    Destroy(this.glyphs[j].instances[i]);
 
                 }
             }
