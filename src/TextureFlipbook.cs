@@ -62,6 +62,7 @@ public class TextureFlipbook : MonoBehaviour {
 				{
 					increment = 1;
 					counter = -1;
+					return;
 				}
                 else if (mode == FlipbookMode.Loop)
 				{
