@@ -112,7 +112,7 @@ public class ThemeManager : MonoBehaviour {
 		{
 			skyAndFogManager.selectedIndex = theme.skyIndex;
 			skyAndFogManager.fogDensity = theme.fogDensity;
-			if (lightRayManager != null)
+			if (lightRayManager != null && theme.skyIndex >= 0)
 			{
 				// The ray tint follows the fog colour, made 0.2 brighter per channel and 0.45 less
 				// opaque; a fog alpha of 1 gives a tint alpha of 0.55.
