@@ -61,7 +61,7 @@ public class TipManager : MonoBehaviour
 				// A level-matched first row, or a character-level match while leveling up, wins
 				// over the random pick.
 				if ((currentIndex == 0 && reader.GetInt32(2) == Singlet<GameState>.Instance.activeLevelID) ||
-					(Singlet<GameState>.Instance.levelingUp && reader.GetInt32(2) == Singlet<GameState>.Instance.characterLevel) ||
+					(Singlet<GameState>.Instance.levelingUp && reader.GetInt32(3) == Singlet<GameState>.Instance.characterLevel) ||
 					currentIndex == randomID) 
 				{
 					PreviewLabs.PlayerPrefs.SetInt("lastTipID", reader.GetInt32(0));
