@@ -1,4 +1,5 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 /// <summary>
 /// Each tap flips every listed material's parameter between the configured value and the value it
@@ -28,6 +29,11 @@ public class ToggleMaterialParameter : MonoBehaviour {
 	public Vector4 vectorValue;
 	Vector4 vectorValueOrig;
 	
+	Dictionary<Material, float> floatOrigs = new Dictionary<Material, float>();
+	Dictionary<Material, int> intOrigs = new Dictionary<Material, int>();
+	Dictionary<Material, Color> colorOrigs = new Dictionary<Material, Color>();
+	Dictionary<Material, Vector4> vectorOrigs = new Dictionary<Material, Vector4>();
+	
 	void Start () {
 		NotificationCenter.DefaultCenter.AddObserver(this, "OnTap");
 	}
@@ -45,9 +51,10 @@ public class ToggleMaterialParameter : MonoBehaviour {
 				// configured value, the remembered value is restored. Otherwise the current value
 				// is remembered and the configured one applied.
 				if (v == vectorValue) {
-					m.SetVector(parameterName, vectorValueOrig);
+					m.SetVector(parameterName, vectorOrigs.ContainsKey(m) ? vectorOrigs[m] : vectorValueOrig);
 				} else {
 					vectorValueOrig = v;
+					vectorOrigs[m] = v;
 					m.SetVector(parameterName, vectorValue);
 				}
 			}
@@ -55,9 +62,10 @@ public class ToggleMaterialParameter : MonoBehaviour {
 			else if (parameterType == MaterialParameterType.Color) {
 				Color c = m.GetColor(parameterName);
 				if (c == colorValue) {
-					m.SetColor(parameterName, colorValueOrig);
+					m.SetColor(parameterName, colorOrigs.ContainsKey(m) ? colorOrigs[m] : colorValueOrig);
 				} else {
 					colorValueOrig = c;
+					colorOrigs[m] = c;
 					m.SetColor(parameterName, colorValue);
 				}
 			}
@@ -65,9 +73,10 @@ public class ToggleMaterialParameter : MonoBehaviour {
 			else if (parameterType == MaterialParameterType.Int) {
 				int i = m.GetInt(parameterName);
 				if (i == intValue) {
-					m.SetInt(parameterName, intValueOrig);
+					m.SetInt(parameterName, intOrigs.ContainsKey(m) ? intOrigs[m] : intValueOrig);
 				} else {
 					intValueOrig = i;
+					intOrigs[m] = i;
 					m.SetInt(parameterName, intValue);
 				}
 			} 
@@ -75,9 +84,10 @@ public class ToggleMaterialParameter : MonoBehaviour {
 			else {
 				float f = m.GetFloat(parameterName);
 				if (f == floatValue) {
-					m.SetFloat(parameterName, floatValueOrig);
+					m.SetFloat(parameterName, floatOrigs.ContainsKey(m) ? floatOrigs[m] : floatValueOrig);
 				} else {
 					floatValueOrig = f;
+					floatOrigs[m] = f;
 					m.SetFloat(parameterName, floatValue);
 				}
 			}
