@@ -38,7 +38,10 @@ public class TutorialFinder : MonoBehaviour
     {
         // Searching is re-armed each time a tutorial ends, so the next obstacle can trigger the
         // next prompt.
-        gameState.tutorial.OnEnd += StartSearching;
+        if (gameState.tutorial != null)
+        {
+            gameState.tutorial.OnEnd += StartSearching;
+        }
 
         StartSearching();
         StartCoroutine(FindTutorial());
@@ -127,7 +130,10 @@ public class TutorialFinder : MonoBehaviour
             yield return Yielders.Get(checkIntervals);
         }
 
-        gameState.tutorial.OnEnd -= StartSearching;
+        if (gameState.tutorial != null)
+        {
+            gameState.tutorial.OnEnd -= StartSearching;
+        }
     }
 
     void OnReplay()
