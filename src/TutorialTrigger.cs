@@ -20,6 +20,8 @@ public class TutorialTrigger : MonoBehaviour {
     {
         // Tutorials can only be triggered once per segment/module
         triggered = false;
+        startTutorial = false;
+        tutorial = null;
 
         // Check if player has turned off tutorials
         if (gameState.tutorial == null)
