@@ -246,6 +246,7 @@ public class TweenManager : MonoBehaviour
 
         if (triggerRightAway && index == 0)
         {
+            StopAllCoroutines();
             StartTween(0);
         }
     }
@@ -275,11 +276,11 @@ public class TweenManager : MonoBehaviour
 
     public void Remove(Tween tween)
     {
-        // The tween is pooled even if it was not in the queue, so a stray instance can be handed
+        // The tween is pooled only if it was in the queue, so a stray instance is not handed
         // out again later.
-        recycleBin.Push(tween);
         if (tweenQueue.Contains(tween))
         {
+            recycleBin.Push(tween);
             tweenQueue.Remove(tween);
         }
     }
@@ -448,12 +449,14 @@ public class TweenManager : MonoBehaviour
                     var currentAnimState = animator.GetCurrentAnimatorStateInfo(0);
                     int currentAnimNameHash = currentAnimState.fullPathHash;
 
-                    // Waits frames until the animator changes state or enters a transition, so the
-                    // length used is that of the animation actually being entered.
-                    while (!animator.IsInTransition(0))
+                    // Waits frames, up to the tween length, until the animator changes state or enters
+                    // a transition, so the length used is that of the animation actually being entered.
+                    float waited = 0f;
+                    while (!animator.IsInTransition(0) && waited < tweenLength)
                     {
                         if (currentAnimNameHash == animator.GetCurrentAnimatorStateInfo(0).fullPathHash)
                         {
+                            waited += Time.deltaTime;
                             yield return null;
                         }
                         else
@@ -514,7 +517,7 @@ public class TweenManager : MonoBehaviour
                 tweenProgress = tweenLength;
             }
 
-            float t = tweenProgress * tweenFactor;
+            float t = tweenLength > 0 ? tweenProgress * tweenFactor : 1f;
             // Each frame moves by the gap between the current position and the lerped point, so
             // the path follows the target even if it moves.
             finalMoveVector = (Vector3.Lerp(tweenStart, tweenTarget.position, t) - transform.position);
