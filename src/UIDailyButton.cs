@@ -198,10 +198,10 @@ public class UIDailyButton : UITapButton {
 		
 		// Counts up 5 per frame. Clearing crediting ends the count early, but the stats are still
 		// saved.
-		while (crediting && credited < theItem.creditAmount) {
+		while (credited < theItem.creditAmount) {
 			if (!crediting) {
 				currentValue += (int)(theItem.creditAmount - credited);
-				creditField.SetValue(gameState.gameStats, currentValue);
+				creditField.SetValue(gameState.gameStats, primitiveType ? (object) currentValue : (object) (ObscuredInt) currentValue);
 				break;
 			}
 			credited += creditPerFrame;
