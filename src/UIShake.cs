@@ -87,9 +87,12 @@ public class UIShake : MonoBehaviour
     public void DoShake(float theIntensity, float decay)
     {
         //save the original rotation and position before the shake begins.
-        originalOffsetMin = rectTrans.offsetMin;
-        originalOffsetMax = rectTrans.offsetMax;
-        originalRotation = rectTrans.localEulerAngles;
+        if( !shaking )
+        {
+            originalOffsetMin = rectTrans.offsetMin;
+            originalOffsetMax = rectTrans.offsetMax;
+            originalRotation = rectTrans.localEulerAngles;
+        }
 
         shakeIntensity = theIntensity;
         intensity = theIntensity;
