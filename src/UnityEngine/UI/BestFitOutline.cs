@@ -50,6 +50,9 @@ namespace UnityEngine.UI
 			start = end;
 			end = verts.Count;
 			ApplyShadow(verts, effectColor, start, verts.Count, -effectDistance.x*bestFitRatio, -effectDistance.y*bestFitRatio);
+
+			vertexHelper.Clear();
+			vertexHelper.AddUIVertexTriangleStream(verts);
 		}
 
 		private void Init()
