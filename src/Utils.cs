@@ -247,7 +247,7 @@ public static class Utils {
 		Vector3[] normals = new Vector3[vertices.Length];
 		
 		for (int i = 0; i < normals.Length; i++) {
-			normals[i] = Vector3.forward;
+			normals[i] = Vector3.back;
 		}
 		
 		mesh.vertices = vertices;
