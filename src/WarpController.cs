@@ -26,7 +26,10 @@ public class WarpController : MonoBehaviour
         }
 
         thisTrans = transform;
-        fxTrans = fx.transform;
+        if (fx != null)
+        {
+            fxTrans = fx.transform;
+        }
 
         NotificationCenter.DefaultCenter.AddObserver(this, "OnPlayerInit");
         NotificationCenter.DefaultCenter.AddObserver(this, "OnPlayerDead");
