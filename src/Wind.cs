@@ -131,9 +131,9 @@ public class Wind : MonoBehaviour
 
     private void DisableWind()
     {
-        // Restores state only if a struggle is running, so repeated calls from exit, disable and
+        // Restores state only if this zone started a struggle, so repeated calls from exit, disable and
         // notifications post WindEnded once.
-        if (playerMotor.state.strugglingWind)
+        if (windStruggleStarted)
         {
             // Only raised, never lowered, so a multiplier above 1 set elsewhere is kept.
             if (playerMotor.speedMultiplier < 1f)
