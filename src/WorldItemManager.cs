@@ -408,6 +408,8 @@ public class WorldItemManager : MonoBehaviour
                 }
             }           
 		}
+
+		moduleQueue.Clear();
 	}
 
     protected virtual void FirstModuleUnloaded()
