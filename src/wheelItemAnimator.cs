@@ -20,6 +20,9 @@ public class wheelItemAnimator : MonoBehaviour
 
 	void OnEnable()
 	{
+		if ( animator == null || idleAnimNode == 0 ) {
+			Start();
+		}
 		// idleToPlay picks the idle variant through the idleChooser parameter.
 		animator.SetFloat( idleChooser, idleToPlay );
 		// A random start point keeps items that share this idle clip out of step.
