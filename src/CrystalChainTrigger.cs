@@ -100,7 +100,7 @@ public class CrystalChainTrigger : ObstacleTrigger
 		for (int i = 0; i < crystalSets.Length; i++) {
 			if (usePlayerSpeed) {
 				// If the player slows down, the release stops early, except during the tutorial.
-				if (speed > playerMotor.speed && !Singlet<GameState>.Instance.tutorial.playing) {
+				if (speed > playerMotor.speed && !(Singlet<GameState>.Instance.tutorial != null && Singlet<GameState>.Instance.tutorial.playing)) {
 					MultiLaneTutorialTrigger tutorialTrigger = GetComponent<MultiLaneTutorialTrigger>();
 					if (tutorialTrigger != null) tutorialTrigger.CancelInvoke();
 					break;

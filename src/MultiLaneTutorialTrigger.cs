@@ -31,7 +31,7 @@ public class MultiLaneTutorialTrigger : MonoBehaviour
 
     void CheckForTutorial()
     {
-        if(gameState.playerMotor.currentLane == lane)
+        if(gameState.tutorial != null && gameState.playerMotor.currentLane == lane)
         {
             Tutorial t = gameState.tutorial.GetTutorialByID(tutorialId);
             if(t != null && !t.completed)
