@@ -39,10 +39,12 @@ public class UIStartButton : UIMenuButton
 					trackName = songList[track.clipIndex].songName;
 				}
 
+				bool wasPlaying = playlist.ActiveAudioSource != null && playlist.ActiveAudioSource.isPlaying;
 				MasterAudio.QueuePlaylistClip( track.playlistName, trackName );
 				// Starts partway in: sample rate times startTime seconds. Example: 44100 Hz and
-				// 2.5 s gives sample 110250.
-				playlist.ActiveAudioSource.timeSamples = (int)( songList[track.clipIndex].clip.frequency * track.startTime );
+				// 2.5 s gives sample 110250. A clip queued behind a playing song starts at its beginning.
+				if( !wasPlaying )
+					playlist.ActiveAudioSource.timeSamples = (int)( songList[track.clipIndex].clip.frequency * track.startTime );
 			}
 			else  //use default music music
 			{
