@@ -32,7 +32,7 @@ public class FootStepsHandler : MonoBehaviour {
 	}
 
 	public void PlayRandom () {
-		currentState = animator.GetFloat (HashIDs.step);
+		currentState = animator.GetFloat (HashIDs.footstep);
 
 
 		//play sound

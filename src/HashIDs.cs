@@ -32,7 +32,7 @@ public static class HashIDs {
 	public static readonly int landFromBar; //trigger
 	public static readonly int hover; //trigger
 	public static readonly int exit; //trigger
-	public static readonly int step; //float
+	public static readonly int footstep; //float
 	public static readonly int jumpType; //int
 	public static readonly int hoverTurnRight; //bool
 	public static readonly int hoverTurnLeft; //bool
@@ -118,9 +118,8 @@ public static class HashIDs {
 		landFromBar = Animator.StringToHash("landFromBar");
         hover = Animator.StringToHash("hover");
         exit = Animator.StringToHash("exit");
-        // The field is named step but hashes the parameter "footstep"; FootStepsHandler reads it
-        // as a float.
-        step = Animator.StringToHash("footstep");
+        // FootStepsHandler reads it as a float.
+        footstep = Animator.StringToHash("footstep");
         jumpType = Animator.StringToHash("jumpType");
         hoverTurnRight = Animator.StringToHash("hoverTurnRight");
         hoverTurnLeft = Animator.StringToHash("hoverTurnLeft");

@@ -668,8 +668,7 @@ public class LevelBuilder : Singlet<LevelBuilder>
 		LevelModule newModule;
 		int index = 0;
 		
-		// This counts obstacle pieces despite the name.
-		int roadModulesCount = this.currentModuleSet.obsacleLevelModules.Count;
+		int obstacleModulesCount = this.currentModuleSet.obsacleLevelModules.Count;
 		
 		// determine obs.
 		bool obs = IsNextModuleObstacle();
@@ -684,12 +683,12 @@ public class LevelBuilder : Singlet<LevelBuilder>
 			}
 		}
 		// grab a road of obstacle module
-		if (obs && modulesLoaded > 0 && roadModulesCount > 0 && !IsCurrentModuleModuleSetSwitch())
+		if (obs && modulesLoaded > 0 && obstacleModulesCount > 0 && !IsCurrentModuleModuleSetSwitch())
 		{
 			// Without tiling, two obstacles in a row are replaced by a plain piece.
 			if (allowObstacleTiling || !IsCurrentModuleObstacle())
 			{
-				index = UnityEngine.Random.Range(0, roadModulesCount);
+				index = UnityEngine.Random.Range(0, obstacleModulesCount);
 				newModule = this.currentModuleSet.obsacleLevelModules[index];
 			}
 			else
@@ -717,7 +716,7 @@ public class LevelBuilder : Singlet<LevelBuilder>
 		if (newModule.minTileGap > 0 || newModule.maxNumberOnScreen > 0 && ModuleCount(newModule.GetPrefabID()) >= newModule.maxNumberOnScreen)
 		{
 			// in the case of an obstacle module... that is the last option, return the random module...
-			if (obs && roadModulesCount == 1)
+			if (obs && obstacleModulesCount == 1)
 			{
 				return GetRandomRoadModule();
 			}

@@ -110,15 +110,15 @@ public class ShootingManager : MonoBehaviour
     {
         if (!this.playerMotor.state.dead && this.playerMotor.state.running)
         {
-            Transform transform = this.FindNearestTarget();
-            if (transform != null)
+            Transform nearestTarget = this.FindNearestTarget();
+            if (nearestTarget != null)
             {
                 Vector3 position = Vector3.zero;
-                Collider targetCollider = transform.GetComponentInChildren<Collider>();
+                Collider targetCollider = nearestTarget.GetComponentInChildren<Collider>();
                 // Aims at the first child collider's local position plus its center, which may
                 // differ from the root's origin.
-                Transform targetColliderTransform = targetCollider != null ? targetCollider.transform : transform;
-                if (transform != targetColliderTransform)
+                Transform targetColliderTransform = targetCollider != null ? targetCollider.transform : nearestTarget;
+                if (nearestTarget != targetColliderTransform)
                 {
                     position = targetColliderTransform.localPosition;
                 }
@@ -139,7 +139,7 @@ public class ShootingManager : MonoBehaviour
                     }
                 }
 
-                return this.Shoot(transform, position, animHash);
+                return this.Shoot(nearestTarget, position, animHash);
             }
         }
         return false;
