@@ -71,7 +71,7 @@ public class FallingObjectSpawner : MonoBehaviour
 		{
 			totalPrefabWeight += prefabs[i].weight;
 		}
-		int num = 0;
+		int slot = 0;
 		// Each prefab index appears once per unit of its weight, so a uniform pick in 0 to
 		// totalPrefabWeight is weighted. Weights 3 and 1 give 0,0,0,1.
 		prefabIndexes = new int[totalPrefabWeight];
@@ -83,9 +83,9 @@ public class FallingObjectSpawner : MonoBehaviour
 			int k = 0;
 			while (k < prefabs[j].weight)
 			{
-				prefabIndexes[num] = j;
+				prefabIndexes[slot] = j;
 				k++;
-				num++;
+				slot++;
 			}
 		}
 		if (finalTarget == null && Singlet<GameState>.IsReady())
@@ -114,46 +114,46 @@ public class FallingObjectSpawner : MonoBehaviour
 		emitCount = Mathf.FloorToInt(emitTime / (1f / emitRate));
 		if (emitCount > 0)
 		{
-			Transform transform;
+			Transform spawnPoint;
 			if (spawnPoints.Length > 0)
 			{
-				transform = spawnPoints[Random.Range(0, spawnPoints.Length)];
+				spawnPoint = spawnPoints[Random.Range(0, spawnPoints.Length)];
 			}
 			else
 			{
-				transform = spawnPoints[0];
+				spawnPoint = spawnPoints[0];
 			}
-			int num = Random.Range(0, totalPrefabWeight);
-			Instancable instancable = instancer.CreateInstance(prefabs[prefabIndexes[num]].worldItem, transform.position + Random.insideUnitSphere * emitRadius, Random.rotation);
+			int pick = Random.Range(0, totalPrefabWeight);
+			Instancable instancable = instancer.CreateInstance(prefabs[prefabIndexes[pick]].worldItem, spawnPoint.position + Random.insideUnitSphere * emitRadius, Random.rotation);
 			activeItems.Add(instancable);
 			activeTime.Add(0f);
 			velocity = direction * Random.Range(moveMin, moveMax);
-			Vector3 a = rotationDirection * Random.Range(rotateMin, rotateMax);
+			Vector3 spin = rotationDirection * Random.Range(rotateMin, rotateMax);
 			if (usePhysics)
 			{
-				Animation componentInChildren = instancable.GetComponentInChildren<Animation>();
-				if (componentInChildren != null)
+				Animation itemAnimation = instancable.GetComponentInChildren<Animation>();
+				if (itemAnimation != null)
 				{
-					componentInChildren.enabled = false;
+					itemAnimation.enabled = false;
 				}
-				Rigidbody componentInChildren2 = instancable.GetComponentInChildren<Rigidbody>();
-				if (componentInChildren2 != null)
+				Rigidbody body = instancable.GetComponentInChildren<Rigidbody>();
+				if (body != null)
 				{
-					componentInChildren2.isKinematic = false;
-					componentInChildren2.useGravity = false;
-					componentInChildren2.velocity = transform.TransformDirection(velocity);
-					componentInChildren2.angularVelocity = a;
+					body.isKinematic = false;
+					body.useGravity = false;
+					body.velocity = spawnPoint.TransformDirection(velocity);
+					body.angularVelocity = spin;
 				}
 			}
 			else
 			{
 				// Tweened items move by velocity in local space over tweenTime instead.
-				LTDescr lTDescr = LeanTween.moveLocal(instancable.go, instancable.transform.localPosition + velocity, tweenTime);
+				LTDescr tween = LeanTween.moveLocal(instancable.go, instancable.transform.localPosition + velocity, tweenTime);
 				if (moveToFinalTarget)
 				{
-					lTDescr.setOnComplete(MoveObjectToPlayer, instancable);
+					tween.setOnComplete(MoveObjectToPlayer, instancable);
 				}
-				LeanTween.rotateLocal(instancable.go, a, tweenTime);
+				LeanTween.rotateLocal(instancable.go, spin, tweenTime);
 			}
 			emitTime = 0f;
 		}
@@ -173,13 +173,13 @@ public class FallingObjectSpawner : MonoBehaviour
 		}
 		foreach (int item in deactivate)
 		{
-			Rigidbody componentInChildren3 = activeItems[item].GetComponentInChildren<Rigidbody>();
-			if (componentInChildren3 != null && !componentInChildren3.isKinematic)
+			Rigidbody body = activeItems[item].GetComponentInChildren<Rigidbody>();
+			if (body != null && !body.isKinematic)
 			{
-				componentInChildren3.velocity = Vector3.zero;
-				componentInChildren3.angularVelocity = Vector3.zero;
-				componentInChildren3.isKinematic = true;
-				componentInChildren3.transform.position = Vector3.zero;
+				body.velocity = Vector3.zero;
+				body.angularVelocity = Vector3.zero;
+				body.isKinematic = true;
+				body.transform.position = Vector3.zero;
 			}
 			instancer.Add(activeItems[item]);
 			// Indexes are removed in ascending order, so after the first removal later indexes
