@@ -50,6 +50,25 @@ public class StartTests : GameTest
     }
 
     [Fact]
+    public void AMissingShippedDatabaseLeavesNoFileAndNoHash()
+    {
+        GameParameters.InitDefault();
+        string shipped = Path.Combine(Application.streamingAssetsPath, "data.dat");
+        File.Move(shipped, shipped + ".away");
+        try
+        {
+            SqlUtils.OpenDB(); // logs "Database was not found" rather than throwing
+        }
+        finally
+        {
+            File.Move(shipped + ".away", shipped);
+        }
+
+        Assert.False(File.Exists(DbFile));
+        Assert.Equal(string.Empty, PreviewLabs.PlayerPrefs.GetString("dbhash", string.Empty));
+    }
+
+    [Fact]
     public void StringsComeFromTheColumnOfTheChosenLanguage()
     {
         GameParameters.InitDefault();

@@ -331,25 +331,32 @@ public class StoreTests : GameTest
         Assert.Contains("stars_1000", ListedIds(shop));
     }
 
-    [Fact]
-    public void TheDailyPrizeIsOfferedOnceADayAndCreditsAWeightedPick()
+    // The menu with the daily prize button offering the items, each flying in as the same animated model.
+    UIDailyButton DailyPrize(params SurpriseItem[] items)
     {
-        Prefs.SetString("dailyPrizeLastPickupDate", DateTime.Now.AddDays(-1).ToShortDateString());
         UIDailyButton daily = null;
-        GameState state = Menu(s =>
+        Menu(s =>
         {
             GameObject prize = new GameObject("Prize");
             prize.AddComponent<Animator>();
             daily = new GameObject("DailyPrize", typeof(Animator), typeof(ParticleSystem)).AddComponent<UIDailyButton>();
             daily.itemRenderer = daily.gameObject.AddComponent<MeshRenderer>();
             daily.itemCollider = daily.gameObject.AddComponent<BoxCollider>();
-            daily.items = new[]
-            {
-                new SurpriseItem { item = prize, weight = 1, creditType = DataStorageType.GameStat, creditField = "stars", creditAmount = 12 },
-                new SurpriseItem { item = prize, weight = 0, creditType = DataStorageType.PlayerPref, creditField = "Shield", creditAmount = 1 },
-                new SurpriseItem { item = prize, weight = 5, activeLevel = 99, creditType = DataStorageType.PlayerPref, creditField = "Shield", creditAmount = 1 },
-            };
+            foreach (SurpriseItem item in items) item.item = prize;
+            daily.items = items;
         });
+        return daily;
+    }
+
+    [Fact]
+    public void TheDailyPrizeIsOfferedOnceADayAndCreditsAWeightedPick()
+    {
+        Prefs.SetString("dailyPrizeLastPickupDate", DateTime.Now.AddDays(-1).ToShortDateString());
+        UIDailyButton daily = DailyPrize(
+            new SurpriseItem { weight = 1, creditType = DataStorageType.GameStat, creditField = "stars", creditAmount = 12 },
+            new SurpriseItem { weight = 0, creditType = DataStorageType.PlayerPref, creditField = "Shield", creditAmount = 1 },
+            new SurpriseItem { weight = 5, activeLevel = 99, creditType = DataStorageType.PlayerPref, creditField = "Shield", creditAmount = 1 });
+        GameState state = GameState.Instance;
         MenuUIManager menu = Singlet<MenuUIManager>.Instance;
         Assert.False(menu.IsDailyPrizePickedUp());
 
@@ -360,6 +367,23 @@ public class StoreTests : GameTest
         Assert.Equal(12, (int)state.gameStats.stars);
         Assert.Equal(0, Prefs.GetInt("Shield"));
         Assert.True(menu.IsDailyPrizePickedUp());
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void OpeningTheShopWhileTheDailyPrizeCountsUpStillSavesTheWholePrize()
+    {
+        Exec("UPDATE Levels SET LevelCompleted = @p0 WHERE LevelID = @p1", 1, 1);
+        UIDailyButton daily = DailyPrize(new SurpriseItem { weight = 1, creditType = DataStorageType.GameStat, creditField = "stars", creditAmount = 12 });
+        daily.tapGesture.PerformTap(Vector2.zero);
+        Assert.True(Engine.RunUntil(() => daily.crediting, 5f));
+
+        RunTests.Press(shopButton);   // the count-up stops for the window, the rest is added at once
+        Engine.Run(1f);
+
+        Assert.False(daily.crediting);
+        Assert.Equal(12, Prefs.GetInt("stars"));
+        Assert.Equal(12, (int)GameState.Instance.gameStats.stars);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
