@@ -112,7 +112,7 @@ public class CharacterReviveDisplay : MonoBehaviour
         fxGo = (GameObject)Instantiate(Resources.Load("FX/starSplashFX"), tf.position, tf.rotation);
         if (fxGo != null)
         {
-            fxGo.layer = 5;
+            fxGo.layer = Layers.UI;
         }
 
         if (Debug.isDebugBuild)

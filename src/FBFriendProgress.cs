@@ -139,7 +139,7 @@ public class FBFriendProgress : Singlet<FBFriendProgress>
 
                         fi.transform = (Transform)Instantiate(friendGameObjectTemplate);
                         fi.transform.SetParent(transform, false);
-                        fi.transform.gameObject.layer = 5; // UI
+                        fi.transform.gameObject.layer = Layers.UI; // UI
 
                         fi.fbScore.OnProfileImageLoaded += HandleOnProfileImageLoaded;
                         fi.fbScore.LoadProfileImage(FacebookProfileImageSize.square);
@@ -245,7 +245,7 @@ public class FBFriendProgress : Singlet<FBFriendProgress>
                 fb.transitionDuration = 0.25f;
 
                 button.transform.position = Singlet<LevelMap>.Instance.levelMapPoints[friendInfo[i].levelMapPointIndex].point.position + placementOffset;
-                button.layer = 5;
+                button.layer = Layers.UI;
             }
         }
     }

@@ -489,7 +489,7 @@ public class LevelMap : Singlet<LevelMap> {
 
 		Transform levelMapPoint = levelMapPoints[levelMapPointIndex].point;
 		// Layer 5 is Unity's built-in UI layer, which the button raycasts use.
-		levelMapPoint.gameObject.layer = 5;
+		levelMapPoint.gameObject.layer = Layers.UI;
 		GameObject pointContainer = levelMapPoint.gameObject;
 		
 		SphereCollider buttonCollider = pointContainer.AddComponent<SphereCollider>();

@@ -80,7 +80,7 @@ public class ScoreMultiplierDisplay : MonoBehaviour
             if (thisFX != null)
             {
                 // Layer 5 is Unity's built-in UI layer, so the effect draws with the UI camera.
-                thisFX.layer = 5;
+                thisFX.layer = Layers.UI;
             }
         }
     }

@@ -65,7 +65,7 @@ public class ScreenCapture : Singlet<ScreenCapture>
                 return;
             }
             imagePlane = Utils.CreateQuad(width, height);
-            imagePlane.layer = 5;
+            imagePlane.layer = Layers.UI;
             imagePlaneTrans = imagePlane.transform;
             imagePlaneTrans.parent = uiCam.transform;
             imagePlane.GetComponent<Renderer>().sharedMaterial = material;

@@ -89,7 +89,7 @@ public class StarCountDisplay : MonoBehaviour {
 		fxGo = Instantiate (Resources.Load ("FX/starSplashFX"), t.position, t.rotation) as GameObject;
 
 		if (fxGo != null)
-			fxGo.layer = 5;
+			fxGo.layer = Layers.UI;
 	}
 
 	public void RefreshStringBuilder () {

@@ -358,7 +358,7 @@ public class UIReviveMenu : MonoBehaviour
         revivesHaveText.text = gameState.playerRevives.ToString();
         GameObject particleObj = (GameObject)Instantiate( Resources.Load( "FX/starSplashFX" ), revivesHaveText.transform.position, revivesHaveText.transform.rotation );
         // Layer 5 is Unity's built-in UI layer, so the UI camera renders the splash.
-        particleObj.layer = 5;
+        particleObj.layer = Layers.UI;
         // Destroyed 0.1 s after one particle cycle, so the effect is not cut off at its end.
         Destroy( particleObj, particleObj.GetComponent<ParticleSystem>().main.duration + 0.1f );
         MasterAudio.PlaySoundAndForget( "fanFare", 1f, null, 0f, "fanFare1" );

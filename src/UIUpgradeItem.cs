@@ -174,7 +174,7 @@ public class UIUpgradeItem : UIStoreItem
 			return;
 		}
 		GameObject starFX = (GameObject) GameObject.Instantiate( Resources.Load( "FX/starSplashFX" ) );
-		starFX.layer = 5;
+		starFX.layer = Layers.UI;
 
 		Transform starFXTran = starFX.transform;
 		
