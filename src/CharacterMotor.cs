@@ -3216,7 +3216,7 @@ public class CharacterMotor : MonoBehaviour
     {
         if(currentLane == 0)
         {
-            if((int)lookLane == 0)
+            if(lookLane == Lane.Center)
             {
                 if(UnityEngine.Random.Range(0, 2) == 1)
                 {

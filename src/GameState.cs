@@ -180,7 +180,7 @@ public class GameState : Singlet<GameState>
 
 			playStats = new PlayStatsSecure();
 
-			if (PreviewLabs.PlayerPrefs.GetInt("lastGameFlowAction") == 3)
+			if (PreviewLabs.PlayerPrefs.GetInt("lastGameFlowAction") == (int)GameFlowAction.Replay)
 				playStats.replays = Convert.ToUInt16(PreviewLabs.PlayerPrefs.GetInt("levelReplayCount", 0) + 1);
 
 			PreviewLabs.PlayerPrefs.SetInt("levelReplayCount", playStats.replays);

@@ -37,13 +37,13 @@ public class MenuMusicManager : MonoBehaviour {
 					if (PlayerPrefs.GetBool("introPlayed", false)) startingTime = 18.0f;
 					else startingTime = 0.0f;
 					break;
-				case 1: 
+				case (int)LoadMenuFrom.ExitLevel: 
 					startingTime = 18.0f;
 					break;
-				case 2:
+				case (int)LoadMenuFrom.Level:
 					startingTime = 52.753f;
 					break;
-				case 3:
+				case (int)LoadMenuFrom.ReplayCompleted:
 					startingTime = 52.753f;
 					break;
 			}

@@ -433,16 +433,16 @@ public class PickupItemManager : WorldItemManager
     {
       itemsInRow = 0;
       
-      Lane temp = currentLane;
+      Lane leftLane = currentLane;
       
       currentLane = nextLane;
       
       // The next lane becomes the mirror of the one just left: the value 0 stays 0, and any other
       // lane flips sign.
-      if (temp == 0)
-        nextLane = temp;
+      if (leftLane == Lane.Center)
+        nextLane = leftLane;
       else
-        nextLane = (Lane)(-(int)temp);
+        nextLane = (Lane)(-(int)leftLane);
       
       pointSet = lastLoadedLevelModule.Points(currentLane, PathType.Generic);
       
