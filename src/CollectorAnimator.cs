@@ -228,7 +228,7 @@ public class CollectorAnimator : BreakableObstacle, IBumpable
 				{
 					if ((num > 0 && Singlet<LevelBuilder>.Instance.GetActiveLevelModule(num - 1).corner))
 					{
-						transform.Rotate(new Vector3(0f, (float)(-(float)obstacle.rotationOffset), 0f));
+						transform.Rotate(new Vector3(0f, -obstacle.rotationOffset, 0f));
 
 						obstacle.rotationOffset = 0;
 					}

@@ -79,7 +79,7 @@ public class FallingObjectSpawner : MonoBehaviour
 		{
 			// Pool size is roughly the prefab's share of items alive at once: rate 10, lifetime 1,
 			// weight 3 of 4 gives 7.
-			instancer.CreateObjectPool(prefabs[j].worldItem, (int)(emitRate * lifetime * (float)prefabs[j].weight / (float)totalPrefabWeight));
+			instancer.CreateObjectPool(prefabs[j].worldItem, (int)(emitRate * lifetime * prefabs[j].weight / totalPrefabWeight));
 			int k = 0;
 			while (k < prefabs[j].weight)
 			{

@@ -37,7 +37,7 @@ public class MultiLaserBeam : MonoBehaviour {
 		// There is one filler per gap, so laserCount-1 fillers; laserCount must be at least 1.
 		fillers = new Transform[laserCount-1];
 		for(int z = 0; z < laserCount; z++){
-			Vector3 myStart = start + (float)(z)*offset;
+			Vector3 myStart = start + z*offset;
 			lasers[z] = (Transform)Instantiate(laserBeam);
 			lasers[z].parent = transform;
 			lasers[z].localPosition = myStart;
@@ -51,7 +51,7 @@ public class MultiLaserBeam : MonoBehaviour {
 			for(int z = 0; z < laserCount-1; z++){
 				fillers[z] = (Transform)Instantiate(laserFiller);
 				fillers[z].parent = transform;
-				fillers[z].localPosition = start + (float)(z)*offset;
+				fillers[z].localPosition = start + z*offset;
 				fillers[z].localRotation = Quaternion.Euler(angle);
 			}
 		}

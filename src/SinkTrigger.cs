@@ -107,7 +107,7 @@ public class SinkTrigger : MonoBehaviour {
 			GameState.Instance.RemoveStar(rate);
 			for (int i = 0; i < newItems.Length; i++)
 			{
-				newItems[i].transform.Rotate(new Vector3(0,(float)Random.Range(0, 360),0));
+				newItems[i].transform.Rotate(new Vector3(0,Random.Range(0, 360),0));
 				
 				Animation anim = newItems[i].GetComponentInChildren<Animation>();
 				

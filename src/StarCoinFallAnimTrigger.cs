@@ -14,7 +14,7 @@ public class StarCoinFallAnimTrigger : MonoBehaviour
 	void Awake()
 	{
 		if (anim == null)
-			anim = (Animation) GetComponent<Animation>();
+			anim = GetComponent<Animation>();
 
 		// Emission is read only when a dust effect is assigned.
 		if (dustFX != null)

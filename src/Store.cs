@@ -590,7 +590,7 @@ public class Store : Singlet<Store>, IStoreListener
 
 	void RechargeStamina()
 	{
-		Singlet<StaminaManager>.Instance.SetPlayerStamina((int)Singlet<StaminaManager>.Instance.maxStamina);
+		Singlet<StaminaManager>.Instance.SetPlayerStamina(Singlet<StaminaManager>.Instance.maxStamina);
 	}
 
     public bool PayForProduct()

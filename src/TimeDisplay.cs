@@ -67,10 +67,10 @@ public class TimeDisplay : MonoBehaviour {
 				TimeSpan timeSpan = TimeSpan.FromSeconds(time);
 				// Minutes above 99 would index past two digits; only Minutes (0-59) is used, so
 				// hours are dropped.
-				timeChars[0] = Utils.numberChars[(int)timeSpan.Minutes / 10];
-				timeChars[1] = Utils.numberChars[(int)timeSpan.Minutes % 10];
-				timeChars[3] = Utils.numberChars[(int)timeSpan.Seconds / 10];
-				timeChars[4] = Utils.numberChars[(int)timeSpan.Seconds % 10];
+				timeChars[0] = Utils.numberChars[timeSpan.Minutes / 10];
+				timeChars[1] = Utils.numberChars[timeSpan.Minutes % 10];
+				timeChars[3] = Utils.numberChars[timeSpan.Seconds / 10];
+				timeChars[4] = Utils.numberChars[timeSpan.Seconds % 10];
 				
 				display.text = new string(timeChars);
 			

@@ -291,7 +291,7 @@ public class UIReviveMenu : MonoBehaviour
             Dictionary<string, object> eventParams = new Dictionary<string, object>();
             eventParams.Add( AppEventParameterName.ContentType, "RewardVideo" );
             eventParams.Add( AppEventParameterName.Level, gameState.activeLevel );
-            Singlet<FBManager>.Instance.LogAppEvent( AppEventName.ViewedContent, (float)1.0f, eventParams );
+            Singlet<FBManager>.Instance.LogAppEvent( AppEventName.ViewedContent, 1.0f, eventParams );
         }
     }
 

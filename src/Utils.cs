@@ -141,7 +141,7 @@ public static class Utils {
         for (int i = 0; i < pixels.Length; i++) { 
 			// Pixels fill row by row from the bottom: i % targetWidth is the column, i /
 			// targetWidth the row.
-			pixels [i] = source.GetPixelBilinear (incX * ((float) i % targetWidth), incY * ((float) Mathf.Floor (i / targetWidth))); 
+			pixels [i] = source.GetPixelBilinear (incX * ((float) i % targetWidth), incY * Mathf.Floor (i / targetWidth)); 
         } 
         result.SetPixels (pixels, 0); 
         result.Apply (); 
