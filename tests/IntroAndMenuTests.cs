@@ -29,7 +29,7 @@ public class IntroAndMenuTests : GameTest
 
     // ---- job 2: the intro ----
 
-    void AddIntro()
+    void AddIntro(bool withTransition = true)
     {
         Engine.SceneBuilders["Intro"] = () =>
         {
@@ -47,7 +47,7 @@ public class IntroAndMenuTests : GameTest
             mask.cover = new GameObject("cover");
             mask.mask = new GameObject("mask");
             mask.duration = 0.5f;
-            intro.cameraTransition = mask;
+            intro.cameraTransition = withTransition ? mask : null;
         };
     }
 
@@ -75,6 +75,17 @@ public class IntroAndMenuTests : GameTest
         Assert.NotEqual("Menu", SceneManager.GetActiveScene().name); // taps count only after 2 s
 
         Engine.Run(1.5f);
+        Input.SetTouches(new Touch());
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 3f));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void ASkipWithoutACameraTransitionStillLoadsTheMenu()
+    {
+        AddIntro(false);
+        StartGame();
+        Engine.Run(2.5f);
         Input.SetTouches(new Touch());
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 3f));
         Assert.Empty(Engine.ExceptionsLogged);
@@ -315,6 +326,21 @@ public class IntroAndMenuTests : GameTest
             Assert.Empty(Engine.ExceptionsLogged);
         }
         finally { server.Close(); }
+    }
+
+    [Fact]
+    public void BackFromALevelAfterManyReplaysWithoutRevivesSuggestsBuyingSome()
+    {
+        PreviewLabs.PlayerPrefs.SetInt("toMenuFrom", (int)LoadMenuFrom.Level);
+        PreviewLabs.PlayerPrefs.SetInt("levelReplayCount", 5);
+        PreviewLabs.PlayerPrefs.SetInt("playerRevives", 0);
+        PreviewLabs.PlayerPrefs.SetInt("ratePopUpLevel", 1); // the rate prompt waits for a level not yet completed
+        BuildMenu(AddDialogTemplate);
+        Engine.Run(1.5f);
+
+        Assert.True(DialogWindowManager.isDialogWindowOpen);
+        Assert.Equal("Get more revives?", DialogWindowManager.windows[0].text.text);
+        Assert.Empty(Engine.ExceptionsLogged);
     }
 
     // ---- job 10: character level-up ----
