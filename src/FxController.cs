@@ -34,7 +34,7 @@ public class FxController : MonoBehaviour {
 			for (int i = 0; i < particleSystems.Length; i++) {
 				// The multiplier is reset to the constant rate recorded in Awake, since StoppingFX
 				// zeroed it.
-				em [i].rateOverTimeMultiplier = 1f * rateConstants [i];
+				em [i].rateOverTimeMultiplier = rateConstants [i];
 				if(autoDeactivate)
 					Invoke ("StopFX", particleSystems [0].main.duration);
 			}

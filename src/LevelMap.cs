@@ -103,7 +103,7 @@ public class LevelMap : Singlet<LevelMap> {
         //get the highest level id
         lastCompletedLevelID = (int)Singlet<GameState>.Instance.lastCompletedLevelID;
 		highestCompletedLevelID = (int)Singlet<GameState>.Instance.highestCompletedLevelID;
-        moveToNextLevel = ( (int)Singlet<GameState>.Instance.levelCompleted == 1 && lastCompletedLevelID == highestCompletedLevelID ) ? true : false; 
+        moveToNextLevel = ( (int)Singlet<GameState>.Instance.levelCompleted == 1 && lastCompletedLevelID == highestCompletedLevelID ); 
 
         objectivesCompleted = Singlet<GameState>.Instance.GetCompletedObjectivesCount();
 		

@@ -143,8 +143,7 @@ public class UIImageDeformer : BaseMeshEffect
 	
 	protected float GetNormalizedValue(float val, float startVal, float length)
 	{
-		float res = (val - startVal) / length;
-		return res;
+		return (val - startVal) / length;
 	}
 	
 	protected Vector3 GetNormalizedVector(Vector3 point, Vector3 startPoint, Vector3 distance)

@@ -101,8 +101,7 @@ public static class Utils {
 		if (easeType == EaseType.Peak) {
 			
 			float t2 = 2 * t - 1;
-			float s = 1 - (t2 * t2);
-			return s;
+			return 1 - (t2 * t2);
 		}
 		
 		return t;

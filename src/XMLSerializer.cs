@@ -34,8 +34,7 @@ public class XMLSerializer
 		
 		using (MemoryStream stream = new MemoryStream(serializedObject))
 		using (XmlReader reader = XmlReader.Create(stream, settings)) {
-			T result = (T)serializer.Deserialize(reader);
-		   return result;
+			return (T)serializer.Deserialize(reader);
 		}
 	}
 	
