@@ -11,7 +11,7 @@ using TouchScript.Gestures;
 using Xunit;
 using static MenuScene;
 
-/// <summary>Area B, jobs 2 to 11: the intro, the level map and the menu, built as their scenes would hold them.</summary>
+/// <summary>The intro, the level map and the menu, built as their scenes would hold them.</summary>
 public class IntroAndMenuTests : GameTest
 {
     readonly MenuScene scene;
@@ -27,7 +27,7 @@ public class IntroAndMenuTests : GameTest
 
     void BuildMenu(Action more = null) { scene.Build(more); }
 
-    // ---- job 2: the intro ----
+    // ---- the intro ----
 
     void AddIntro(bool withTransition = true)
     {
@@ -91,7 +91,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 3: the level map ----
+    // ---- the level map ----
 
     [Fact]
     public void MapMarksCompletedAndActiveLevelsAndTheirStars()
@@ -138,7 +138,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 4: pick a level ----
+    // ---- pick a level ----
 
     [Fact]
     public void TappingALevelShowsItsObjectives()
@@ -157,7 +157,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 5: choose a character ----
+    // ---- choose a character ----
 
     void AddCharacters()
     {
@@ -210,7 +210,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 6: options ----
+    // ---- options ----
 
     [Fact]
     public void OptionsMuteAndUnmuteSoundAndMusic()
@@ -251,7 +251,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 7: language ----
+    // ---- language ----
 
     [Fact]
     public void ChoosingALanguageRestartsInItsStrings()
@@ -270,7 +270,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Equal("确定", GameStrings.Get("OK"));
     }
 
-    // ---- job 8: dialogs ----
+    // ---- dialogs ----
 
     [Fact]
     public void QueuedDialogsOpenInTurnAndReturnTheChosenResult()
@@ -294,7 +294,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 9: rate the game ----
+    // ---- rate the game ----
 
     [Fact]
     public void RatePromptAfterAnInternetCheckOpensTheStorePage()
@@ -343,7 +343,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 10: character level-up ----
+    // ---- character level-up ----
 
     [Fact]
     public void LevelUpRunsWhenItsDisplayEnds()
@@ -372,7 +372,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 11: tips and version ----
+    // ---- tips and version ----
 
     [Fact]
     public void TipAndVersionDisplaysShowTheirData()

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Area D3: the end of a level (job 27: objectives met, next level, stats saved) and the run's rules.</summary>
+/// <summary>The end of a level (objectives met, next level, stats saved) and the run's rules.</summary>
 public class LevelEndAndRulesTests : GameTest
 {
     public LevelEndAndRulesTests()

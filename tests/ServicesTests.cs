@@ -12,7 +12,7 @@ using UnityEngine.UI;
 using Xunit;
 using PlayerPrefs = PreviewLabs.PlayerPrefs;
 
-/// <summary>Area F, jobs 35 to 42: game services, saves, ads, Facebook, push, content updates, capture, Twitter.</summary>
+/// <summary>Game services, saves, ads, Facebook, push, content updates, capture, Twitter.</summary>
 public class ServicesTests : GameTest
 {
     // The menu scene's GameState (mainMenuActive is set in the scene before it wakes).

@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 1: the start, from IntroLoader to the Intro scene, and the database and strings it rests on.</summary>
+/// <summary>The start, from IntroLoader to the Intro scene, and the database and strings it rests on.</summary>
 public class StartTests : GameTest
 {
 

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using Prefs = PreviewLabs.PlayerPrefs;
 
-/// <summary>Jobs 12 to 19: the shop, buying, upgrades, unlocks, real money, the daily prize, stamina, promo codes.</summary>
+/// <summary>The shop, buying, upgrades, unlocks, real money, the daily prize, stamina, promo codes.</summary>
 public class StoreTests : GameTest
 {
     StoreMenu shop;
@@ -136,7 +136,7 @@ public class StoreTests : GameTest
         return shield.GetDuration();
     }
 
-    // ---- the jobs ----
+    // ---- tests ----
 
     [Fact]
     public void ShopOpensFromTheMenuButtonAndListsUpgradesProductsAndPowerups()

@@ -1,5 +1,5 @@
 -- The game's database, built into StreamingAssets/data.dat (GameParameters.dbName) at build time.
--- Schema as the game's SQL reads it, and the fewest rows a fresh install and the jobs need.
+-- Schema as the game's SQL reads it, and the fewest rows a fresh install and the game's features need.
 PRAGMA user_version = 1;
 
 CREATE TABLE Strings (key TEXT PRIMARY KEY NOT NULL, en TEXT NOT NULL, zh_Hans TEXT NOT NULL);
