@@ -829,8 +829,8 @@ public class GameState : Singlet<GameState>
 		if (!speedMeterActive)
 			yield break;
 		
-		int og = starStreak;
-		float factor = 1f / starStreakDepleteTime * og;
+		int startStreak = starStreak;
+		float factor = 1f / starStreakDepleteTime * startStreak;
 		
 		float timeElapsed = 0f;
 		starStreakDepleting = true;
@@ -838,7 +838,7 @@ public class GameState : Singlet<GameState>
 		while (timeElapsed < starStreakDepleteTime)
 		{
 			timeElapsed += Time.deltaTime;
-			starStreak = og - Mathf.CeilToInt(timeElapsed * factor);
+			starStreak = startStreak - Mathf.CeilToInt(timeElapsed * factor);
 
 			yield return null;
 		}

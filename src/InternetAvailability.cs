@@ -67,26 +67,26 @@ public class InternetAvailability : Singlet<InternetAvailability> {
 			return;
 		}
 
-		bool pon = false;
+		bool reachable = false;
 
 		switch(Application.internetReachability) {
 		case NetworkReachability.ReachableViaCarrierDataNetwork:
-			pon = allowCarrierDataNetwork;
+			reachable = allowCarrierDataNetwork;
 			break;
 		case NetworkReachability.ReachableViaLocalAreaNetwork:
-			pon = true;
+			reachable = true;
 			break;
 		default:
-			pon = false;
+			reachable = false;
 			break;
 		}
-		if( Debug.isDebugBuild ) Debug.Log( "Internet reachability - "+Application.internetReachability+" "+pon );
+		if( Debug.isDebugBuild ) Debug.Log( "Internet reachability - "+Application.internetReachability+" "+reachable );
 
-		if(pon) {
+		if(reachable) {
 			if( Debug.isDebugBuild ) Debug.Log("Entering CheckByWWW - checking: "+checking );
 			StartCoroutine( CheckByWWW() );
 		} else {
-			ReportBackAvailability(pon);
+			ReportBackAvailability(reachable);
 		}
 	}
 
