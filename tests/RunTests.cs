@@ -424,6 +424,30 @@ public class RunTests : GameTest
         }
         Assert.Empty(Engine.ExceptionsLogged);
     }
+
+    [Fact]
+    public void EveryOtherModuleGetsAPropEvenWhenSeveralLoadAtOnce()
+    {
+        PropManager props = null;
+        Engine.SceneBuilders[Level.Scene] = () =>
+        {
+            BuildTrack();
+            props = Object.FindObjectOfType<PropManager>();
+            props.everyNthModuleMin = props.everyNthModuleMax = 2;
+            // Seven modules on screen instead of four: three more load in the same frame as the sixth.
+            Object.FindObjectOfType<GameManager>().gameEventTriggers = new List<GameEventTrigger>
+            {
+                Trigger(GameTriggerType.ModuleIndex, "5", GameEventType.SetModulesOnScreen, "7"),
+            };
+        };
+        Level.StartRunning();
+        LevelBuilder builder = Level.Builder;
+        Assert.True(Engine.RunUntil(() => builder.modulesLoaded == 9 && props.moduleQueue.Count == 0, 10f), "the modules were not loaded together");
+
+        List<LevelModule> together = builder.activeModules.GetRange(builder.activeModules.Count - 4, 4);
+        Assert.Equal(2, together.FindAll(m => props.itemParents.Contains(m.transform)).Count);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
     static void Touch(Component item)
     {
         item.gameObject.SendMessage("OnTriggerEnter", Level.Motor.GetComponent<CharacterController>());
@@ -668,6 +692,30 @@ public class RunTests : GameTest
         // The replayed run's stats are saved as level 1's.
         Assert.Equal(1, PlayerPrefsSerializer.Load<PlayStats>("bestPlayStats").levelID);
         Assert.Equal(1, PlayerPrefsSerializer.Load<PlayerStats>("lifePlayStats").lastLevelPlayed);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void AReplayAfterADeathKeepsThePauseButtonWorking()
+    {
+        UIButton pause = null;
+        Engine.SceneBuilders[Level.Scene] = () =>
+        {
+            Level.Build();
+            BuildReviveMenu();
+            pause = GestureButton<UIPauseButton>(Object.FindObjectOfType<GameUIManager>().gameMenu, "pause");
+        };
+        Level.StartRunning();
+        GameUIManager menus = Object.FindObjectOfType<GameUIManager>();
+        Level.Motor.PlayerDead("test");
+        Assert.True(Engine.RunUntil(() => menus.replayMenu.activeSelf, 10f), "no replay menu");
+        Tap(menus.replayMenu, "replay");
+        Level.StartRunning(false);
+
+        // Touches reach a button through its collider, which the death switched off.
+        Assert.True(pause.GetComponent<Collider>().enabled, "the pause button's collider stayed off");
+        Press(pause);
+        Assert.True(Level.State.gamePaused);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 }
