@@ -286,6 +286,30 @@ public class AreaEModesTests : GameTest
         Assert.False(motor.animator.GetBool(HashIDs.roll));
         Assert.Empty(Engine.ExceptionsLogged);
     }
+
+    [Fact]
+    public void AShieldRunningOutAfterAFinishedRollDoesNotMakeThePlayerJump()
+    {
+        Level();
+        gameState.playMusic = false;
+        Post("OnGameStart");
+        motor.state.running = true;
+        // Real ground, so a jump shows as height above it.
+        CharacterController.GroundHeight = 0f;
+        Engine.RunUntil(() => motor.controller.isGrounded, 5f);
+        motor.powerUpper.Activate(ItemType.Shield, 2f);
+
+        RollTrigger roll = Add<RollTrigger>(r => { r.theWallCollider = new GameObject("wall").AddComponent<BoxCollider>(); r.target = new[] { Point(0f, 3f) }; });
+        Touch(roll, "OnTriggerStay");
+        Post("OnSwipeUp");
+        motor.animator.Play("roll");
+        Engine.RunUntil(() => !motor.tweenManager.tweening, 3f);
+        Assert.False(roll.theWallCollider.enabled || motor.animator.GetBool(HashIDs.roll));
+
+        Assert.False(Engine.RunUntil(() => motor.transform.position.y > 0f, 3f), "the player jumped as the shield ran out");
+        Assert.False(motor.powerUpper.IsPowerActive(ItemType.Shield));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
     PushOutTrigger PushOut(PushOutType type, bool onlyWhenPoweredup = false)
     {
         PushOutTrigger push = Trigger<PushOutTrigger>("pushOut");
@@ -488,6 +512,15 @@ public class AreaEModesTests : GameTest
         motor.OnModuleCrossed();
         Assert.False(gameState.mirrorControls);
         Assert.True(stretch.isComplete);
+
+        // A replay before the module past the stretch has loaded starts the stretch over.
+        Post("OnReplayStart");
+        builder.OnFirstModulesLoaded();
+        Module();
+        builder.OnModuleLoaded(builder.activeModules[0]);
+        for (motor.modulesCrossed = 2; motor.modulesCrossed <= 4; motor.modulesCrossed++)
+            motor.OnModuleCrossed();
+        Assert.True(gameState.mirrorControls && stretch.isStarted);
         Assert.Empty(Engine.ExceptionsLogged);
     }
     [Fact]
@@ -579,8 +612,14 @@ public class AreaEModesTests : GameTest
             { playlistName = n, MusicSettings = songs.Select(c => new MusicSetting { alias = c, clip = Resources.Load<AudioClip>("Music/" + c) }).ToList() })));
         PlaylistController music = Add<PlaylistController>(c => c.name = "MusicPlaylistController");
         PlaylistController themeMusic = Add<PlaylistController>(c => c.startPlaylistName = "theme");
-        Add<ThemeManager>(t => { t.themeIndex = 0; t.musicController = themeMusic; t.themes = new[] { new Theme
-            { music = new[] { new MusicClipInfo { clipName = "SGGP1v3" } }, ambient = new MusicClipInfo(), allowedPropItems = new WorldItem[0] } }; });
+        // The theme leaves the sky to chance (skyIndex -1) and turns on the level's lightning.
+        SkyAndFogManager sky = Add<SkyAndFogManager>(s => s.skyAndFog.Add(new SkyAndFog { skyBox = new GameObject("sky").transform }));
+        LightRayManager rays = Add<LightRayManager>(null);
+        LightningAnimator lightning = new GameObject("lightning").AddComponent<LightningAnimator>();
+        lightning.enabled = false;
+        Add<ThemeManager>(t => { t.themeIndex = 0; t.musicController = themeMusic; t.skyAndFogManager = sky; t.lightRayManager = rays; t.lightningManager = lightning; t.themes = new[] { new Theme
+            { music = new[] { new MusicClipInfo { clipName = "SGGP1v3" } }, ambient = new MusicClipInfo(), allowedPropItems = new WorldItem[0], lightningEnabled = true, frequencyMinMax = new Vector2(5f, 10f) } }; });
+        Assert.True(lightning.enabled && lightning.lightningActive);
         Add<BundledMusicManager>(b => b.audioClips = new[] { new MusicClipInfo { clipName = "SGGP1IntroLoop" } });
         Engine.Step();
         Assert.Equal(new[] { "SGGP1v3", "SGGP1IntroLoop", "SGGP1v3", "SGLevelComplete2" }, MasterAudio.GrabPlaylist("theme").MusicSettings.Select(m => m.alias));
