@@ -270,7 +270,7 @@ public class RunTests : GameTest
         Singlet<MenuUIManager>.Instance.StartLevel(Level.Scene);
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == Level.Scene, 10f), "the level scene was not loaded");
         Assert.Equal(Level.Scene, Engine.LoadedScenes[Engine.LoadedScenes.Count - 1]);
-        // The menu's level map is not built here (area B): StartLevel's Singlet LevelMap fails in its Start.
+        // The menu's level map is not built here (IntroAndMenuTests builds it): StartLevel's Singlet LevelMap fails in its Start.
         Engine.ExceptionsLogged.Clear();
         Level.StartRunning(false);
 

@@ -3,8 +3,8 @@ using DarkTonic.MasterAudio;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Area E: special moves, shooting, surprise wheel, modes, struggle, tutorials, themes and music.</summary>
-public class AreaEModesTests : GameTest
+/// <summary>Special moves, shooting, surprise wheel, modes, struggle, tutorials, themes and music.</summary>
+public class MovesAndModesTests : GameTest
 {
     GameState gameState;
     CharacterMotor motor;
