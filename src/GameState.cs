@@ -180,7 +180,7 @@ public class GameState : Singlet<GameState>
 
 			playStats = new PlayStatsSecure();
 
-			if (PreviewLabs.PlayerPrefs.GetInt("lastGameFlowAction") == 3)
+			if (PreviewLabs.PlayerPrefs.GetInt("lastGameFlowAction") == (int)GameFlowAction.Replay)
 				playStats.replays = Convert.ToUInt16(PreviewLabs.PlayerPrefs.GetInt("levelReplayCount", 0) + 1);
 
 			PreviewLabs.PlayerPrefs.SetInt("levelReplayCount", playStats.replays);
@@ -206,14 +206,17 @@ public class GameState : Singlet<GameState>
 				playerRevives = 20;
 			}
 
-			PreviewLabs.PlayerPrefs.SetInt("levelReplayCount", 0);
 			if (PreviewLabs.PlayerPrefs.GetInt("toMenuFrom") == 0)
 			{
 				// Clear out the saved game flag if this is a new save.
 				PreviewLabs.PlayerPrefs.SetBool("hasCheckedSavedGame", false);
 			}
 			else
+			{
+				playStats = new PlayStatsSecure();
 				playStats.replays = Convert.ToUInt16(PreviewLabs.PlayerPrefs.GetInt("levelReplayCount", 0));
+			}
+			PreviewLabs.PlayerPrefs.SetInt("levelReplayCount", 0);
 		}
 	}
 
@@ -826,8 +829,8 @@ public class GameState : Singlet<GameState>
 		if (!speedMeterActive)
 			yield break;
 		
-		int og = starStreak;
-		float factor = 1f / starStreakDepleteTime * og;
+		int startStreak = starStreak;
+		float factor = 1f / starStreakDepleteTime * startStreak;
 		
 		float timeElapsed = 0f;
 		starStreakDepleting = true;
@@ -835,7 +838,7 @@ public class GameState : Singlet<GameState>
 		while (timeElapsed < starStreakDepleteTime)
 		{
 			timeElapsed += Time.deltaTime;
-			starStreak = og - Mathf.CeilToInt(timeElapsed * factor);
+			starStreak = startStreak - Mathf.CeilToInt(timeElapsed * factor);
 
 			yield return null;
 		}
@@ -2139,6 +2142,13 @@ public class GameState : Singlet<GameState>
 	/// <param name="paused">If set to <c>true</c> paused.</param>
 	private void OnApplicationPause(bool paused)
 	{
+		if (gamePaused && paused)
+		{
+			//close the DB to prevent corruption
+			SqlUtils.CloseDB(false);
+			PreviewLabs.PlayerPrefs.Flush();
+		}
+
 		if (!gamePaused)
 		{
 			if (!paused)
@@ -2154,7 +2164,7 @@ public class GameState : Singlet<GameState>
 				
 				if (parameters.useStamina && parameters.notifyWhenStaminaFull && !staminaM.hasStamina)
 				{
-					PushNotificationManager.ScheduleLocalNotification("STAMINAFULL" + UnityEngine.Random.Range(1,5), new DateTime(staminaM.GetRemainingTimeToFull()).Second + 10, new int[] { 1, 2, 3 });
+					PushNotificationManager.ScheduleLocalNotification("STAMINAFULL" + UnityEngine.Random.Range(1,5), (int) TimeSpan.FromTicks(staminaM.GetRemainingTimeToFull()).TotalSeconds + 10, new int[] { 1, 2, 3 });
 				}
 				
 				if(mainMenuActive)

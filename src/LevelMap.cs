@@ -103,7 +103,7 @@ public class LevelMap : Singlet<LevelMap> {
         //get the highest level id
         lastCompletedLevelID = (int)Singlet<GameState>.Instance.lastCompletedLevelID;
 		highestCompletedLevelID = (int)Singlet<GameState>.Instance.highestCompletedLevelID;
-        moveToNextLevel = ( (int)Singlet<GameState>.Instance.levelCompleted == 1 && lastCompletedLevelID == highestCompletedLevelID ) ? true : false; 
+        moveToNextLevel = ( (int)Singlet<GameState>.Instance.levelCompleted == 1 && lastCompletedLevelID == highestCompletedLevelID ); 
 
         objectivesCompleted = Singlet<GameState>.Instance.GetCompletedObjectivesCount();
 		
@@ -285,6 +285,7 @@ public class LevelMap : Singlet<LevelMap> {
 							if( moveToNextLevel == true || switchConstellations == true ) {
 								for ( int o = 0; o < levelObjectives; o++ ) {
 									lastLevelMapPoint.objectives[o] = Instantiate( animatedStar, new Vector3( objectivesPos.x + ( o * starSpacing.x ), objectivesPos.y, objectivesPos.z - 2f ), Quaternion.identity ) as Transform;
+									lastLevelMapPoint.objectives[o].localScale *= starScale;
 									lastLevelMapPoint.objectives[o].SetParent( transform, true );
 									lastLevelMapPoint.objectives[o].gameObject.SetActive( false );
 								}
@@ -488,7 +489,7 @@ public class LevelMap : Singlet<LevelMap> {
 
 		Transform levelMapPoint = levelMapPoints[levelMapPointIndex].point;
 		// Layer 5 is Unity's built-in UI layer, which the button raycasts use.
-		levelMapPoint.gameObject.layer = 5;
+		levelMapPoint.gameObject.layer = Layers.UI;
 		GameObject pointContainer = levelMapPoint.gameObject;
 		
 		SphereCollider buttonCollider = pointContainer.AddComponent<SphereCollider>();

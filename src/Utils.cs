@@ -101,8 +101,7 @@ public static class Utils {
 		if (easeType == EaseType.Peak) {
 			
 			float t2 = 2 * t - 1;
-			float s = 1 - (t2 * t2);
-			return s;
+			return 1 - (t2 * t2);
 		}
 		
 		return t;
@@ -141,7 +140,7 @@ public static class Utils {
         for (int i = 0; i < pixels.Length; i++) { 
 			// Pixels fill row by row from the bottom: i % targetWidth is the column, i /
 			// targetWidth the row.
-			pixels [i] = source.GetPixelBilinear (incX * ((float) i % targetWidth), incY * ((float) Mathf.Floor (i / targetWidth))); 
+			pixels [i] = source.GetPixelBilinear (incX * ((float) i % targetWidth), incY * Mathf.Floor (i / targetWidth)); 
         } 
         result.SetPixels (pixels, 0); 
         result.Apply (); 
@@ -247,7 +246,7 @@ public static class Utils {
 		Vector3[] normals = new Vector3[vertices.Length];
 		
 		for (int i = 0; i < normals.Length; i++) {
-			normals[i] = Vector3.forward;
+			normals[i] = Vector3.back;
 		}
 		
 		mesh.vertices = vertices;

@@ -11,7 +11,7 @@ using TouchScript.Gestures;
 using Xunit;
 using static MenuScene;
 
-/// <summary>Area B, jobs 2 to 11: the intro, the level map and the menu, built as their scenes would hold them.</summary>
+/// <summary>The intro, the level map and the menu, built as their scenes would hold them.</summary>
 public class IntroAndMenuTests : GameTest
 {
     readonly MenuScene scene;
@@ -27,9 +27,9 @@ public class IntroAndMenuTests : GameTest
 
     void BuildMenu(Action more = null) { scene.Build(more); }
 
-    // ---- job 2: the intro ----
+    // ---- the intro ----
 
-    void AddIntro()
+    void AddIntro(bool withTransition = true)
     {
         Engine.SceneBuilders["Intro"] = () =>
         {
@@ -47,7 +47,7 @@ public class IntroAndMenuTests : GameTest
             mask.cover = new GameObject("cover");
             mask.mask = new GameObject("mask");
             mask.duration = 0.5f;
-            intro.cameraTransition = mask;
+            intro.cameraTransition = withTransition ? mask : null;
         };
     }
 
@@ -80,7 +80,18 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 3: the level map ----
+    [Fact]
+    public void ASkipWithoutACameraTransitionStillLoadsTheMenu()
+    {
+        AddIntro(false);
+        StartGame();
+        Engine.Run(2.5f);
+        Input.SetTouches(new Touch());
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Menu", 3f));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- the level map ----
 
     [Fact]
     public void MapMarksCompletedAndActiveLevelsAndTheirStars()
@@ -127,7 +138,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 4: pick a level ----
+    // ---- pick a level ----
 
     [Fact]
     public void TappingALevelShowsItsObjectives()
@@ -146,7 +157,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 5: choose a character ----
+    // ---- choose a character ----
 
     void AddCharacters()
     {
@@ -199,7 +210,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 6: options ----
+    // ---- options ----
 
     [Fact]
     public void OptionsMuteAndUnmuteSoundAndMusic()
@@ -240,7 +251,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 7: language ----
+    // ---- language ----
 
     [Fact]
     public void ChoosingALanguageRestartsInItsStrings()
@@ -259,7 +270,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Equal("确定", GameStrings.Get("OK"));
     }
 
-    // ---- job 8: dialogs ----
+    // ---- dialogs ----
 
     [Fact]
     public void QueuedDialogsOpenInTurnAndReturnTheChosenResult()
@@ -283,7 +294,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 9: rate the game ----
+    // ---- rate the game ----
 
     [Fact]
     public void RatePromptAfterAnInternetCheckOpensTheStorePage()
@@ -317,7 +328,22 @@ public class IntroAndMenuTests : GameTest
         finally { server.Close(); }
     }
 
-    // ---- job 10: character level-up ----
+    [Fact]
+    public void BackFromALevelAfterManyReplaysWithoutRevivesSuggestsBuyingSome()
+    {
+        PreviewLabs.PlayerPrefs.SetInt("toMenuFrom", (int)LoadMenuFrom.Level);
+        PreviewLabs.PlayerPrefs.SetInt("levelReplayCount", 5);
+        PreviewLabs.PlayerPrefs.SetInt("playerRevives", 0);
+        PreviewLabs.PlayerPrefs.SetInt("ratePopUpLevel", 1); // the rate prompt waits for a level not yet completed
+        BuildMenu(AddDialogTemplate);
+        Engine.Run(1.5f);
+
+        Assert.True(DialogWindowManager.isDialogWindowOpen);
+        Assert.Equal("Get more revives?", DialogWindowManager.windows[0].text.text);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    // ---- character level-up ----
 
     [Fact]
     public void LevelUpRunsWhenItsDisplayEnds()
@@ -346,7 +372,7 @@ public class IntroAndMenuTests : GameTest
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
-    // ---- job 11: tips and version ----
+    // ---- tips and version ----
 
     [Fact]
     public void TipAndVersionDisplaysShowTheirData()

@@ -270,7 +270,7 @@ public class RunTests : GameTest
         Singlet<MenuUIManager>.Instance.StartLevel(Level.Scene);
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == Level.Scene, 10f), "the level scene was not loaded");
         Assert.Equal(Level.Scene, Engine.LoadedScenes[Engine.LoadedScenes.Count - 1]);
-        // The menu's level map is not built here (area B): StartLevel's Singlet LevelMap fails in its Start.
+        // The menu's level map is not built here (IntroAndMenuTests builds it): StartLevel's Singlet LevelMap fails in its Start.
         Engine.ExceptionsLogged.Clear();
         Level.StartRunning(false);
 
@@ -422,6 +422,30 @@ public class RunTests : GameTest
             // Items of modules already passed were taken back with their module.
             Assert.All(manager.itemParents, p => Assert.True(p.gameObject.activeSelf, manager.name + " kept an item of an unloaded module"));
         }
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void EveryOtherModuleGetsAPropEvenWhenSeveralLoadAtOnce()
+    {
+        PropManager props = null;
+        Engine.SceneBuilders[Level.Scene] = () =>
+        {
+            BuildTrack();
+            props = Object.FindObjectOfType<PropManager>();
+            props.everyNthModuleMin = props.everyNthModuleMax = 2;
+            // Seven modules on screen instead of four: three more load in the same frame as the sixth.
+            Object.FindObjectOfType<GameManager>().gameEventTriggers = new List<GameEventTrigger>
+            {
+                Trigger(GameTriggerType.ModuleIndex, "5", GameEventType.SetModulesOnScreen, "7"),
+            };
+        };
+        Level.StartRunning();
+        LevelBuilder builder = Level.Builder;
+        Assert.True(Engine.RunUntil(() => builder.modulesLoaded == 9 && props.moduleQueue.Count == 0, 10f), "the modules were not loaded together");
+
+        List<LevelModule> together = builder.activeModules.GetRange(builder.activeModules.Count - 4, 4);
+        Assert.Equal(2, together.FindAll(m => props.itemParents.Contains(m.transform)).Count);
         Assert.Empty(Engine.ExceptionsLogged);
     }
     static void Touch(Component item)
@@ -668,6 +692,30 @@ public class RunTests : GameTest
         // The replayed run's stats are saved as level 1's.
         Assert.Equal(1, PlayerPrefsSerializer.Load<PlayStats>("bestPlayStats").levelID);
         Assert.Equal(1, PlayerPrefsSerializer.Load<PlayerStats>("lifePlayStats").lastLevelPlayed);
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void AReplayAfterADeathKeepsThePauseButtonWorking()
+    {
+        UIButton pause = null;
+        Engine.SceneBuilders[Level.Scene] = () =>
+        {
+            Level.Build();
+            BuildReviveMenu();
+            pause = GestureButton<UIPauseButton>(Object.FindObjectOfType<GameUIManager>().gameMenu, "pause");
+        };
+        Level.StartRunning();
+        GameUIManager menus = Object.FindObjectOfType<GameUIManager>();
+        Level.Motor.PlayerDead("test");
+        Assert.True(Engine.RunUntil(() => menus.replayMenu.activeSelf, 10f), "no replay menu");
+        Tap(menus.replayMenu, "replay");
+        Level.StartRunning(false);
+
+        // Touches reach a button through its collider, which the death switched off.
+        Assert.True(pause.GetComponent<Collider>().enabled, "the pause button's collider stayed off");
+        Press(pause);
+        Assert.True(Level.State.gamePaused);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 }

@@ -2,7 +2,7 @@ using System.IO;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 1: the start, from IntroLoader to the Intro scene, and the database and strings it rests on.</summary>
+/// <summary>The start, from IntroLoader to the Intro scene, and the database and strings it rests on.</summary>
 public class StartTests : GameTest
 {
 
@@ -47,6 +47,25 @@ public class StartTests : GameTest
         Assert.True(File.Exists(DbFile + ".bak"));
         Assert.Equal(File.ReadAllBytes(Path.Combine(Application.streamingAssetsPath, "data.dat")), File.ReadAllBytes(DbFile));
         Assert.Equal(1, Scalar("SELECT COUNT(*) FROM Languages WHERE Code = @p0", "en"));
+    }
+
+    [Fact]
+    public void AMissingShippedDatabaseLeavesNoFileAndNoHash()
+    {
+        GameParameters.InitDefault();
+        string shipped = Path.Combine(Application.streamingAssetsPath, "data.dat");
+        File.Move(shipped, shipped + ".away");
+        try
+        {
+            SqlUtils.OpenDB(); // logs "Database was not found" rather than throwing
+        }
+        finally
+        {
+            File.Move(shipped + ".away", shipped);
+        }
+
+        Assert.False(File.Exists(DbFile));
+        Assert.Equal(string.Empty, PreviewLabs.PlayerPrefs.GetString("dbhash", string.Empty));
     }
 
     [Fact]
