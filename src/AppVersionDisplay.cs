@@ -18,26 +18,26 @@ public class AppVersionDisplay : MonoBehaviour
 
 		if (text != null)
 		{
-			SQLite sqlDB1 = SqlUtils.OpenDB();
-			int userVersion= sqlDB1.ExecuteScalar( "PRAGMA user_version");
+			SQLite db = SqlUtils.OpenDB();
+			int userVersion= db.ExecuteScalar( "PRAGMA user_version");
 
-			StringBuilder str1 = new StringBuilder ();
-			str1.Append (GameStrings.Get ("BUILD"));
-			str1.Append (": ");
-			str1.Append (BundleVersionInfo.BundleVersion);
-			str1.Append (".");
-			str1.AppendLine (BundleVersionInfo.BundleVersionCode.ToString ());
-			str1.Append (GameStrings.Get ("DATA"));
-			str1.Append (": ");
-			str1.Append (userVersion.ToString());
-			str1.Append (".");
+			StringBuilder versionText = new StringBuilder ();
+			versionText.Append (GameStrings.Get ("BUILD"));
+			versionText.Append (": ");
+			versionText.Append (BundleVersionInfo.BundleVersion);
+			versionText.Append (".");
+			versionText.AppendLine (BundleVersionInfo.BundleVersionCode.ToString ());
+			versionText.Append (GameStrings.Get ("DATA"));
+			versionText.Append (": ");
+			versionText.Append (userVersion.ToString());
+			versionText.Append (".");
 			// GetInt with no default gives 0 when the key is unsaved, so a fresh install shows
 			// data version "N.0.0".
-			str1.Append (PreviewLabs.PlayerPrefs.GetInt("dbupdatesVersion"));
-			str1.Append (".");
-			str1.Append (PreviewLabs.PlayerPrefs.GetInt("gameparametersVersion"));
+			versionText.Append (PreviewLabs.PlayerPrefs.GetInt("dbupdatesVersion"));
+			versionText.Append (".");
+			versionText.Append (PreviewLabs.PlayerPrefs.GetInt("gameparametersVersion"));
 
-			text.text = str1.ToString ();
+			text.text = versionText.ToString ();
 		}
 	}
 }

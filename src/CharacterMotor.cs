@@ -558,9 +558,9 @@ public class CharacterMotor : MonoBehaviour
                             {
                                 IBumpable bumpable = obstacle.breakableObstacle as IBumpable;
 
-                                float fR = Vector3.Dot(this.transform.forward, obstacle.transform.forward);
+                                float facingDot = Vector3.Dot(this.transform.forward, obstacle.transform.forward);
 
-                                if(fR > 0.0f)
+                                if(facingDot > 0.0f)
                                 {
                                     bumpable.BumpBack();
                                 }

@@ -175,8 +175,8 @@ public class MenuUIManager : Singlet<MenuUIManager> {
 			}
 			else if (gameState.highestCompletedLevelID > GameParameters.Instance.showShopButtonAfterLevel) {
 				// - there is a character level up
-				SQLite db1 = SqlUtils.OpenDB();
-				SqliteDataReader reader = db1.ExecuteQuery("SELECT DISTINCT UpgradeCharacterLevel FROM Upgrades WHERE UpgradeActive = 1");
+				SQLite db = SqlUtils.OpenDB();
+				SqliteDataReader reader = db.ExecuteQuery("SELECT DISTINCT UpgradeCharacterLevel FROM Upgrades WHERE UpgradeActive = 1");
 				while (reader.Read()) {
 					// Adds one new item when the character is levelling up into a level that has
 					// active upgrades. The break keeps the count at one even if DISTINCT rows

@@ -64,16 +64,16 @@ public class ParticleSnapshot : MonoBehaviour
 			int particleCount = particlePosFloats.Length/5;
 			ParticleSystem.Particle[] particleArray = new ParticleSystem.Particle[particleCount];	
 			
-			int counter1 = 0;
-			int counter2 = 0;
-			while(counter1 < particleCount)
+			int particleIndex = 0;
+			int floatIndex = 0;
+			while(particleIndex < particleCount)
 			{
-				particleArray[counter1].position = new Vector3(particlePosFloats[counter2], particlePosFloats[counter2 + 1], particlePosFloats[counter2 + 2]);
-				particleArray[counter1].rotation = particlePosFloats[counter2 + 3];
-				particleArray[counter1].startSize = particlePosFloats[counter2 + 4];
-				particleArray[counter1].remainingLifetime = Mathf.Infinity;
-				counter1++;
-				counter2 += 5;
+				particleArray[particleIndex].position = new Vector3(particlePosFloats[floatIndex], particlePosFloats[floatIndex + 1], particlePosFloats[floatIndex + 2]);
+				particleArray[particleIndex].rotation = particlePosFloats[floatIndex + 3];
+				particleArray[particleIndex].startSize = particlePosFloats[floatIndex + 4];
+				particleArray[particleIndex].remainingLifetime = Mathf.Infinity;
+				particleIndex++;
+				floatIndex += 5;
 			}
 
 			particleMap.SetParticles(particleArray, particleCount);
