@@ -897,7 +897,6 @@ public class LevelBuilder : Singlet<LevelBuilder>
 		{
 			// oops there was nothing in the activeModules!!!  now load this module
 			LoadModule();
-			newModule = lastLoadedModule;
 			return;
 		}
 		
