@@ -6,8 +6,8 @@ public class CharacterLevelUp : MonoBehaviour {
 	private VisibilityToggler toggler;
 	
 	/// <summary>
-	/// Subscribes again on each enable. Each subscription yields one level-up when the toggler
-	/// ends, then removes itself.
+	/// Subscribes on each enable and unsubscribes on disable, so one enable yields one level-up
+	/// when the toggler ends.
 	/// </summary>
 	private void OnEnable()
 	{		
@@ -36,7 +36,10 @@ public class CharacterLevelUp : MonoBehaviour {
 	
 	private void OnDisable()
 	{
-		
+		if(toggler != null)
+		{
+			toggler.OnEnd -= HandleOnEnd;
+		}
 	}
 	
 	private void DisableTouch()

@@ -363,6 +363,8 @@ public class IntroAndMenuTests : GameTest
         Assert.False(menu.mainMenu.activeSelf); // "LevelUpCharacter" posted once the character spawned
 
         levelUp.SetActive(true); // the level-up animation shows it
+        levelUp.SetActive(false);
+        levelUp.SetActive(true); // shown again before its end: still one level
         Engine.Run(2.5f);
 
         Assert.False(state.levelingUp);
