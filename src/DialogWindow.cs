@@ -159,7 +159,7 @@ public class DialogWindow : MonoBehaviour
     public void Close(DialogWindowResult result)
     {
         _canvas.enabled = false;
-        DialogWindowManager.ShowOtherCanvases();
+        DialogWindowManager.ShowOtherCanvases(this);
 
         if (OnDialogClose != null) OnDialogClose(result);
         if(Debug.isDebugBuild) Debug.Log("Dialogbox closed");

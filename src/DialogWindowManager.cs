@@ -206,17 +206,17 @@ public class DialogWindowManager
         otherCavasesHidden = true;
     }
 
-    public static void ShowOtherCanvases()
+    public static void ShowOtherCanvases(DialogWindow closing)
     {
         if (!otherCavasesHidden) return;
 
         bool showCanvases = true;
 
-        // Starts at 1 because the closing box is usually still at index 0; any later box that hid
-        // the screens keeps them hidden.
-        for (int i = 1; i < windows.Count; ++i)
+        // The closing box is still in the list and is skipped; any other open box that hid the
+        // screens keeps them hidden.
+        for (int i = 0; i < windows.Count; ++i)
         {
-            if (windows[i].otherCavasesHidden)
+            if (windows[i] != closing && windows[i].otherCavasesHidden)
             {
                 showCanvases = false;
                 break;

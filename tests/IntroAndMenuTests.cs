@@ -291,6 +291,15 @@ public class IntroAndMenuTests : GameTest
 
         Assert.Equal(new[] { DialogWindowResult.NO, DialogWindowResult.OK }, results.ToArray());
         Assert.False(DialogWindowManager.isDialogWindowOpen);
+
+        // A box that hides the other screens stays open under one that does not: they stay hidden until it closes.
+        GameObject screen = Make<Canvas>("Screen").gameObject;
+        DialogWindowManager.Open("hides", (DialogWindowResult[])null);
+        DialogWindowManager.Open("over", (DialogWindowResult[])null, null, false);
+        ClickDialog("OK");
+        Assert.False(screen.activeSelf);
+        ClickDialog("OK");
+        Assert.True(screen.activeSelf);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
