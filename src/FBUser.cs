@@ -49,11 +49,8 @@ public class FBUser {
 			return;
 		}
 
-		// One loader is created lazily and reused for every size this user requests.
-		if(loader == null)
-		{
-			loader = WWWTextureLoader.Create();
-		}
+		// Each request gets its own loader, as a loader handles one load and then destroys itself.
+		loader = WWWTextureLoader.Create();
 		
 		// Each size has its own handler, so the result is stored under the matching key.
 		switch(size)
