@@ -65,8 +65,8 @@ public class LanguageDropdown : MonoBehaviour
 		reader.Close();
 		reader = null;
 
-		dropdown.value = currentIndex;
 		dropdown.AddOptions(options);
+		dropdown.value = currentIndex;
 		dropdown.onValueChanged.AddListener(OnValueChangedHandler);
 	}
 	

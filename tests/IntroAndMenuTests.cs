@@ -268,6 +268,9 @@ public class IntroAndMenuTests : GameTest
         Assert.Equal("确定", GameStrings.Get("OK"));
         GameStrings.Refresh();
         Assert.Equal("确定", GameStrings.Get("OK"));
+        Dropdown shown = Make<LanguageDropdown>("Languages").GetComponent<Dropdown>();
+        Engine.Step();
+        Assert.Equal(1, shown.value); // the stored language is the one shown
     }
 
     // ---- dialogs ----
