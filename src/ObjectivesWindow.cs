@@ -94,6 +94,8 @@ public class ObjectivesWindow : MonoBehaviour
         if (gameState.activeLevelID > -1)
         {
             ClearObjectives(); 
+            justCompletedIDs.Clear();
+            justCompletedIndexes.Clear();
             int objectiveID = 0;
             bool complete = false;   
             string language = PreviewLabs.PlayerPrefs.GetString("systemLanguage", "en");
@@ -224,8 +226,8 @@ public class ObjectivesWindow : MonoBehaviour
                             {
                                 justCompletedIDs.Add(objectiveID);
                                 justCompletedIndexes.Add(count);
-                                // Counted now, but the database row is only marked complete later
-                                // in ObjectivesComplete, after the delays.
+                                // Counted now; the database row is marked complete below, when the
+                                // score is saved.
                                 gameState.playStats.objectivesCompleted++; 
                             }
                         }
@@ -336,8 +338,28 @@ public class ObjectivesWindow : MonoBehaviour
                     scoreDisplay.enabled = false;
                     gameState.gameStats.score += gameState.playStats.bonusScore.GetDecrypted();
                     gameState.playStats.score += gameState.playStats.bonusScore.GetDecrypted();
-                    // The score, bonus included, is saved here, before any animation runs.
+                    // The score, bonus included, is saved here, before any animation runs, and
+                    // with it the objectives just met, so a window closed early loses neither.
                     gameState.SavePlayerPrefs();
+                    if (justCompletedIDs.Count > 0)
+                    {
+                        SQLite sql = SqlUtils.OpenDB(); 
+                        // Builds one IN list such as "IN (12,15)"; the block runs only when at
+                        // least one ID exists, so the list is never empty.
+                        string sqlQuery = "UPDATE LevelObjectives SET ObjectiveComplete = 1 WHERE ObjectiveID IN ("; 
+
+                        for (int i = 0; i < justCompletedIDs.Count; i++)
+                        {
+                            if (i > 0)
+                            {
+                                sqlQuery += ",";
+                            }
+                            sqlQuery += (justCompletedIDs[i].ToString());
+                        }
+                        sqlQuery += ")";
+                        sql.ExecuteNonQuery(sqlQuery); 
+                        SqlUtils.SaveDB(); 
+                    }
                     Invoke("PlayLevelComplete", 0.5f);
                 }
                 else if (levelCompleteStar != null)
@@ -381,23 +403,6 @@ public class ObjectivesWindow : MonoBehaviour
         yield return Yielders.Get(0.5f); 
         if (justCompletedIDs.Count > 0)
         {
-            SQLite sql = SqlUtils.OpenDB(); 
-            // Builds one IN list such as "IN (12,15)"; the block runs only when at least one ID
-            // exists, so the list is never empty.
-            string sqlQuery = "UPDATE LevelObjectives SET ObjectiveComplete = 1 WHERE ObjectiveID IN ("; 
-            
-            for (int i = 0; i < justCompletedIDs.Count; i++)
-            {
-                if (i > 0)
-                {
-                    sqlQuery += ",";
-                }
-                sqlQuery += (justCompletedIDs[i].ToString());
-            }
-            sqlQuery += ")";
-            sql.ExecuteNonQuery(sqlQuery); 
-            SqlUtils.SaveDB(); 
-
             // Each item lights up half a second after the one before, in database order.
             for (int i = 0; i < justCompletedIndexes.Count; i++)
             {

@@ -39,12 +39,13 @@ public class LevelEndAndRulesTests : GameTest
         trigger.SendMessage("OnTriggerEnter", Level.Motor.GetComponent<CharacterController>());
     }
 
-    [Fact]
-    public void TheEndWindowMarksTheObjectivesMetUnlocksTheNextLevelAndSavesTheStats()
+    ObjectivesWindow results;
+    ElevatePlayerTrigger elevate;
+    CompleteLevelTrigger complete;
+
+    /// <summary>The level with its results screen and the two triggers that end it.</summary>
+    void BuildLevelEnd()
     {
-        ObjectivesWindow results = null;
-        ElevatePlayerTrigger elevate = null;
-        CompleteLevelTrigger complete = null;
         Engine.SceneBuilders[Level.Scene] = () =>
         {
             Level.Build();
@@ -57,6 +58,12 @@ public class LevelEndAndRulesTests : GameTest
             elevate.finalDestination = Level.UI("top", elevate.gameObject).transform;
             Level.Child(GameObject.FindGameObjectWithTag("MainCamera"), "sky").AddComponent<MeshRenderer>();
         };
+    }
+
+    [Fact]
+    public void TheEndWindowMarksTheObjectivesMetUnlocksTheNextLevelAndSavesTheStats()
+    {
+        BuildLevelEnd();
         Level.StartRunning();
         GameState state = Level.State;
         Engine.Run(1f);
@@ -104,6 +111,29 @@ public class LevelEndAndRulesTests : GameTest
         Assert.Equal(score + 2000, life.score);
         Assert.Equal(score + 2000, PreviewLabs.PlayerPrefs.GetInt("score", 0));
         Assert.Equal(120, PreviewLabs.PlayerPrefs.GetInt("stars", 0));
+        Assert.Empty(Engine.ExceptionsLogged);
+    }
+
+    [Fact]
+    public void AReplayRightAfterTheResultsCountsTheObjectivesMetOnlyOnce()
+    {
+        BuildLevelEnd();
+        Level.StartRunning();
+        GameState state = Level.State;
+        for (int i = 0; i < 120; i++) state.AddStar(); // 'stars >= 100' met
+        Enter(complete);
+        Enter(elevate);
+        Assert.True(Engine.RunUntil(() => results.gameObject.activeInHierarchy, 10f), "no results");
+        Object.FindObjectOfType<GameUIManager>().Replay(); // before the results' animation has run
+        Assert.Equal(1, Scalar("SELECT ObjectiveComplete FROM LevelObjectives WHERE ObjectiveID = @p0", 1));
+
+        Level.StartRunning(false);
+        Enter(complete);
+        Enter(elevate);
+        Assert.True(Engine.RunUntil(() => results.gameObject.activeInHierarchy, 10f), "no results after the replay");
+        Engine.Run(2f);
+        Assert.Equal(0, (int)state.playStats.objectivesCompleted);
+        Assert.Equal(0, (int)state.playStats.bonusScore);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
