@@ -1128,6 +1128,8 @@ public class UpdateManager : Singlet<UpdateManager>
 				Debug.Log("Was unable to find database: " + dbPath);
 			}
 			
+			SqlUtils.CloseDB(false);
+			updatingDb = false;
 			return;
 		}
 

@@ -58,6 +58,9 @@ public class StartTests : GameTest
         try
         {
             SqlUtils.OpenDB(); // logs "Database was not found" rather than throwing
+            UpdateManager updater = new GameObject("UpdateManager").AddComponent<UpdateManager>();
+            updater.UpdateDB("VERSION:2\nUPDATE Levels SET LevelCompleted = 1;\n");
+            Assert.False(updater.isUpdatingDb); // nothing to update: no wait for it
         }
         finally
         {
