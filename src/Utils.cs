@@ -4,7 +4,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 public static class Utils {
 
-	public static void RotateX( this Vector3 v, float angle ) {
+	public static void RotateX( this ref Vector3 v, float angle ) {
 		float sin = Mathf.Sin (angle);
 		float cos = Mathf.Cos (angle);		
 		
@@ -14,7 +14,7 @@ public static class Utils {
 		v.z = (cos * tz) + (sin * ty);
 	}
 		
-	public static void RotateY( this Vector3 v, float angle ) {
+	public static void RotateY( this ref Vector3 v, float angle ) {
 		float sin = Mathf.Sin (angle);
 		float cos = Mathf.Cos (angle);		
 		
@@ -24,7 +24,7 @@ public static class Utils {
 		v.z = (cos * tz) - (sin * tx);
 	}
 	
-	public static void RotateZ( this Vector3 v, float angle ) {
+	public static void RotateZ( this ref Vector3 v, float angle ) {
 		float sin = Mathf.Sin (angle);
 		float cos = Mathf.Cos (angle);		
 		
@@ -313,7 +313,7 @@ public static class Utils {
 		return objResult;
 	}
 	
-	public static void IntToCharArray (int num, char[] result = null) {
+	public static char[] IntToCharArray (int num, char[] result = null) {
 		int numLength = GetIntLength (num);
 		if (result == null || result.Length != numLength) {
 			result = new char[numLength];
@@ -321,6 +321,7 @@ public static class Utils {
 		for (int i = 0; i < numLength; ++i) {
 			result [i] = numberChars [(num / (int)Mathf.Pow (10, numLength - 1 - i)) % 10];
 		}
+		return result;
 	}
 
 	/// <summary>
