@@ -54,7 +54,7 @@ public class VaultTrigger : MonoBehaviour
 		{
 			// While wall running the vault is inserted ahead of the queue, and the next tween is
 			// made to wait for it to end and then jump back to the wall.
-			playerMotor.tweenManager.Insert("vault", targetPoint, EaseType.Out, animContactTime, TweenTrigger.None);
+			playerMotor.tweenManager.Insert("vault", targetPoint, EaseType.Out, animContactTime, TweenTrigger.None, OnVaultStart, OnVaultEnd);
 			if (playerMotor.tweenManager.tweenQueue.Count > 1) {
 				playerMotor.tweenManager.tweenQueue[1].tweenStartTrigger = TweenTrigger.OnTweenEnded;
 				playerMotor.tweenManager.tweenQueue[1].OnStart += JumpToWall;

@@ -156,6 +156,16 @@ public class MovesAndModesTests : GameTest
 
         Assert.Equal(target.position.z, motor.transform.position.z, 1);
         Assert.False(motor.state.vaultActive);
+
+        // While wall running the vault goes ahead of the queue; its end still stops the vertical movement.
+        motor.state.wallRunActive = true;
+        VaultTrigger onWall = Trigger<VaultTrigger>("vaultOnWall");
+        onWall.targetPoint = new[] { Point(1f, 4f) };
+        Touch(onWall, "OnTriggerStay");
+        Post("OnSwipeUp");
+        motor.animator.Play("vault");
+        Engine.RunUntil(() => !motor.tweenManager.tweening, 3f);
+        Assert.Equal(0f, motor.directionVector.y);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 
