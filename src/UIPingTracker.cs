@@ -66,7 +66,7 @@ public class UIPingTracker : MonoBehaviour {
 		}
 		else {
 			if (screenCoord.y > 1f) {
-				arrow.eulerAngles = new Vector3(0, 0, 90f);
+				arrow.eulerAngles = new Vector3(0, 0, -90f);
 
 				Vector2 pos = new Vector2( (Mathf.Clamp (screenCoord.x, 0.03f, 0.97f) - 0.5f) * parentSizeDelta.x, 0.47f * parentSizeDelta.y);
 				arrow.anchoredPosition = pos;
@@ -76,7 +76,7 @@ public class UIPingTracker : MonoBehaviour {
 				}
 			}
 			else if (screenCoord.y < 0f) {
-				arrow.eulerAngles = new Vector3(0, 0, -90f);
+				arrow.eulerAngles = new Vector3(0, 0, 90f);
 
 				Vector2 pos = new Vector2( (Mathf.Clamp (screenCoord.x, 0.03f, 0.97f) - 0.5f) * parentSizeDelta.x, -0.47f * parentSizeDelta.y);
 				arrow.anchoredPosition = pos;
