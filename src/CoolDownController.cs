@@ -50,11 +50,11 @@ public class CoolDownController : MonoBehaviour
                        // the chosen index is not the last entry.
                        return lastUseTime + (settings[settingIndex].coolTime + settings[settingIndex+1].coolTime) / 2;
                    case BetweenSettingsMode.WeightedAverage:
-                       // Example: settings at uses 2 (4 s) and 6 (8 s), timesUsed 3: range 4,
-                       // 4*(1/4) + 8*(3/4) = 7 s.
+                       // The nearer setting weighs more. Example: settings at uses 2 (4 s) and 6
+                       // (8 s), timesUsed 3: range 4, 4*(3/4) + 8*(1/4) = 5 s.
                        float range = settings[settingIndex+1].useNumber - settings[settingIndex].useNumber;
-                       float operandA = (settings[settingIndex].coolTime) * ((timesUsed - settings[settingIndex].useNumber) / range);
-                       float operandB = (settings[settingIndex+1].coolTime) * ((settings[settingIndex+1].useNumber - timesUsed) / range);
+                       float operandA = (settings[settingIndex].coolTime) * ((settings[settingIndex+1].useNumber - timesUsed) / range);
+                       float operandB = (settings[settingIndex+1].coolTime) * ((timesUsed - settings[settingIndex].useNumber) / range);
                        return lastUseTime + operandA + operandB;
 
                }
