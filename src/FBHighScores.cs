@@ -230,18 +230,18 @@ public class FBHighScores : MonoBehaviour
 			}
 
 			bool hasFBData = false;
-			// Name and score are rewritten only when the row now holds a different user. If it is
-			// the same user, those labels are left unchanged.
+			// The name is rewritten only when the row now holds a different user; the score is
+			// rewritten every time, as the same user's score may have changed.
 			if(item.fbScoreItem.userID != user.Value.userId)
 			{
 				item.fbScoreItem.userID = user.Value.userId;
 				item.fbScoreItem.userName.text = user.Value.userName;
-				item.fbScoreItem.userScore.text = user.Value.userScore.ToString();
 			}
 			else
 			{
 				hasFBData = true;
 			}
+			item.fbScoreItem.userScore.text = user.Value.userScore.ToString();
 
 			// The photo is requested when the row changed user or never got a texture. The handler
 			// matches by userID, so a late image lands on whichever row now holds that user.
