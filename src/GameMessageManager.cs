@@ -210,7 +210,9 @@ public class GameMessageManager : Singlet<GameMessageManager> {
 		
 		var parent = message.messageObject.transform.GetChild(0);
 		
-		var startPos = parent.localPosition;
+		// Each fade starts from the node's rest place under the message object, so a message shown
+		// again does not start where its last move ended.
+		var startPos = Vector3.zero;
 		var endPos = startPos + message.moveOffset;
 		
 		var spriteColor = Color.black;

@@ -300,6 +300,10 @@ public class LevelEndAndRulesTests : GameTest
         Assert.Equal(11, (int)state.playStats.highestStreak);
         Assert.True(state.playStats.score >= score + 20, "no bonus for a streak of 10");
         Assert.Equal(30, (int)state.playStats.stars);
+        Engine.Run(1f);
+        // The streak message, shown twice, moved its offset from the same place both times.
+        Transform moved = System.Array.Find(Object.FindObjectsOfType<TextMesh>(), t => t.text == "+10").transform.parent;
+        Assert.Equal(new Vector3(-0.5f, 1f, 0f), moved.localPosition);
         Assert.Empty(Engine.ExceptionsLogged);
     }
 }
